@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Any colour set in the inspector is replaced at Awake by MainInit.GetMainColor().
+/// </summary>
+public class TextColorEx : Text {
+    protected override void Awake()
+    {
+        base.Awake();
+        color = MainInit.GetMainColor();
+    }
+}
