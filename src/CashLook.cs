@@ -98,7 +98,7 @@ public class CashLook : MonoBehaviour
         _js["page"] = m_itemList.page;
         _js["kpage"] = m_itemList.kpage;
         if(__mix)
-            return new JsonData(){{"server", "game_masterShopNoteListGet"}, {"data", _js}};
+            return new JsonData { ["server"] = "game_masterShopNoteListGet", ["data"] = _js };
         return _js;
     }
 

@@ -316,7 +316,7 @@ public class MainInit : MonoBehaviour {
         form.AddField("postData", __data.ToJson());
         return form;
     }
-    public static string BuildWhere(byte __type, string __value)
+    public static string BuildWhere(byte __type, object __value)
     {
         return Encoding.UTF8.GetString(new byte[] { __type }) + __value;
     }

@@ -249,7 +249,7 @@ public class Vip : MonoBehaviour
 		__data["where"]["id"] = MainInit.BuildWhere(1, "1");
 		__data["dbName"] = "temp_chongzhi";
 		if (__mix) {
-			return new JsonData { { "server", "game_masterShopListGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_masterShopListGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -263,7 +263,7 @@ public class Vip : MonoBehaviour
 		__data["where"]["id"] = MainInit.BuildWhere(3, "[4,5]");
 		__data["dbName"] = "temp_mast";
 		if (__mix) {
-			return new JsonData { { "server", "game_masterShopListGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_masterShopListGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -284,7 +284,7 @@ public class Vip : MonoBehaviour
 		__data["calculate"] = new JsonData();
 		__data["calculate"]["cost"] = "cost_sum";
 		if (__mix) {
-			return new JsonData { { "server", "game_masterShopNoteFastGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_masterShopNoteFastGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -293,7 +293,7 @@ public class Vip : MonoBehaviour
 		JsonData __data = new JsonData();
 		__data["path"] = "../" + MainInit.GetWebTempFile("task_max_value.chao");
 		if (__mix) {
-			return new JsonData { { "server", "game_fileGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_fileGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -308,7 +308,7 @@ public class Vip : MonoBehaviour
 		__data["select"] = new JsonData();
 		__data["select"]["guid_id"] = MainInit.BuildSelect(2, "_sum_id");
 		if (__mix) {
-			return new JsonData { { "server", "game_userListGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_userListGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -322,7 +322,7 @@ public class Vip : MonoBehaviour
 		__data["where"] = new JsonData();
 		__data["where"]["guid_id"] = MainInit.BuildWhere(1, MainInit.GetMyGuidID());
 		if (__mix) {
-			return new JsonData { { "server", "game_userListGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_userListGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -337,7 +337,7 @@ public class Vip : MonoBehaviour
 		__data["page"] = m_itemList.page;
 		__data["kpage"] = m_itemList.kpage;
 		if (__mix) {
-			return new JsonData { { "server", "game_userListGet" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_userListGet", ["data"] = __data };
 		} else {
 			return __data;
 		}
@@ -350,7 +350,7 @@ public class Vip : MonoBehaviour
 		__data["dat"] = new JsonData();
 		__data["dat"]["paytype"] = "A";
 		if (__mix) {
-			return new JsonData { { "server", "game_masterShopNoteAdd" }, { "data", __data } };
+			return new JsonData { ["server"] = "game_masterShopNoteAdd", ["data"] = __data };
 		} else {
 			return __data;
 		}
