@@ -26,7 +26,7 @@ public class GridLayoutHelper : MonoBehaviour {
         if (m_width != Screen.width) {
             // With a width of 1000, padding 20 and 20, spacing 10 and 3 columns, each cell is
             // (1000 - 40 - 20) / 3 ≈ 313.3 wide.
-            float _width = (m_target.GetComponent<RectTransform>().rect.width - m_target.padding.left - m_target.padding.right - m_target.spacing.y * (m_target.constraintCount - 1)) / m_target.constraintCount;
+            float _width = (m_target.GetComponent<RectTransform>().rect.width - m_target.padding.left - m_target.padding.right - m_target.spacing.x * (m_target.constraintCount - 1)) / m_target.constraintCount;
             if (m_fixHeight == true) {
                 m_target.cellSize = new Vector2(_width, m_target.cellSize.y);
             } else {

@@ -38,6 +38,7 @@ public class MainInit : MonoBehaviour {
     private bool m_mapEn;
     private int m_mapTouchLock;
     private bool m_pageLock;
+    private Youlianghui m_youlianghui;
     private static MainInit m_instance;
 
     // Use this for initialization
@@ -53,6 +54,7 @@ public class MainInit : MonoBehaviour {
         m_mapTouchLock = 0;
         m_webVersion = "ixtevia_web_3_1";
         m_webKRoot = "www";
+        m_youlianghui = new Youlianghui();
     }
 
     void Start()
@@ -170,10 +172,12 @@ public class MainInit : MonoBehaviour {
 
     public static void LoadYoulianghuiSplashAd(string __code, Action<bool> __loadCB)
     {
-        __loadCB(true);
+        if (Application.platform != RuntimePlatform.Android) { __loadCB(true); return; }
+        m_instance.m_youlianghui.LoadSplashAd(__code, __loadCB, m_instance);
     }
     public static void LoadYoulianghuiRewardAd(string __code, Action<bool> __loadCB, Action __finishCB, Action __clickCB, bool __reqPost)
     {
+        m_instance.m_youlianghui.LoadRewardVideoAd(__code, __loadCB, __finishCB, __clickCB, m_instance, __reqPost);
     }
 
     public static GameObject LoadCanvas(string __profab)

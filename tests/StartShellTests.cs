@@ -1,0 +1,285 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The start (desktop and Android), the WeChat login, the navigation shell and the pages that only
+// size themselves, driven as the Player joins them.
+public class StartShellTests
+{
+    private const string GuidDir = "/sdcard/FJHB";
+    private const string GuidFile = GuidDir + "/cache.ixtevia";
+
+    private static MainInit Main() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
+
+    private static void DeleteGuid()
+    {
+        if (File.Exists(GuidFile)) { File.Delete(GuidFile); }
+        if (Directory.Exists(GuidDir) && !Directory.EnumerateFileSystemEntries(GuidDir).Any()) { Directory.Delete(GuidDir); }
+    }
+
+    // The Loading prefab holds its login panel hidden; the filler makes it active.
+    private static Loading LoadingPage(App app)
+    {
+        Loading loading = app.Page<Loading>(5);
+        loading.m_target.SetActive(false);
+        return loading;
+    }
+
+    [Fact]
+    public void DesktopStartLogsInAsUser2AndOpensTheMapTabAfterHalfASecond()
+    {
+        using (App app = new App())
+        {
+            MainInit main = Main();
+            Assert.NotNull(app.Page<TaskList>(5));
+            Assert.True(Engine.time >= 0.5f);
+            Assert.Equal("2", MainInit.GetMyGuidID());
+            Assert.True(main.m_bottomNavigation.m_target.activeSelf);
+            Assert.Equal("GuideHouse/3On", main.m_bottomNavigation.m_guideMenus[2].image.texture.name);
+            Assert.True(app.Shows("公告:欢迎使用附近红包", 5));
+        }
+    }
+
+    [Fact]
+    public void AndroidStartShowsTheLoginPanelAfterASecondOrLogsInWithTheSavedGuid()
+    {
+        DeleteGuid();
+        try
+        {
+            using (App app = new App(android: true))
+            {
+                MainInit main = Main();
+                Loading loading = LoadingPage(app);
+                float t0 = Engine.time;
+                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+                Assert.True(Engine.time - t0 >= 1f);
+                Assert.Equal(60f, main.m_immersive.GetStateBarHeight());
+                Assert.False(main.m_navigationBar.activeSelf);
+                Assert.Equal("https://www.appserver.example/FJHB.php?autoPage=index&parentId=0", MainInit.GetShareUrl());
+                Assert.False(main.m_bottomNavigation.m_target.activeSelf);
+
+                app.Do("tap m_note");
+                Assert.NotNull(app.Page<Note>(2));
+                Assert.Equal("隐私政策与服务协议", main.m_topNavigation.m_title.text);
+                app.Do("wait 0.3");
+                app.Do("back");
+                app.Do("wait 0.3");
+                Assert.Null(GameObject.Find("Note"));
+                Assert.False(main.m_topNavigation.m_target.activeSelf);
+                Assert.False(main.m_bottomNavigation.m_target.activeSelf);
+            }
+
+            Directory.CreateDirectory(GuidDir);
+            File.WriteAllText(GuidFile, "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019");
+            using (App app = new App(android: true))
+            {
+                Loading loading = LoadingPage(app);
+                Assert.NotNull(app.Page<TaskList>(5));
+                Assert.Equal("2", MainInit.GetMyGuidID());
+                app.Do("wait 0.5");
+                Assert.False(loading);
+                Assert.True(app.Shows("杭州市城主", 5));
+            }
+        }
+        finally { DeleteGuid(); }
+    }
+
+    [Fact]
+    public void WechatLoginMakesTheUserSavesItsGuidAndOpensTheMap()
+    {
+        DeleteGuid();
+        try
+        {
+            Environment.SetEnvironmentVariable("WECHAT_LOGIN", "code42");
+            using (App app = new App(android: true))
+            {
+                Loading loading = LoadingPage(app);
+                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+                app.Do("tap m_submit");
+                Assert.NotNull(app.Page<TaskList>(10));
+                string[] guid = File.ReadAllText(GuidFile).Split('^');
+                Assert.Equal("UN_code42", guid[2]);
+                Assert.Equal(guid[0], MainInit.GetMyGuidID());
+                Assert.Equal("WeChat code42", app.Server.Users().Single(u => (string)u["guid_id"] == guid[0])["name"]);
+                Assert.True(Main().m_bottomNavigation.m_target.activeSelf);
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("WECHAT_LOGIN", null);
+            DeleteGuid();
+        }
+    }
+
+    [Fact]
+    public void WechatLoginFailsOrTimesOutAndAsksAgainAndCancelQuits()
+    {
+        DeleteGuid();
+        try
+        {
+            using (App app = new App(android: true))
+            {
+                Loading loading = LoadingPage(app);
+                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+
+                Environment.SetEnvironmentVariable("WECHAT_LOGIN", "FAIL");
+                app.Do("tap m_submit");
+                Assert.True(app.Shows("登入失败", 3));
+                app.Do("tap m_alert.submit");
+                app.Do("wait 2");
+                Assert.DoesNotContain("m_alert.message", app.Screen);
+                Assert.Null(GameObject.Find("TaskList"));
+
+                // No code within five polls: the alert, and WeChat is asked again (this time it answers).
+                Environment.SetEnvironmentVariable("WECHAT_LOGIN", "Wait");
+                app.Do("tap m_submit");
+                Assert.False(app.Shows("登入超时，请重新再试", 5));
+                Environment.SetEnvironmentVariable("WECHAT_LOGIN", "code43");
+                Assert.True(app.Shows("登入超时，请重新再试", 2));
+                app.Do("tap m_alert.submit");
+                Assert.NotNull(app.Page<TaskList>(5));
+                Assert.EndsWith("^UN_code43", File.ReadAllText(GuidFile));
+            }
+            DeleteGuid();
+            using (App app = new App(android: true))
+            {
+                Loading loading = LoadingPage(app);
+                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+                app.Do("tap m_cancle");
+                Assert.True(Engine.QuitRequested);
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("WECHAT_LOGIN", null);
+            DeleteGuid();
+        }
+    }
+
+    [Fact]
+    public void TabsLoadOnePageAndTurnTheirIconsOnAndOff()
+    {
+        using (App app = new App())
+        {
+            MainInit main = Main();
+            BottomNavigation.GuideMenuStr[] tabs = main.m_bottomNavigation.m_guideMenus;
+            GameObject map = app.Page<TaskList>(5).gameObject;
+            app.Do("tap m_guideMenus[4].button");
+            Assert.NotNull(app.Page<Mine>(2));
+            app.Do("wait 0.5");
+            Assert.False(map);
+            Assert.Equal(1, main.m_canvas.childCount);
+            Assert.Equal(0, main.m_beforeCanvas.childCount);
+            Assert.Equal("GuideHouse/3Off", tabs[2].image.texture.name);
+            Assert.Equal("GuideHouse/5On", tabs[4].image.texture.name);
+            Assert.Equal(MainInit.GetMainColor(), tabs[4].value.color);
+
+            app.Do("tap m_guideMenus[0].button");
+            GameObject list = app.Page<ServerList>(2).gameObject;
+            Assert.Equal("GuideHouse/5Off", tabs[4].image.texture.name);
+            Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), tabs[4].image.color);
+            Assert.Equal(MainInit.GetMainColor(), tabs[0].image.color);
+            app.Do("tap m_guideMenus[0].button");
+            app.Do("wait 0.5");
+            Assert.True(list);
+            Assert.Equal(1, main.m_canvas.childCount);
+        }
+    }
+
+    [Fact]
+    public void EscapeGoesBackUnlessLockedAndTwiceOnTheRootQuits()
+    {
+        using (App app = new App())
+        {
+            MainInit main = Main();
+            app.Page<TaskList>(5);
+            app.Do("tap m_guideMenus[4].button");
+            app.Page<Mine>(2);
+            app.Do("wait 0.3");
+            Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));
+            app.Do("tap m_note");
+            Assert.NotNull(app.Page<Note>(2));
+            Assert.False(main.m_bottomNavigation.m_target.activeSelf);
+            app.Do("wait 0.3");
+
+            MainInit.LockLoading();
+            app.Do("back");
+            Assert.Equal(2, main.m_canvas.childCount);
+            MainInit.UnlockLoading();
+            bool alerted = false;
+            MainInit.Alert("提示", () => alerted = true);
+            app.Do("back");
+            Assert.Equal(2, main.m_canvas.childCount);
+            app.Do("tap m_alert.submit");
+            Assert.True(alerted);
+            Assert.False(main.m_alert.target.activeSelf);
+
+            app.Do("back");
+            app.Do("wait 0.1");
+            Assert.Equal(1, main.m_canvas.childCount);
+            Assert.True(main.m_bottomNavigation.m_target.activeSelf);
+            Assert.False(main.m_topNavigation.m_target.activeSelf);
+
+            app.Do("back");
+            Assert.Contains("再按1次退出", app.Screen);
+            app.Do("wait 1.2");
+            Assert.False(main.m_toastBar.target.activeSelf);
+            app.Do("back");
+            Assert.False(Engine.QuitRequested);
+            app.Do("back");
+            Assert.True(Engine.QuitRequested);
+        }
+    }
+
+    [Fact]
+    public void TapsWaitForTheLoadingLockAndTheMessageAsks()
+    {
+        using (App app = new App())
+        {
+            MainInit main = Main();
+            app.Page<TaskList>(5);
+            app.Do("tap m_guideMenus[3].button");
+            Assert.True(app.Shows("99个任务币开通城主", 5));
+            Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));
+
+            MainInit.LockLoading();
+            app.Do("tap m_submit.submit");
+            app.Do("wait 0.1");
+            Assert.False(main.m_message.target.activeSelf);
+            MainInit.UnlockLoading();
+            app.Do("tap m_submit.submit");
+            Assert.True(app.Shows("是否确定开通该等级的城主？", 1));
+            app.Do("tap m_message.cancle");
+            Assert.False(main.m_message.target.activeSelf);
+
+            app.Do("tap m_guideMenus[4].button");
+            app.Page<Mine>(2);
+            app.Do("wait 0.3");
+            app.Do("tap m_exit");
+            Assert.True(app.Shows("是否确定退出该账号和应用程序？", 1));
+            app.Do("tap m_message.ok");
+            Assert.True(Engine.QuitRequested);
+        }
+    }
+
+    [Fact]
+    public void NoteHelperAndProxyHelpSizeThemselvesOnceLaidOut()
+    {
+        using (App app = new App())
+        {
+            app.Page<TaskList>(5);
+            foreach (string page in new[] { "Note", "Helper", "TaskProxySenderHelp" })
+            {
+                GameObject obj = MainInit.PushCanvas(page, page);
+                ToolsEx tools = page == "Note" ? obj.GetComponent<Note>().m_tools
+                    : page == "Helper" ? obj.GetComponent<Helper>().m_tools : obj.GetComponent<TaskProxySenderHelp>().m_tools;
+                GameObject line = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("line"), tools.transform);
+                ((RectTransform)line.transform).anchoredPosition = new Vector2(0, -300);
+                Engine.Step();
+                Assert.Equal(450f, ((RectTransform)tools.transform).sizeDelta.y);
+            }
+        }
+    }
+}
