@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using LitJson;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Networking;
+using Xunit;
+
+/// <summary>Issue 8, jobs 6-8: the Vip tab, the Children tab (desktop and Android) and the mail page.</summary>
+public class VipChildrenMailTests
+{
+    private const string Guid2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
+    private const string GuidFile = "/sdcard/FJHB/cache.ixtevia";
+
+    private static Dictionary<string, object> User(App app, string id) { return app.Server.Users().First(u => (string)u["guid_id"] == id); }
+    private static Dictionary<string, object> Letter(App app, string id) { return app.Server.Notes("temp_letter").First(n => (string)n["id"] == id); }
+
+    private static string Alert(App app)
+    {
+        Engine.RunUntil(() => app.Screen.Contains("m_alert.message"), 10);
+        return app.Screen.Split('\n').Where(l => l.Contains("m_alert.message")).Select(l => l.Substring(l.IndexOf("text \"") + 6).TrimEnd('"')).FirstOrDefault();
+    }
+
+    private static T Open<T>(App app, string tab) where T : Component
+    {
+        Assert.True(app.Shows("TaskList/"), app.Screen);
+        app.Do("tap m_guideMenus[" + tab + "].button");
+        return app.Page<T>();
+    }
+
+    [Fact]
+    public void Vip_ShowsRewardsPriceAndFriends_ThenBuysOnce()
+    {
+        using (App app = new App())
+        {
+            Vip vip = Open<Vip>(app, "3");
+            Assert.True(app.Shows("m_itemList.transform/VipItem/m_money"));
+            Assert.Equal("每发展1名您的好友成为代理，您将获得10金币奖励。", vip.m_detail.value1.text);
+            Assert.EndsWith("您都能获得5金币奖励（真正实现躺赚）", vip.m_detail.value2.text);
+            Assert.Equal("99个任务币开通城主", vip.m_submit.name.text);
+            // My VIP friends (users 3 and 4, not the plain 5): their VIP friends and the census 1 sums they brought.
+            Assert.True(Engine.RunUntil(() => vip.m_itemList.transform.childCount == 2, 5));
+            var rows = Enumerable.Range(0, 2).Select(i => vip.m_itemList.transform.GetChild(i).GetComponent<VipItem>())
+                .Select(v => v.m_name.text + " " + v.m_count.text + " " + v.m_money.text).ToList();
+            Assert.Equal(new[] { "小明 1 10.00", "小红 0 5.00" }, rows);
+
+            app.Do("tap m_submit.submit");
+            Assert.True(app.Shows("是否确定开通该等级的城主？"));
+            app.Do("tap m_message.cancle");
+            Assert.Empty(app.Server.Notes("temp_chongzhi").Where(n => (string)n["guid_id"] == "2"));
+            app.Do("tap m_submit.submit");
+            app.Do("tap m_message.ok");
+            Assert.Equal("开通成功", Alert(app));
+            Assert.Equal("Y", User(app, "2")["is_vip"]);
+            Assert.Equal("401", User(app, "2")["money_task"]);
+            app.Do("tap m_alert.submit");
+            // The reloaded page knows I am a city lord now.
+            Assert.NotSame(vip, app.Page<Vip>());
+            Assert.True(app.Shows("VipItem/m_money"));
+            app.Do("tap m_submit.submit");
+            Assert.Equal("您已经是城主，请勿重复开通", Alert(app));
+            Assert.Equal("401", User(app, "2")["money_task"]);
+        }
+    }
+
+    [Fact]
+    public void Vip_TooFewCoins_SendsToChongzhi()
+    {
+        using (App app = new App())
+        {
+            Assert.True(app.Shows("TaskList/"));
+            // Set up a poorer user 2 through the server's own user edit.
+            JsonData d = new JsonData();
+            d["dbName"] = "data";
+            d["where"] = new JsonData();
+            d["where"]["guid_id"] = MainInit.BuildWhere(1, "2");
+            d["dat"] = new JsonData();
+            d["dat"]["money_task"] = "98.5";
+            UnityWebRequestAsyncOperation op = UnityWebRequest.Post(MainInit.GetPostUrl("game_userEdit"), MainInit.BuildPostData(d)).SendWebRequest();
+            Assert.True(Engine.RunUntil(() => op.isDone, 10));
+            Assert.Equal("98.5", User(app, "2")["money_task"]);
+
+            Open<Vip>(app, "3");
+            Assert.True(app.Shows("VipItem/m_money"));
+            app.Do("tap m_submit.submit");
+            Assert.Equal("您当前的任务币不足", Alert(app));
+            app.Do("tap m_alert.submit");
+            Assert.NotNull(app.Page<Chongzhi>());
+            Assert.True(app.Shows("m_title  text \"任务币充值\""));
+            Assert.Equal("N", User(app, "2")["is_vip"]);
+        }
+    }
+
+    [Fact]
+    public void Children_ShowsRewardsSumsAndQr_HelpAndVip()
+    {
+        using (App app = new App())
+        {
+            Children ch = Open<Children>(app, "1");
+            Assert.True(app.Shows("邀请币\""));
+            Assert.Contains("您可获得1邀请币奖励；A邀请B", ch.m_detail.value1.text);
+            Assert.EndsWith("您可获得0.1邀请币奖励。", ch.m_detail.value1.text);
+            Assert.Equal("A充值任务币，您可获得充值金额10%邀请币奖励；B充值任务币，您可获得充值金额5%邀请币奖励；C充值任务币，您可获得充值金额2%邀请币奖励；D充值任务币，您可获得充值金额1%邀请币奖励。", ch.m_detail.value2.text);
+            Assert.EndsWith("D完成任务所获得金币金额1%金币奖励。", ch.m_detail.value3.text);
+            Assert.Equal("您每邀请一名A进入平台，您可增加3个抢红包名额奖励。", ch.m_detail.value4.text);
+            Assert.Equal("15.50邀请币", ch.m_box.money.text);
+            Assert.Equal("3人", ch.m_box.sum.text);
+            Texture2D code = (Texture2D)ch.m_senderBar.code.texture;
+            Assert.Equal(256, code.width);
+            Assert.Equal(MainInit.GetShareUrl(), ReadQr(code.GetPixels32(), 256, 256));
+
+            // Off Android, save and share do nothing.
+            app.Do("tap m_senderBar.save");
+            app.Do("wait 0.5");
+            Assert.DoesNotContain("m_alert.message", app.Screen);
+
+            app.Do("tap m_sender");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("ChildrenHelp") != null, 5));
+            Assert.True(app.Shows("m_title  text \"推广攻略\""));
+            app.Do("back");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("ChildrenHelp") == null, 5));
+            app.Do("wait 0.5");
+            app.Do("tap m_buttons.vip");
+            Assert.NotNull(app.Page<Vip>());
+            Assert.True(Engine.RunUntil(() => GameObject.Find("Children") == null, 5));
+        }
+    }
+
+    [Fact]
+    public void Children_Android_SharesLinkAndSavesAndSharesPoster()
+    {
+        string dir = "/sdcard/DCIM/Camera";
+        bool hadDir = Directory.Exists(dir), hadDcim = Directory.Exists("/sdcard/DCIM"), hadFjhb = Directory.Exists("/sdcard/FJHB");
+        string[] before = hadDir ? Directory.GetFiles(dir) : new string[0];
+        Directory.CreateDirectory("/sdcard/FJHB");
+        File.WriteAllText(GuidFile, Guid2);
+        try
+        {
+            using (App app = new App(android: true))
+            {
+                Children ch = Open<Children>(app, "1");
+                File.Delete(GuidFile);
+                Assert.True(app.Shows("3人"));
+                app.Do("tap m_buttons.linker");
+                Assert.Equal("分享完成", Alert(app));
+                app.Do("tap m_alert.submit");
+
+                // The poster art and the code's place on it, as the prefab holds them.
+                Texture2D poster = new Texture2D(300, 400);
+                poster.SetPixels32(Enumerable.Repeat(new Color32(200, 30, 30, 255), 300 * 400).ToArray());
+                ch.m_senderBar.image.texture = poster;
+                RectTransform rt = ch.m_senderBar.code.GetComponent<RectTransform>();
+                rt.anchorMin = new Vector2(0.25f, 0.125f);
+                rt.anchorMax = new Vector2(0.75f, 0.5f);
+                app.Do("tap m_senderBar.save");
+                string msg = Alert(app);
+                Assert.StartsWith("图片已保存至" + dir + "/IMG_FJHB_", msg);
+                string path = msg.Substring(6);
+                Texture2D saved = new Texture2D(0, 0);
+                Assert.True(saved.LoadImage(File.ReadAllBytes(path)));
+                Assert.Equal(300, saved.width);
+                Assert.Equal(400, saved.height);
+                Color32 outside = saved.GetPixels32()[5 * 300 + 5];
+                Assert.True(outside.r > 150 && outside.g < 90);
+                // The code covers x 75..225, y 50..200 (rows from the bottom) and reads back.
+                Color32[] block = new Color32[150 * 150];
+                Color32[] all = saved.GetPixels32();
+                for (int y = 0; y < 150; y++) { Array.Copy(all, (50 + y) * 300 + 75, block, y * 150, 150); }
+                Assert.Equal(MainInit.GetShareUrl(), ReadQr(block, 150, 150));
+                app.Do("tap m_alert.submit");
+
+                app.Do("tap m_senderBar.share");
+                Assert.Equal("分享完成", Alert(app));
+            }
+        }
+        finally
+        {
+            if (File.Exists(GuidFile)) { File.Delete(GuidFile); }
+            if (!hadFjhb && Directory.Exists("/sdcard/FJHB") && !Directory.EnumerateFileSystemEntries("/sdcard/FJHB").Any()) { Directory.Delete("/sdcard/FJHB"); }
+            if (Directory.Exists(dir))
+            {
+                foreach (string f in Directory.GetFiles(dir).Except(before)) { File.Delete(f); }
+                if (!hadDir) { Directory.Delete(dir); }
+                if (!hadDcim) { Directory.Delete("/sdcard/DCIM"); }
+            }
+        }
+    }
+
+    [Fact]
+    public void Mail_ListsNewestFirst_MoreOnScroll_CollectReadLook()
+    {
+        using (App app = new App())
+        {
+            Assert.True(app.Shows("TaskList/"));
+            app.Do("tap m_guideMenus[4].button");
+            Assert.True(app.Shows("m_mail.submit"));
+            app.Do("wait 0.2");
+            app.Do("tap m_mail.submit");
+            Mail mail = app.Page<Mail>();
+            Assert.True(Engine.RunUntil(() => mail.m_itemList.transform.childCount == 10, 5));
+            Func<Mail, List<string>> rows = m => Enumerable.Range(0, m.m_itemList.transform.childCount)
+                .Select(i => m.m_itemList.transform.GetChild(i).GetComponent<MailItem>())
+                .Select(it => it.m_title.text + (it.m_new.activeSelf ? " new" : "") + (it.m_buttons.getter.gameObject.activeSelf ? " get" : "")
+                    + (it.m_buttons.read.gameObject.activeSelf ? " read" : "") + (it.m_buttons.look.gameObject.activeSelf ? " look" : "")).ToList();
+            Assert.Equal(new[] { "提现被驳回", "活动礼品已发货", "活动礼品拒绝发货", "提现被驳回", "服务未通过审核 look", "红包任务未通过审核 look",
+                "普通红包 new get read look", "提现已放款", "红包发布未通过审核 new read look", "服务已审核 new read look" }, rows(mail));
+            Assert.Equal("开启普通红包，获得金币0.1500，请尽快领取！", mail.m_itemList.transform.GetChild(6).GetComponent<MailItem>().m_detail.value.text);
+
+            // Scrolled past the end by more than 50: the next page comes (the two letters the start collected).
+            mail.m_scrollRect.content.sizeDelta = new Vector2(1080, 2000);
+            mail.m_scrollRect.OnDrag(new PointerEventData { delta = new Vector2(0, 2000 - mail.m_scrollRect.viewport.rect.height + 60) });
+            Assert.True(Engine.RunUntil(() => mail.m_itemList.transform.childCount == 12, 5));
+            Assert.Equal(new[] { "好友发布任务", "红包任务已完成 look" }, rows(mail).Skip(10));
+            Assert.Equal("您提交的红包任务[7]已审核通过，获得金币0.3500，请尽快领取！", mail.m_itemList.transform.GetChild(11).GetComponent<MailItem>().m_detail.value.text);
+
+            app.Do("tap m_buttons.getter");
+            Assert.True(Engine.RunUntil(() => Letter(app, "6")["o_state"] as string == "C", 5));
+            Assert.Equal("0", Letter(app, "6")["lid"]);
+            Func<Mail> page = () => GameObject.Find("Mail")?.GetComponent<Mail>();
+            Assert.True(Engine.RunUntil(() => (mail = page()) != null && mail.GetFlushMark() && mail.m_itemList.transform.childCount == 10, 5));
+            Assert.Equal("普通红包 look", rows(mail)[6]);
+
+            app.Do("tap m_buttons.read");
+            Assert.True(Engine.RunUntil(() => Letter(app, "3")["o_state"] as string == "B", 5));
+            Assert.True(Engine.RunUntil(() => (mail = page()) != null && mail.m_itemList.transform.childCount == 10 && rows(mail)[9] == "服务已审核 look", 5));
+            Assert.Equal("A", Letter(app, "4")["o_state"]);
+
+            app.Do("tap m_buttons.look");
+            ServerBox sb = app.Page<ServerBox>();
+            Assert.NotNull(sb);
+            Assert.True(app.Shows("服务详情"));
+            Assert.True(app.Shows("我的服务"));
+            app.Do("back");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("ServerBox") == null, 5));
+            app.Do("wait 0.5");
+            mail.m_itemList.transform.GetChild(8).GetComponent<MailItem>().m_buttons.look.onClick.Invoke();
+            Assert.NotNull(app.Page<TaskBox>());
+            Assert.True(app.Shows("任务详情"));
+            Assert.True(app.Shows("审核中的海报红包"));
+        }
+    }
+
+    // Reads a QR code from bottom-up pixels (Unity's row order), with a quiet zone added round it.
+    private static string ReadQr(Color32[] px, int w, int h)
+    {
+        const int pad = 16;
+        int W = w + 2 * pad, H = h + 2 * pad;
+        byte[] gray = Enumerable.Repeat((byte)255, W * H).ToArray();
+        for (int y = 0; y < h; y++)
+            for (int x = 0; x < w; x++) { Color32 c = px[(h - 1 - y) * w + x]; gray[(y + pad) * W + x + pad] = (byte)((c.r + c.g + c.b) / 3); }
+        var bmp = new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(new ZXing.RGBLuminanceSource(gray, W, H, ZXing.RGBLuminanceSource.BitmapFormat.Gray8)));
+        return new ZXing.QrCode.QRCodeReader().decode(bmp)?.Text;
+    }
+}
