@@ -94,16 +94,17 @@ namespace UnityEngine
                 {
                     if (mb.m_started && mb.isActiveAndEnabled) { Call(mb, "LateUpdate"); }
                 }
+                // As in Unity, objects destroyed this frame are gone before the end-of-frame coroutines run.
+                Object[] dead = s_destroy.ToArray();
+                s_destroy.Clear();
+                foreach (Object o in dead) { DestroyNow(o); }
+                s_behaviours.RemoveAll(mb => mb.m_destroyed);
                 s_inEof = true;
                 foreach (Coroutine c in s_coroutines.ToArray())
                 {
                     if (!c.m_done && c.m_wait is WaitForEndOfFrame && c.m_frame <= s_frame) { Advance(c); }
                 }
                 s_inEof = false;
-                Object[] dead = s_destroy.ToArray();
-                s_destroy.Clear();
-                foreach (Object o in dead) { DestroyNow(o); }
-                s_behaviours.RemoveAll(mb => mb.m_destroyed);
             }
             finally
             {
