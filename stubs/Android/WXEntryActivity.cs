@@ -32,18 +32,21 @@ namespace Android
         public static void WechatShareImage(string __path, byte[] __data, byte[] __thumb, int __timeline)
         {
             Debug.Log("WeChat: share image " + __path + " (" + (__data == null ? 0 : __data.Length) + " bytes) to " + (__timeline == 1 ? "moments" : "a chat"));
+            ComdKey = "Wait";
             Answer(() => ComdKey = "OK");
         }
 
         public static void WechatShareWeb(string __url, string __title, string __description, byte[] __thumb, int __timeline)
         {
             Debug.Log("WeChat: share page " + __url + " \"" + __title + "\" to " + (__timeline == 1 ? "moments" : "a chat"));
+            ComdKey = "Wait";
             Answer(() => ComdKey = "OK");
         }
 
         public static void WechatPay(string __appId, string __partnerId, string __prepayId, string __package, string __nonceStr, string __timeStamp, string __sign)
         {
             Debug.Log("WeChat: pay " + __prepayId + " (not paid)");
+            ComdKey = "Wait";
             Answer(() => ComdKey = "CANCEL");
         }
 

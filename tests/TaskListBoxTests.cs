@@ -1,0 +1,273 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+/// <summary>Starts for the map tests: the map page's statics as a fresh process has them, an Android login.</summary>
+internal static class TaskListTestKit
+{
+    public const string Guid2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
+    public const string Guid3 = "3^eccbc87e4b5ce2fe28308fd9f2a7baf3^2020030100000003";
+    private const string SavedGuid = "/sdcard/FJHB/cache.ixtevia";
+
+    /// <summary>The app as a fresh process starts it: TaskList's statics (markers, first visits) reset.</summary>
+    public static App Start(string androidGuid = null)
+    {
+        Type t = typeof(TaskList);
+        BindingFlags f = BindingFlags.NonPublic | BindingFlags.Static;
+        ((IList)t.GetField("m_list", f).GetValue(null)).Clear();
+        t.GetField("m_cargoFirstIn", f).SetValue(null, true);
+        t.GetField("m_mapFirstIn", f).SetValue(null, true);
+        t.GetField("m_mapIgnore", f).SetValue(null, false);
+        if (androidGuid != null)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SavedGuid));
+            File.WriteAllText(SavedGuid, androidGuid);
+        }
+        return new App(android: androidGuid != null);
+    }
+
+    /// <summary>Waits for the map page and closes the invite popup of the first visit.</summary>
+    public static void OnMap(App app)
+    {
+        Assert.True(app.Shows("奖励1元"));
+        Assert.NotNull(app.Page<TaskList>());
+        Engine.RunUntil(() => app.Page<TaskList>().m_cargo1.target.activeInHierarchy, 5);
+        app.Do("tap m_cargo1.close");
+        app.Do("wait 0.2");
+    }
+
+    public static void End(App app)
+    {
+        app.Dispose();
+        if (File.Exists(SavedGuid)) { File.Delete(SavedGuid); }
+        if (Directory.Exists("/sdcard/DCIM/Camera"))
+        {
+            foreach (string p in Directory.GetFiles("/sdcard/DCIM/Camera", "IMG_FJHB_*")) { File.Delete(p); }
+        }
+    }
+
+    public static string Picture()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "j7a-pick.png");
+        File.WriteAllBytes(path, new Texture2D(4, 6).EncodeToPNG());
+        return path;
+    }
+
+    public static string Markers(App app) { return app.Do("marker"); }
+
+    /// <summary>The marker of an up task on a fresh map: the map takes up to 10 up tasks, newest first.</summary>
+    public static string MarkerOf(App app, string taskId)
+    {
+        var up = app.Server.Rows("temp_task").Where(r => (string)r["is_up"] == "Y").Select(r => int.Parse((string)r["id"]))
+            .OrderByDescending(id => id).Take(10).ToList();
+        return "marker " + (up.IndexOf(int.Parse(taskId)) + 1);
+    }
+}
+
+public class TaskListBoxTests
+{
+    [Fact]
+    public void MapPageShowsNoticeInviteAndCityAndLeadsToItsPages()
+    {
+        App app = TaskListTestKit.Start();
+        try
+        {
+            Assert.True(app.Shows("公告:欢迎使用附近红包：发红包，抢红包，赚零花！"));
+            Assert.True(app.Shows("每邀请一名好友进入平台，奖励1元"));
+            Assert.True(app.Shows("未知城主"));
+            GameObject popBar = GameObject.Find("Main Camera").GetComponent<MainInit>().m_popBar.target;
+            Assert.True(Engine.RunUntil(() => popBar.activeSelf, 5));
+            app.Do("tap m_cargo1.submit");
+            Assert.NotNull(app.Page<Children>());
+            Assert.False(popBar.activeSelf);
+
+            app.Do("tap m_guideMenus[2].button");
+            app.Page<TaskList>();
+            app.Do("wait 1");
+            Assert.False(popBar.activeSelf); // the invite popup is for the first visit only
+            app.Do("tap m_city.submit");
+            Assert.NotNull(app.Page<Vip>());
+
+            app.Do("tap m_guideMenus[2].button");
+            app.Page<TaskList>();
+            app.Do("wait 1");
+            app.Do("tap m_sender");
+            Assert.NotNull(app.Page<TaskSender>());
+            Assert.True(app.Shows("m_title  text \"发红包\""));
+            app.Do("wait 1");
+            app.Do("tap m_back");
+            app.Do("wait 0.5");
+            app.Do("tap m_myTask");
+            Assert.NotNull(app.Page<TaskManage>());
+            Assert.True(app.Shows("m_title  text \"我的发布\""));
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+
+    [Fact]
+    public void OnAndroidTheMapGetsAMarkerPerTaskTheCityAndAnUpdateAsk()
+    {
+        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        TextWriter err = Console.Error;
+        StringWriter log = new StringWriter();
+        try
+        {
+            File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/version_android_value.chao"), "1.0.4");
+            Assert.True(app.Shows("杭州市城主"));
+            int up = app.Server.Rows("temp_task").Count(r => (string)r["is_up"] == "Y");
+            Assert.StartsWith(Math.Min(up, 10) + " marker(s)", TaskListTestKit.Markers(app));
+            Assert.True(app.Shows("检测到新版本V1.0.4，请尽快更新体验。"));
+            Console.SetError(log);
+            app.Do("tap m_message.ok");
+            app.Do("wait 0.2");
+            Assert.Contains("autoPageInJump=download", log.ToString());
+        }
+        finally { Console.SetError(err); TaskListTestKit.End(app); }
+    }
+
+    [Fact]
+    public void ReadingTaskCountsDownThenPaysAndItsMarkerMakesRoom()
+    {
+        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        try
+        {
+            TaskListTestKit.OnMap(app);
+            string first = TaskListTestKit.Markers(app).Split(' ')[4 + int.Parse(TaskListTestKit.MarkerOf(app, "5").Substring(7))];
+            app.Do(TaskListTestKit.MarkerOf(app, "5")); // a reading task of 10 s and 0.3
+            Assert.True(app.Shows("普通浏览红包"));
+            Assert.True(app.Shows("代发的普通红包"));
+            string screen = app.Screen;
+            Assert.Contains("m_title  text \"红包详情\"", screen);
+            Assert.Contains("m_name  text \"红包达人\"", screen);
+            Assert.Contains("0%</color> 已领取", screen);
+            app.Do("tap m_open");
+            Assert.True(app.Shows("阅读时间未到，请稍后再试"));
+            app.Do("tap m_alert.submit");
+            Assert.Empty(app.Server.Notes("temp_task").Where(n => (string)n["temp_task_id"] == "5"));
+            Assert.True(app.Shows("m_forceTime.text  text \"1\"", 15));
+            app.Do("wait 1.1");
+            app.Do("tap m_open");
+            Assert.True(app.Shows("领取成功，获得0.30金币"));
+            var note = app.Server.Notes("temp_task").Single(n => (string)n["temp_task_id"] == "5");
+            Assert.Equal("2", note["guid_id"]);
+            Assert.Equal("D", note["o_state"]);
+            app.Do("tap m_alert.submit");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
+            app.Do("wait 0.5");
+            string markers = TaskListTestKit.Markers(app);
+            Assert.DoesNotContain(first + " ", markers + " ");
+            Assert.StartsWith("5 marker(s)", markers); // one more was loaded in its place
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+
+    [Fact]
+    public void LinkTaskNeedsEveryPictureThenSendsThemForReviewAndTakenOnesShowLook()
+    {
+        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        try
+        {
+            TaskListTestKit.OnMap(app);
+            app.Do(TaskListTestKit.MarkerOf(app, "3")); // a poster task user 2 already took (note F)
+            Assert.True(app.Shows("分享海报红包"));
+            TaskHonbaoHB poster = app.Page<TaskBox>().m_box.target[2].GetComponent<TaskHonbaoHB>();
+            Assert.True(Engine.RunUntil(() => poster.m_submit.look.activeSelf, 5));
+            Assert.False(poster.m_submit.open.gameObject.activeSelf);
+            app.Do("tap m_back");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
+            app.Do("wait 0.2");
+
+            app.Do(TaskListTestKit.MarkerOf(app, "4")); // a link task of 0.4 with 1 sold and 2 awaiting review of 300
+            Assert.True(app.Shows("分享链接红包"));
+            Assert.True(app.Shows("第一步：长按复制链接"));
+            string screen = app.Screen;
+            Assert.Contains("1%</color> 已领取", screen);
+            Assert.Contains("我的链接红包", screen);
+            Assert.Contains("<size=65>0.40</size>", screen);
+            app.Do("tap m_submit.open");
+            Assert.True(app.Shows("请上传所有待审核图片"));
+            app.Do("tap m_alert.submit");
+            string png = TaskListTestKit.Picture();
+            for (int i = 0; i < 2; i++) { app.Do("tap m_verify.pics[" + i + "].addImage"); app.Do("pick " + png); }
+            app.Do("tap m_submit.open");
+            Assert.True(app.Shows("请上传所有待审核图片")); // the third is still missing
+            app.Do("tap m_alert.submit");
+            app.Do("tap m_verify.pics[2].addImage");
+            app.Do("pick " + png);
+            app.Do("tap m_submit.open");
+            Assert.True(app.Shows("提交完成，请等待审核"));
+            var note = app.Server.Notes("temp_task").Single(n => (string)n["temp_task_id"] == "4" && (string)n["guid_id"] == "2");
+            Assert.Equal("C", note["o_state"]);
+            string dir = Path.Combine(app.Server.WwwRoot, "other/000009/temp_task_dat/4/" + note["id"] + "/submit/c");
+            Assert.Equal(3, Directory.GetFiles(dir).Length);
+            Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+
+    [Fact]
+    public void PosterTaskSavesAndSharesItsPictureAndSubmits()
+    {
+        App app = TaskListTestKit.Start(TaskListTestKit.Guid3);
+        try
+        {
+            TaskListTestKit.OnMap(app);
+            app.Do(TaskListTestKit.MarkerOf(app, "3")); // a poster task, not taken by user 3
+            Assert.True(app.Shows("分享海报红包"));
+            Assert.True(app.Shows("保存海报分享到朋友圈，截图提交审核"));
+            app.Do("wait 0.5");
+            app.Do("tap m_public.save");
+            Assert.True(app.Shows("图片已保存至/sdcard/DCIM/Camera/IMG_FJHB_"));
+            string saved = app.Screen.Split("图片已保存至")[1].Split('"')[0];
+            Assert.True(File.Exists(saved));
+            app.Do("tap m_alert.submit");
+            app.Do("tap m_public.share");
+            Assert.True(app.Shows("分享完成", 5));
+            app.Do("tap m_alert.submit");
+            string png = TaskListTestKit.Picture();
+            for (int i = 0; i < 3; i++) { app.Do("tap m_verify.pics[" + i + "].addImage"); app.Do("pick " + png); }
+            app.Do("tap m_submit.open");
+            Assert.True(app.Shows("提交完成，请等待审核"));
+            Assert.Equal("C", app.Server.Notes("temp_task").Single(n => (string)n["temp_task_id"] == "3" && (string)n["guid_id"] == "3")["o_state"]);
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+
+    [Theory]
+    [InlineData("menuVip")]
+    [InlineData("menuShare")]
+    public void UserOutOfTodaysTakesGetsThePopupToShareOrBecomeVip(string menu)
+    {
+        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        try
+        {
+            TaskListTestKit.OnMap(app);
+            JsonData edit = new JsonData();
+            edit["dbName"] = "data";
+            edit["where"] = new JsonData();
+            edit["where"]["guid_id"] = MainInit.BuildWhere(1, "2");
+            edit["dat"] = new JsonData();
+            edit["dat"]["done_task_count"] = "0";
+            edit["dat"]["done_task_date"] = DateTime.Now.ToString("yyyyMMdd");
+            AsyncOperation op = UnityWebRequest.Post(MainInit.GetPostUrl("game_userEdit"), MainInit.BuildPostData(edit)).SendWebRequest();
+            Assert.True(Engine.RunUntil(() => op.isDone, 10));
+
+            app.Do(TaskListTestKit.MarkerOf(app, "1")); // a reading task
+            Assert.True(app.Shows("普通浏览红包"));
+            TaskBox box = app.Page<TaskBox>();
+            app.Do("wait 0.5");
+            app.Do("tap m_open");
+            Assert.True(box.m_addFake.canvas.activeInHierarchy);
+            app.Do("tap m_addFake." + menu);
+            if (menu == "menuVip") { Assert.NotNull(app.Page<Vip>()); } else { Assert.NotNull(app.Page<Children>()); }
+            Assert.DoesNotContain(app.Server.Notes("temp_task"), n => (string)n["temp_task_id"] == "1");
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+}

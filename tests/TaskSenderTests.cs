@@ -1,0 +1,159 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TaskSenderTests
+{
+    private const string Tab = "m_navBar.buttons[";
+
+    private static App OpenSender()
+    {
+        App app = TaskListTestKit.Start();
+        TaskListTestKit.OnMap(app);
+        app.Do("tap m_sender");
+        Assert.NotNull(app.Page<TaskSender>());
+        app.Do("wait 0.5");
+        return app;
+    }
+
+    private static void Alerts(App app, string text)
+    {
+        app.Do("tap TaskSender/m_submit");
+        Assert.True(app.Shows(text, 2), text);
+        app.Do("tap m_alert.submit");
+    }
+
+    [Fact]
+    public void PublishingAReadingTaskSendsItsPictureAndNoteAndReloadsTheMap()
+    {
+        App app = OpenSender();
+        try
+        {
+            TaskList map = GameObject.Find("TaskList").GetComponent<TaskList>();
+            Assert.True(app.Shows("每一个红包的单价，不低于0.15元"));
+            Assert.True(app.Shows("红包数量，不低于1000个"));
+            app.Do("choose " + Tab + "0].box/m_forceTime 2");
+            Assert.True(app.Shows("不低于0.25元"));
+            app.Do("choose " + Tab + "0].box/m_forceTime 1");
+            Assert.True(app.Shows("不低于0.2元"));
+            app.Do("tap " + Tab + "0].box/m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add");
+            app.Do("pick " + TaskListTestKit.Picture());
+            app.Do("type " + Tab + "0].box/m_message 看图领红包");
+            app.Do("type m_everyCost.input 0.2");
+            app.Do("type m_count.input 1000");
+            Assert.True(app.Shows("共计:200.00个任务币"));
+            app.Do("tap m_agreeSel.button");
+            app.Do("tap TaskSender/m_submit");
+            Assert.True(app.Shows("是否确定发布红包？"));
+            app.Do("tap m_message.ok");
+            Assert.True(app.Shows("红包发布成功，等待审核"));
+            app.Do("tap m_alert.submit");
+            Assert.True(Engine.RunUntil(() => map == null && GameObject.Find("TaskSender") == null, 5)); // the map page was made anew
+            Assert.NotNull(app.Page<TaskList>());
+
+            var task = app.Server.Rows("temp_task").Last();
+            Assert.Equal("2", task["guid_id"]);
+            Assert.Equal("A", task["a_type"]);
+            Assert.Equal("0.2", task["cost"]);
+            Assert.Equal("1000", task["count"]);
+            Assert.Equal("10", task["force_time"]);
+            Assert.Equal("看图领红包", task["message"]);
+            Assert.Single(app.Server.Notes("temp_hotmany"), n => (string)n["temp_task_id"] == (string)task["id"]);
+            string title = Path.Combine(app.Server.WwwRoot, "other/000009/temp_task/" + task["id"] + "/title/c");
+            Assert.Single(Directory.GetFiles(title));
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+
+    [Fact]
+    public void PublishingALinkTaskCarriesItsSteps()
+    {
+        App app = OpenSender();
+        try
+        {
+            app.Do("tap " + Tab + "1].target");
+            Assert.True(app.Shows("每一个红包的单价，不低于0.35元"));
+            Assert.True(app.Shows("红包数量，不低于300个"));
+            string png = TaskListTestKit.Picture();
+            string box = Tab + "1].box/";
+            app.Do("tap " + box + "m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add");
+            app.Do("pick " + png);
+            app.Do("type " + box + "m_title 我的分享");
+            app.Do("type " + box + "m_message 请分享");
+            app.Do("type StepItem/m_input 第一步");
+            app.Do("tap StepItem/m_ptr.navGuid/m_ptr.add");
+            app.Do("pick " + png);
+            app.Do("tap " + box + "m_uploadStep.addNew");
+            app.Do("wait 0.1");
+            app.Do("type StepItem/m_input 第二步");
+            app.Do("type m_everyCost.input 0.35");
+            app.Do("type m_count.input 300");
+            Assert.True(app.Shows("共计:105.00个任务币"));
+            app.Do("tap m_agreeSel.button");
+            app.Do("tap TaskSender/m_submit");
+            app.Do("tap m_message.ok");
+            Assert.True(app.Shows("红包发布成功，等待审核"));
+
+            var task = app.Server.Rows("temp_task").Last();
+            Assert.Equal("B", task["a_type"]);
+            Assert.Equal("我的分享", task["title"]);
+            Assert.Equal("A", task["share_to"]);
+            string dir = Path.Combine(app.Server.WwwRoot, "other/000009/temp_task/" + task["id"] + "/");
+            DecodeJson steps = DecodeJson.begin(File.ReadAllText(dir + "step.txt"));
+            Assert.Equal(2, steps.getCount());
+            Assert.Equal("第一步", steps.get<DecodeJson>(0).get<string>("txt"));
+            Assert.True(steps.get<DecodeJson>(0).get<bool>("pic"));
+            Assert.Equal("第二步", steps.get<DecodeJson>(1).get<string>("txt"));
+            Assert.False(steps.get<DecodeJson>(1).get<bool>("pic"));
+            Assert.Single(Directory.GetFiles(dir + "step/c"));
+            Assert.Single(Directory.GetFiles(dir + "title/c"));
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+
+    [Fact]
+    public void ChecksRunInOrderBeforeAskingToConfirm()
+    {
+        App app = OpenSender();
+        try
+        {
+            int tasks = app.Server.Rows("temp_task").Count;
+            Alerts(app, "展示内容不能都为空");
+            app.Do("type " + Tab + "0].box/m_message 广告");
+            Alerts(app, "单价和数量不能为空");
+            app.Do("type m_everyCost.input 0.1");
+            app.Do("type m_count.input 1000");
+            Alerts(app, "单价不能低于要求标准");
+            app.Do("type m_everyCost.input 0.15");
+            app.Do("type m_count.input 999");
+            Alerts(app, "数量不能低于要求标准");
+            app.Do("type m_count.input 1000");
+            Alerts(app, "请阅读并同意发布规则");
+            app.Do("type m_everyCost.input 0.6"); // 600 of the 500 task coins user 2 has
+            app.Do("tap m_agreeSel.button");
+            app.Do("tap TaskSender/m_submit");
+            Assert.True(app.Shows("您当前的任务币不足", 2));
+            app.Do("tap m_alert.submit");
+            Assert.NotNull(app.Page<Chongzhi>());
+            Assert.True(app.Shows("m_title  text \"任务币充值\""));
+            app.Do("wait 0.2");
+            Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5)); // the loading bar covers the back button until then
+            app.Do("tap m_back");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("Chongzhi") == null, 5));
+
+            app.Do("type m_everyCost.input 0.35");
+            app.Do("type m_count.input 300");
+            app.Do("tap " + Tab + "1].target");
+            Alerts(app, "封面图不能为空");
+            app.Do("tap " + Tab + "2].target");
+            Alerts(app, "海报图不能为空");
+            Assert.Equal(tasks, app.Server.Rows("temp_task").Count);
+
+            app.Do("tap m_agreeSel.look");
+            Assert.True(app.Shows("m_title  text \"发布规则\""));
+            Assert.NotNull(GameObject.Find("TaskAddLook"));
+        }
+        finally { TaskListTestKit.End(app); }
+    }
+}
