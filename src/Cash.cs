@@ -310,7 +310,7 @@ public class Cash : MonoBehaviour {
     _json["note"]["w"] = new JsonData();
     _json["note"]["w"]["guid_id"] = MainInit.BuildWhere(1, MainInit.GetMyGuidID());
     _json["note"]["w"]["o_state"] = MainInit.BuildWhere(3, "[\"A\", \"B\"]");
-    _json["note"]["w"]["temp_cashset_id"] = MainInit.BuildWhere(1, "3");
+    _json["note"]["w"]["temp_cashset_id"] = MainInit.BuildWhere(3, "[1,3]");
     _jsonData["wheres"].Add(_json);
     _jsonData["calsgroup"] = "cost";
     _jsonData["caladdine"] = new JsonData();

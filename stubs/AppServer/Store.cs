@@ -300,6 +300,8 @@ namespace AppServer
             note[db + "_id"] = id;
             note["guid_id"] = caller;
             note["oid"] = id + "_" + noteId;
+            // A zero cost (the top-up list sends 0: the row's id picks the amount) takes the row's.
+            if (Dbl(Get(note, "cost")) == 0) { note["cost"] = Get(shop, "cost") ?? "0"; }
             Dictionary<string, object> user = User(caller);
             Dictionary<string, object> task = null;
             string taskDir = null;

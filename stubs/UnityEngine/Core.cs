@@ -453,6 +453,9 @@ namespace UnityEngine
                 if (v == Skip) { continue; }
                 f.SetValue(target, v);
                 if (v is GridLayoutGroup g && prefix != "") { grid = g.gameObject; }
+                // The grid's add button holds only its Button: the bars tell pictures from it by
+                // GetComponent<ImageUploadItem>() == null.
+                if (where == grid && v is Button b) { b.gameObject.m_filled = false; }
             }
         }
 
@@ -466,6 +469,8 @@ namespace UnityEngine
         private static object Make(Type t, string name, GameObject owner, int depth)
         {
             if (t == typeof(string)) { return ""; }
+            // A list's page size, as its prefab sets it (0 would ask the server for no rows).
+            if (t == typeof(int) && name.EndsWith("loadCount")) { return 10; }
             if (depth > MaxDepth) { return Skip; }
             if (t == typeof(GameObject)) { return NewObject(name, owner.transform); }
             if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)

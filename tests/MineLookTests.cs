@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 8, jobs 1-2: the Mine tab and the ledger (Look), through the app's own buttons.</summary>
+public class MineLookTests
+{
+    /// <summary>Closes the start page's first-in invite box, then taps the bottom bar's tab 4.</summary>
+    internal static Mine OpenMine(App app)
+    {
+        Assert.True(app.Shows("m_cargo1.close"));
+        app.Do("tap m_cargo1.close");
+        app.Do("tap m_guideMenus[4].button");
+        Mine mine = GameObject.Find("Mine").GetComponent<Mine>();
+        return mine;
+    }
+
+    internal static bool Loaded(App app) { return app.Shows("Mine/m_infor.money  text"); }
+
+    /// <summary>Arranges the server's data through its own API, as user 2.</summary>
+    internal static string Post(App app, string type, string json)
+    {
+        using (HttpClient http = new HttpClient())
+        {
+            json = json.Substring(0, json.Length - 1) + ",\"guid\":\"2^9ce176e1b837335581e036dfac6d2a76^2020022949561019\"}";
+            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["postData"] = json });
+            string url = "http://127.0.0.1:" + app.Server.Port + "/v/server/post_app.php?webNo=000009&type=" + type;
+            return http.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result;
+        }
+    }
+
+    internal static void EditMe(App app, string dat)
+    {
+        Assert.Contains("\"code\":0", Post(app, "game_userEdit", "{\"dbName\":\"data\",\"where\":{\"guid_id\":\"\\u00012\"},\"dat\":" + dat + "}"));
+    }
+
+    private static string Top(App app) { return app.Screen.Split('\n').First(l => l.Contains("m_topNavigation/m_target/m_title")); }
+
+    [Fact]
+    public void MineShowsProfileAndItsButtonsOpenTheirPages()
+    {
+        using (App app = new App())
+        {
+            Mine mine = OpenMine(app);
+            // What the scene gives the items: two tab switches and one page.
+            mine.m_items[0].modName = "Children";
+            mine.m_items[1].modName = "Vip";
+            mine.m_items[2].modName = "Note";
+            mine.m_items[2].name = "协议";
+            Assert.True(Loaded(app));
+            string s = app.Screen;
+            Assert.Contains("text \"红包达人<size=40>(000002)</size>\"", s);
+            Assert.Contains("text \"金币<color=#FF0000FF>12.5000</color>\"", s);
+            Assert.Contains("text \"任务币<color=#FF0000FF>500.0000</color>\"", s);
+            Assert.Contains("text \"邀请币<color=#FF0000FF>60.0000</color>\"", s);
+            Assert.Contains("Mine/m_infor.city  text \"未知城主\"", s);
+            Assert.Contains("Mine/m_mail.count  text \"5\"", s);
+            Assert.True(mine.m_mail.countObj.activeSelf);
+            Assert.NotNull(mine.m_infor.pic.texture);
+
+            string[,] pages = { { "m_menus.look", "Look", "明细" }, { "m_menus.cash", "Cash", "金币提现" },
+                { "m_menus.cashJoin", "CashJoin", "邀请币提现" }, { "m_menus.chongzhi", "Chongzhi", "任务币充值" },
+                { "m_mail.submit", "Mail", "站内信" }, { "m_note", "Note", "隐私政策与服务协议" }, { "m_items[2].submit", "Note", "协议" } };
+            for (int i = 0; i < pages.GetLength(0); i++)
+            {
+                Assert.Equal("", app.Do("tap Mine/" + pages[i, 0]));
+                Assert.True(Engine.RunUntil(() => GameObject.Find(pages[i, 1]) != null), pages[i, 1]);
+                Assert.Contains("\"" + pages[i, 2] + "\"", Top(app));
+                app.Do("tap m_topNavigation/m_target/m_back");
+                Assert.True(Engine.RunUntil(() => GameObject.Find(pages[i, 1]) == null));
+            }
+
+            // An order button opens TaskOrder in the state its object is named after.
+            mine.m_orders[1].name = "C";
+            app.Do("tap Mine/C");
+            Assert.True(app.Shows("TaskOrderItem/m_state  text \"审核中\""));
+            app.Do("tap m_topNavigation/m_target/m_back");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("TaskOrder") == null));
+
+            app.Do("tap Mine/m_items[0].submit");
+            Assert.True(app.Shows("m_canvas/Children/"));
+            Assert.True(Engine.RunUntil(() => GameObject.Find("Mine") == null));
+            OpenMine2(app).m_items[1].modName = "Vip";
+            Assert.True(Loaded(app));
+            app.Do("tap Mine/m_items[1].submit");
+            Assert.True(app.Shows("m_canvas/Vip/"));
+        }
+    }
+
+    private static Mine OpenMine2(App app)
+    {
+        app.Do("tap m_guideMenus[4].button");
+        return GameObject.Find("Mine").GetComponent<Mine>();
+    }
+
+    [Fact]
+    public void MineShowsVipBadgeAndReloadsWhenMailChanged()
+    {
+        using (App app = new App())
+        {
+            EditMe(app, "{\"is_vip\":\"Y\"}");
+            Mine mine = OpenMine(app);
+            mine.m_infor.vip.SetActive(false);
+            Assert.True(Loaded(app));
+            Assert.True(mine.m_infor.vip.activeSelf);
+
+            // Back from Mail without a change keeps this Mine.
+            app.Do("tap Mine/m_mail.submit");
+            Assert.True(app.Shows("MailItem/"));
+            app.Do("tap m_topNavigation/m_target/m_back");
+            app.Do("wait 0.5");
+            Assert.Same(mine, GameObject.Find("Mine").GetComponent<Mine>());
+
+            // Reading a letter marks Mail changed: back reloads Mine with one unread fewer.
+            app.Do("tap Mine/m_mail.submit");
+            Assert.True(app.Shows("MailItem/m_buttons.read"));
+            app.Do("tap MailItem/m_buttons.read");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("Mail") != null && GameObject.Find("Mail").GetComponent<Mail>().GetFlushMark()));
+            app.Do("wait 0.5");
+            app.Do("tap m_topNavigation/m_target/m_back");
+            Assert.True(Engine.RunUntil(() => mine == null && GameObject.Find("Mail") == null && GameObject.Find("Mine") != null));
+            int unread = app.Server.Notes("temp_letter").Count(n => (string)n["getter_guid_id"] == "2" && (string)n["o_state"] == "A");
+            Assert.True(app.Shows("Mine/m_mail.count  text \"" + unread + "\""));
+        }
+    }
+
+    [Fact]
+    public void AndroidMineShowsTheMapCityAndExitClearsTheSavedGuid()
+    {
+        const string file = "/sdcard/FJHB/cache.ixtevia";
+        Directory.CreateDirectory("/sdcard/FJHB");
+        File.WriteAllText(file, "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019");
+        try
+        {
+            using (App app = new App(android: true))
+            {
+                Assert.True(app.Shows("m_cargo1.close"));
+                app.Do("tap m_cargo1.close");
+                app.Do("tap m_guideMenus[4].button");
+                Assert.True(app.Shows("Mine/m_infor.city  text \"杭州市城主\""));
+                Assert.True(Loaded(app));
+                app.Do("tap Mine/m_exit");
+                Assert.True(app.Shows("是否确定退出该账号和应用程序？"));
+                app.Do("tap m_message.ok");
+                Assert.True(Engine.QuitRequested);
+                Assert.Equal("", File.ReadAllText(file));
+            }
+        }
+        finally { File.Delete(file); }
+    }
+
+    [Fact]
+    public void LookListsMyLedgerNewestFirstAndLoadsMoreWhenScrolledPastTheBottom()
+    {
+        using (App app = new App())
+        {
+            OpenMine(app);
+            Assert.True(Loaded(app));
+            app.Do("tap Mine/m_menus.look");
+            Look look = app.Page<Look>();
+            Assert.True(app.Shows("LookItem/m_title"));
+            app.Do("wait 0.5");
+            string[] rows = app.Screen.Split('\n').Where(l => l.Contains("LookItem/")).ToArray();
+            Assert.Equal(30, rows.Length);
+            // Newest first (note 13, 提现驳回[邀请币] 15), each with its title by kind, sign and time.
+            Assert.EndsWith("m_title  text \"提现驳回[邀请币]\"", rows[0]);
+            Assert.EndsWith("m_value  text \"+15.0000\"", rows[1]);
+            Assert.EndsWith("m_timer  text \"2020-03-01 21:00:00\"", rows[2]);
+            Assert.EndsWith("m_title  text \"任务退款[任务币]\"", rows[3]);
+            Assert.EndsWith("m_value  text \"+5.0000\"", rows[4]);
+            Assert.DoesNotContain("充值[任务币]\"", string.Join("\n", rows));
+
+            // Drag the list (laid out taller than its view) past its bottom: the next page comes.
+            UnityEngine.UI.ScrollRect sr = look.m_scrollRect;
+            sr.content.sizeDelta = new Vector2(sr.content.sizeDelta.x, 2000);
+            sr.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData());
+            sr.OnDrag(new UnityEngine.EventSystems.PointerEventData { delta = new Vector2(0, 1960) });
+            sr.OnEndDrag(new UnityEngine.EventSystems.PointerEventData());
+            Assert.True(Engine.RunUntil(() => look.m_itemList.transform.childCount == 13, 3));
+            string all = app.Screen;
+            Assert.Contains("m_title  text \"充值[任务币]\"", all);
+            Assert.EndsWith("m_timer  text \"2020-03-01 09:00:00\"", all.Split('\n').Last(l => l.Contains("LookItem/")));
+            // Still at the bottom: nothing is asked again within 5 s, and nothing more comes after.
+            app.Do("wait 6");
+            Assert.Equal(13, look.m_itemList.transform.childCount);
+        }
+    }
+}

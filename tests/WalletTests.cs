@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 8, jobs 3-5: gold and invite-coin withdrawals with their records, and the top-up.</summary>
+public class WalletTests
+{
+    private static void Open(App app, string menu)
+    {
+        if (GameObject.Find("Children") != null) { app.Do("tap m_guideMenus[4].button"); app.Do("wait 0.5"); }
+        else if (GameObject.Find("Mine") == null) { MineLookTests.OpenMine(app); }
+        else { app.Do("tap m_topNavigation/m_target/m_back"); app.Do("wait 0.3"); }
+        Assert.True(MineLookTests.Loaded(app));
+        app.Do("tap Mine/m_menus." + menu);
+        string page = char.ToUpper(menu[0]) + menu.Substring(1);
+        Assert.True(Engine.RunUntil(() => GameObject.Find(page) != null), page);
+    }
+
+    private static void Submit(App app, int button, string alert)
+    {
+        app.Do("wait 0.1");
+        Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));
+        if (button >= 0) { app.Do("tap m_navBar.buttons[" + button + "].target"); }
+        app.Do("tap m_submit");
+        Assert.True(app.Shows("m_alert.message  text \"" + alert + "\"", 3), alert + " | " + string.Join(" / ", app.Screen.Split('\n').Where(l => l.Contains("m_alert.message") || l.Contains("m_message"))));
+        app.Do("tap m_alert.submit");
+    }
+
+    private static int Count(App app, string table) { return app.Server.Notes(table).Count; }
+
+    [Fact]
+    public void CashWithdrawsThirtyAndCashLookListsMyWithdrawals()
+    {
+        using (App app = new App())
+        {
+            MineLookTests.EditMe(app, "{\"money\":\"100\",\"is_vip\":\"Y\",\"vip_date\":\"20200101\"}");
+            Open(app, "cash");
+            Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>100.00</color></size>"));
+            app.Do("tap m_navBar.buttons[1].target");
+            app.Do("tap m_submit");
+            Assert.True(app.Shows("是否确定提现30元？"));
+            app.Do("tap m_message.ok");
+            Assert.True(app.Shows("m_alert.message  text \"提交完成，请等待审核\""));
+            var note = app.Server.Notes("temp_cashset").Last();
+            Assert.Equal(("3", "2", "30", "A"), ((string)note["temp_cashset_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]));
+            app.Do("tap m_alert.submit");
+            // The page came again and now counts the new request.
+            Submit(app, 1, "24小时内最多提现1次");
+            Assert.Equal(2, Count(app, "temp_cashset"));
+
+            app.Do("tap Cash/m_look");
+            Assert.True(app.Shows("CashLookItem/m_value  text \"30.00<size=40>[待放款]</size>\""));
+            string[] rows = app.Screen.Split('\n').Where(l => l.Contains("CashLookItem/")).ToArray();
+            Assert.Equal(new[] { "提现", "30.00<size=40>[待放款]</size>", "提现(新人专享)", "0.30<size=40>[已放款]</size>" },
+                rows.Select(r => r.Substring(r.IndexOf("text \"") + 6).TrimEnd('"')).ToArray());
+        }
+    }
+
+    [Fact]
+    public void CashChecksComeInTheCodesOrder()
+    {
+        using (App app = new App())
+        {
+            Open(app, "cash");
+            Submit(app, -1, "请选择提现金额");
+            Submit(app, 1, "您的金币不足");
+            // User 2 already took the newcomer's 0.3 (seed note of set 1).
+            Submit(app, 0, "您已经参与过该新人单次福利了");
+            MineLookTests.EditMe(app, "{\"money\":\"100\",\"login_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
+            Open(app, "cash");
+            Submit(app, 0, "新注册用户须隔天才能提现");
+            MineLookTests.EditMe(app, "{\"login_date\":\"20200301\"}");
+            Open(app, "cash");
+            Submit(app, 1, "城主专享提现需要开通城主");
+            Assert.True(app.Shows("m_canvas/Children/"));
+            MineLookTests.EditMe(app, "{\"is_vip\":\"Y\",\"vip_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
+            Open(app, "cash");
+            Submit(app, 1, "平台正在调试金币提现接口，七个工作日后可恢复正常提现");
+            MineLookTests.EditMe(app, "{\"vip_date\":\"20200101\"}");
+            Open(app, "cash");
+            Submit(app, 2, "城主代理专享提现需要至少5名下级城主");
+            File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/coin_max_value.chao"), "[\"1\",\"0\",\"5\"]");
+            Open(app, "cash");
+            Submit(app, 1, "请增加下级城主继续提现");
+            Assert.True(app.Shows("m_canvas/Children/"));
+            File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/coin_max_value.chao"), "[\"1\",\"3\",\"5\"]");
+            Assert.Contains("\"code\":0", MineLookTests.Post(app, "game_userEdit", "{\"dbName\":\"guid\",\"where\":{\"id\":\"\\u00012\"},\"dat\":{\"type\":\"phone\"}}"));
+            Open(app, "cash");
+            Submit(app, 1, "使用非微信账户无法提现");
+            Assert.Equal(1, Count(app, "temp_cashset"));
+        }
+    }
+
+    [Fact]
+    public void CashJoinWithdrawsInviteCoinsWithItsChecksAndListsThem()
+    {
+        using (App app = new App())
+        {
+            Open(app, "cashJoin");
+            Assert.True(app.Shows("您的邀请币：<size=70><color=#FF0000FF>60.00</color></size>"));
+            Submit(app, -1, "请选择提现金额");
+            MineLookTests.EditMe(app, "{\"money_join\":\"20\"}");
+            Open(app, "cashJoin");
+            Submit(app, 1, "您的邀请币不足");
+            MineLookTests.Post(app, "game_userEdit", "{\"dbName\":\"guid\",\"where\":{\"id\":\"\\u00012\"},\"dat\":{\"type\":\"phone\"}}");
+            Open(app, "cashJoin");
+            Submit(app, 0, "使用非微信账户无法提现");
+            MineLookTests.Post(app, "game_userEdit", "{\"dbName\":\"guid\",\"where\":{\"id\":\"\\u00012\"},\"dat\":{\"type\":\"weixin\"}}");
+            Open(app, "cashJoin");
+            app.Do("wait 0.1");
+            Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));
+            app.Do("tap m_navBar.buttons[0].target");
+            app.Do("tap m_submit");
+            Assert.True(app.Shows("是否确定提现15元？"));
+            app.Do("tap m_message.ok");
+            Assert.True(app.Shows("m_alert.message  text \"提交完成，请等待审核\""));
+            var note = app.Server.Notes("temp_cashjoin").Last();
+            Assert.Equal(("1", "2", "15", "A"), ((string)note["temp_cashjoin_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]));
+            app.Do("tap m_alert.submit");
+            Submit(app, 0, "48小时内最多提现1次");
+
+            app.Do("tap CashJoin/m_look");
+            Assert.True(app.Shows("CashLookItem/m_value  text \"15.00<size=40>[待放款]</size>\""));
+            Assert.Contains("CashLookItem/m_value  text \"15.00<size=40>[已放款]</size>\"", app.Screen);
+            Assert.Contains("CashLookItem/m_title  text \"提现\"", app.Screen);
+
+            Assert.Equal(2, Count(app, "temp_cashjoin"));
+        }
+    }
+
+    [Fact]
+    public void ChongzhiOrdersAListedOrTypedAmountThatStaysUnpaid()
+    {
+        using (App app = new App())
+        {
+            MineLookTests.OpenMine(app);
+            Assert.True(MineLookTests.Loaded(app));
+            app.Do("tap Mine/m_menus.chongzhi");
+            Chongzhi page = app.Page<Chongzhi>();
+            page.m_box.target.SetActive(false);
+            Assert.True(app.Shows("ChongzhiItem/m_title  text \"100元\""));
+            Assert.Equal(new[] { "10元", "30元", "50元", "100元" },
+                Enumerable.Range(0, page.m_itemList.transform.childCount).Select(i => page.m_itemList.transform.GetChild(i).GetComponent<ChongzhiItem>().m_title.text).ToArray());
+
+            app.Do("tap ChongzhiItem/m_button");
+            Assert.True(page.m_box.target.activeSelf);
+            app.Do("tap m_box.no");
+            Assert.False(page.m_box.target.activeSelf);
+            app.Do("wait 0.2");
+            Assert.Equal(0, Count(app, "temp_chongzhi"));
+
+            app.Do("tap ChongzhiItem/m_button");
+            app.Do("tap m_box.yes");
+            Assert.False(page.m_box.target.activeSelf);
+            Assert.True(Engine.RunUntil(() => Count(app, "temp_chongzhi") == 1 && !MainInit.IsLoading(), 5));
+            app.Do("wait 0.2");
+            var order = app.Server.Notes("temp_chongzhi")[0];
+            Assert.Equal(("6", "100", "A"), ((string)order["temp_chongzhi_id"], (string)order["cost"], (string)order["o_state"]));
+            Assert.DoesNotContain("m_alert.message", app.Screen);
+
+            // Zero and text open nothing; a typed amount goes to id 2 with its cost.
+            app.Do("type m_input 0");
+            app.Do("type m_input abc");
+            Assert.False(page.m_box.target.activeSelf);
+            app.Do("type m_input 12.5");
+            Assert.True(page.m_box.target.activeSelf);
+            app.Do("tap m_box.yes");
+            Assert.True(Engine.RunUntil(() => Count(app, "temp_chongzhi") == 2 && !MainInit.IsLoading(), 5));
+            order = app.Server.Notes("temp_chongzhi")[1];
+            Assert.Equal(("2", "12.5", "A"), ((string)order["temp_chongzhi_id"], (string)order["cost"], (string)order["o_state"]));
+        }
+    }
+
+    [Fact]
+    public void AndroidChongzhiOpensThePayLinkInAlipay()
+    {
+        const string file = "/sdcard/FJHB/cache.ixtevia";
+        Directory.CreateDirectory("/sdcard/FJHB");
+        File.WriteAllText(file, "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019");
+        TextWriter old = Console.Error;
+        StringWriter err = new StringWriter();
+        try
+        {
+            using (App app = new App(android: true))
+            {
+                Assert.True(app.Shows("m_cargo1.close"));
+                app.Do("tap m_cargo1.close");
+                app.Do("tap m_guideMenus[4].button");
+                Assert.True(MineLookTests.Loaded(app));
+                app.Do("tap Mine/m_menus.chongzhi");
+                Assert.True(app.Shows("ChongzhiItem/m_title  text \"100元\""));
+                Console.SetError(err);
+                app.Do("tap ChongzhiItem/m_button");
+                app.Do("tap m_box.yes");
+                Assert.True(Engine.RunUntil(() => err.ToString().Contains("HotTask: open "), 5));
+                string url = err.ToString().Split('\n').First(l => l.StartsWith("HotTask: open ")).Substring(14).Trim();
+                const string head = "alipays://platformapi/startapp?appId=20000067&url=";
+                Assert.StartsWith(head, url);
+                string jump = Uri.UnescapeDataString(url.Substring(head.Length));
+                string link = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(jump.Substring(jump.IndexOf("base64Url=") + 10)));
+                Assert.Contains("/pay?db=temp_chongzhi&oids=6_1&total=100", link);
+                Assert.Equal("A", (string)app.Server.Notes("temp_chongzhi")[0]["o_state"]);
+            }
+        }
+        finally { Console.SetError(old); File.Delete(file); }
+    }
+}
