@@ -95,6 +95,13 @@ public class TaskList : MonoBehaviour
             MainInit.PushCanvas("TaskSender", "发红包", TaskSenderBack);
         });
 
+        m_myProxyTask.onClick.AddListener(delegate ()
+        {
+            m_mapIgnore = true;
+            MainInit.TouchMapEn(false);
+            MainInit.PushCanvas("TaskProxySender", "代发红包", TaskProxySenderBack);
+        });
+
         m_myTask.onClick.AddListener(delegate ()
         {
             m_mapIgnore = true;

@@ -59,7 +59,7 @@ public class TaskProxySender : MonoBehaviour
         if (__obj.GetComponent<TaskProxySenderMain>().GetFlushMark())
         {
             yield return new WaitForEndOfFrame();
-            MainInit.ReloadCanvas();
+            MainInit.ReloadCanvas().GetComponent<TaskProxySender>().m_flushMark = true;
         }
     }
 
