@@ -131,26 +131,19 @@ public class MineLookTests
     [Fact]
     public void AndroidMineShowsTheMapCityAndExitClearsTheSavedGuid()
     {
-        const string file = "/sdcard/FJHB/cache.ixtevia";
-        Directory.CreateDirectory("/sdcard/FJHB");
-        File.WriteAllText(file, "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019");
-        try
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
-            using (App app = new App(android: true))
-            {
-                Assert.True(app.Shows("m_cargo1.close"));
-                app.Do("tap m_cargo1.close");
-                app.Do("tap m_guideMenus[4].button");
-                Assert.True(app.Shows("Mine/m_infor.city  text \"杭州市城主\""));
-                Assert.True(Loaded(app));
-                app.Do("tap Mine/m_exit");
-                Assert.True(app.Shows("是否确定退出该账号和应用程序？"));
-                app.Do("tap m_message.ok");
-                Assert.True(Engine.QuitRequested);
-                Assert.Equal("", File.ReadAllText(file));
-            }
+            Assert.True(app.Shows("m_cargo1.close"));
+            app.Do("tap m_cargo1.close");
+            app.Do("tap m_guideMenus[4].button");
+            Assert.True(app.Shows("Mine/m_infor.city  text \"杭州市城主\""));
+            Assert.True(Loaded(app));
+            app.Do("tap Mine/m_exit");
+            Assert.True(app.Shows("是否确定退出该账号和应用程序？"));
+            app.Do("tap m_message.ok");
+            Assert.True(Engine.QuitRequested);
+            Assert.Equal("", File.ReadAllText(App.SavedLogin));
         }
-        finally { File.Delete(file); }
     }
 
     [Fact]

@@ -122,10 +122,10 @@ public class ProxyBusinessTests
     [Fact]
     public void ProxyManage_AndroidSharesARunningSend()
     {
-        string[] before = ServiceTests.BeginAndroid();
+        string[] before = ServiceTests.CameraFiles();
         try
         {
-            using (App app = new App(android: true))
+            using (App app = new App(android: true, savedGuid: App.User2))
             {
                 OpenProxyType(app, 2);
                 Tap(app, "TaskProxySenderMainItem/m_button");
@@ -146,7 +146,7 @@ public class ProxyBusinessTests
                 Assert.True(app.Shows("分享完成"));
             }
         }
-        finally { ServiceTests.EndAndroid(before); }
+        finally { ServiceTests.DeleteNewPictures(before); }
     }
 
     [Fact]

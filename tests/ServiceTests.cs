@@ -7,8 +7,6 @@ using Xunit;
 /// <summary>Issue 9, jobs 1–3: the services tab (ServerList), a service's page (ServerBox), publishing one (ServerSender).</summary>
 public class ServiceTests
 {
-    internal const string User2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
-
     /// <summary>Waits for the map page; closes the invite pop-up when it shows (first start in a process).</summary>
     internal static void Begin(App app)
     {
@@ -24,17 +22,14 @@ public class ServiceTests
         Assert.Equal("", app.Do("tap " + name));
     }
 
-    /// <summary>Android runs start logged in as user 2 (the saved guid); the end removes it and the pictures saved meanwhile.</summary>
-    internal static string[] BeginAndroid()
+    /// <summary>The pictures before an Android run; DeleteNewPictures removes the ones saved meanwhile.</summary>
+    internal static string[] CameraFiles()
     {
-        Directory.CreateDirectory("/sdcard/FJHB");
-        File.WriteAllText("/sdcard/FJHB/cache.ixtevia", User2);
         return Directory.Exists(Camera) ? Directory.GetFiles(Camera) : new string[0];
     }
 
-    internal static void EndAndroid(string[] before)
+    internal static void DeleteNewPictures(string[] before)
     {
-        File.Delete("/sdcard/FJHB/cache.ixtevia");
         if (Directory.Exists(Camera)) { foreach (string f in Directory.GetFiles(Camera).Except(before)) { File.Delete(f); } }
     }
 
@@ -184,10 +179,10 @@ public class ServiceTests
     [Fact]
     public void ServerBox_AndroidSavesAndSharesThePicture()
     {
-        string[] before = BeginAndroid();
+        string[] before = CameraFiles();
         try
         {
-            using (App app = new App(android: true))
+            using (App app = new App(android: true, savedGuid: App.User2))
             {
                 OpenServices(app);
                 Tap(app, "ServerItem/m_button");
@@ -203,6 +198,6 @@ public class ServiceTests
                 Assert.True(app.Shows("分享完成"));
             }
         }
-        finally { EndAndroid(before); }
+        finally { DeleteNewPictures(before); }
     }
 }

@@ -8,15 +8,14 @@ using Xunit;
 // size themselves, driven as the Player joins them.
 public class StartShellTests
 {
-    private const string GuidDir = "/sdcard/FJHB";
-    private const string GuidFile = GuidDir + "/cache.ixtevia";
+    private static MainInit Scene() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
 
-    private static MainInit Main() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
-
+    /// <summary>Removes the guid the app saved (and its folder when that is left empty).</summary>
     private static void DeleteGuid()
     {
-        if (File.Exists(GuidFile)) { File.Delete(GuidFile); }
-        if (Directory.Exists(GuidDir) && !Directory.EnumerateFileSystemEntries(GuidDir).Any()) { Directory.Delete(GuidDir); }
+        string dir = Path.GetDirectoryName(App.SavedLogin);
+        if (File.Exists(App.SavedLogin)) { File.Delete(App.SavedLogin); }
+        if (Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any()) { Directory.Delete(dir); }
     }
 
     // The Loading prefab holds its login panel hidden; the filler makes it active.
@@ -32,7 +31,7 @@ public class StartShellTests
     {
         using (App app = new App())
         {
-            MainInit main = Main();
+            MainInit main = Scene();
             Assert.NotNull(app.Page<TaskList>(5));
             Assert.True(Engine.time >= 0.5f);
             Assert.Equal("2", MainInit.GetMyGuidID());
@@ -46,44 +45,38 @@ public class StartShellTests
     public void AndroidStartShowsTheLoginPanelAfterASecondOrLogsInWithTheSavedGuid()
     {
         DeleteGuid();
-        try
+        using (App app = new App(android: true))
         {
-            using (App app = new App(android: true))
-            {
-                MainInit main = Main();
-                Loading loading = LoadingPage(app);
-                float t0 = Engine.time;
-                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
-                Assert.True(Engine.time - t0 >= 1f);
-                Assert.Equal(60f, main.m_immersive.GetStateBarHeight());
-                Assert.False(main.m_navigationBar.activeSelf);
-                Assert.Equal("https://www.appserver.example/FJHB.php?autoPage=index&parentId=0", MainInit.GetShareUrl());
-                Assert.False(main.m_bottomNavigation.m_target.activeSelf);
+            MainInit main = Scene();
+            Loading loading = LoadingPage(app);
+            float t0 = Engine.time;
+            Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+            Assert.True(Engine.time - t0 >= 1f);
+            Assert.Equal(60f, main.m_immersive.GetStateBarHeight());
+            Assert.False(main.m_navigationBar.activeSelf);
+            Assert.Equal("https://www.appserver.example/FJHB.php?autoPage=index&parentId=0", MainInit.GetShareUrl());
+            Assert.False(main.m_bottomNavigation.m_target.activeSelf);
 
-                app.Do("tap m_note");
-                Assert.NotNull(app.Page<Note>(2));
-                Assert.Equal("隐私政策与服务协议", main.m_topNavigation.m_title.text);
-                app.Do("wait 0.3");
-                app.Do("back");
-                app.Do("wait 0.3");
-                Assert.Null(GameObject.Find("Note"));
-                Assert.False(main.m_topNavigation.m_target.activeSelf);
-                Assert.False(main.m_bottomNavigation.m_target.activeSelf);
-            }
-
-            Directory.CreateDirectory(GuidDir);
-            File.WriteAllText(GuidFile, "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019");
-            using (App app = new App(android: true))
-            {
-                Loading loading = LoadingPage(app);
-                Assert.NotNull(app.Page<TaskList>(5));
-                Assert.Equal("2", MainInit.GetMyGuidID());
-                app.Do("wait 0.5");
-                Assert.False(loading);
-                Assert.True(app.Shows("杭州市城主", 5));
-            }
+            app.Do("tap m_note");
+            Assert.NotNull(app.Page<Note>(2));
+            Assert.Equal("隐私政策与服务协议", main.m_topNavigation.m_title.text);
+            app.Do("wait 0.3");
+            app.Do("back");
+            app.Do("wait 0.3");
+            Assert.Null(GameObject.Find("Note"));
+            Assert.False(main.m_topNavigation.m_target.activeSelf);
+            Assert.False(main.m_bottomNavigation.m_target.activeSelf);
         }
-        finally { DeleteGuid(); }
+
+        using (App app = new App(android: true, savedGuid: App.User2))
+        {
+            Loading loading = LoadingPage(app);
+            Assert.NotNull(app.Page<TaskList>(5));
+            Assert.Equal("2", MainInit.GetMyGuidID());
+            app.Do("wait 0.5");
+            Assert.False(loading);
+            Assert.True(app.Shows("杭州市城主", 5));
+        }
     }
 
     [Fact]
@@ -99,11 +92,11 @@ public class StartShellTests
                 Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
                 app.Do("tap m_submit");
                 Assert.NotNull(app.Page<TaskList>(10));
-                string[] guid = File.ReadAllText(GuidFile).Split('^');
+                string[] guid = File.ReadAllText(App.SavedLogin).Split('^');
                 Assert.Equal("UN_code42", guid[2]);
                 Assert.Equal(guid[0], MainInit.GetMyGuidID());
                 Assert.Equal("WeChat code42", app.Server.Users().Single(u => (string)u["guid_id"] == guid[0])["name"]);
-                Assert.True(Main().m_bottomNavigation.m_target.activeSelf);
+                Assert.True(Scene().m_bottomNavigation.m_target.activeSelf);
             }
         }
         finally
@@ -140,7 +133,7 @@ public class StartShellTests
                 Assert.True(app.Shows("登入超时，请重新再试", 2));
                 app.Do("tap m_alert.submit");
                 Assert.NotNull(app.Page<TaskList>(5));
-                Assert.EndsWith("^UN_code43", File.ReadAllText(GuidFile));
+                Assert.EndsWith("^UN_code43", File.ReadAllText(App.SavedLogin));
             }
             DeleteGuid();
             using (App app = new App(android: true))
@@ -163,7 +156,7 @@ public class StartShellTests
     {
         using (App app = new App())
         {
-            MainInit main = Main();
+            MainInit main = Scene();
             BottomNavigation.GuideMenuStr[] tabs = main.m_bottomNavigation.m_guideMenus;
             GameObject map = app.Page<TaskList>(5).gameObject;
             app.Do("tap m_guideMenus[4].button");
@@ -193,7 +186,7 @@ public class StartShellTests
     {
         using (App app = new App())
         {
-            MainInit main = Main();
+            MainInit main = Scene();
             app.Page<TaskList>(5);
             app.Do("tap m_guideMenus[4].button");
             app.Page<Mine>(2);
@@ -238,7 +231,7 @@ public class StartShellTests
     {
         using (App app = new App())
         {
-            MainInit main = Main();
+            MainInit main = Scene();
             app.Page<TaskList>(5);
             app.Do("tap m_guideMenus[3].button");
             Assert.True(app.Shows("99个任务币开通城主", 5));

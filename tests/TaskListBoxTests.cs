@@ -11,9 +11,7 @@ using Xunit;
 /// <summary>Starts for the map tests: the map page's statics as a fresh process has them, an Android login.</summary>
 internal static class TaskListTestKit
 {
-    public const string Guid2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
     public const string Guid3 = "3^eccbc87e4b5ce2fe28308fd9f2a7baf3^2020030100000003";
-    private const string SavedGuid = "/sdcard/FJHB/cache.ixtevia";
 
     /// <summary>The app as a fresh process starts it: TaskList's statics (markers, first visits) reset.</summary>
     public static App Start(string androidGuid = null)
@@ -24,12 +22,7 @@ internal static class TaskListTestKit
         t.GetField("m_cargoFirstIn", f).SetValue(null, true);
         t.GetField("m_mapFirstIn", f).SetValue(null, true);
         t.GetField("m_mapIgnore", f).SetValue(null, false);
-        if (androidGuid != null)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(SavedGuid));
-            File.WriteAllText(SavedGuid, androidGuid);
-        }
-        return new App(android: androidGuid != null);
+        return new App(android: androidGuid != null, savedGuid: androidGuid);
     }
 
     /// <summary>Waits for the map page and closes the invite popup of the first visit.</summary>
@@ -45,7 +38,6 @@ internal static class TaskListTestKit
     public static void End(App app)
     {
         app.Dispose();
-        if (File.Exists(SavedGuid)) { File.Delete(SavedGuid); }
         if (Directory.Exists("/sdcard/DCIM/Camera"))
         {
             foreach (string p in Directory.GetFiles("/sdcard/DCIM/Camera", "IMG_FJHB_*")) { File.Delete(p); }
@@ -113,7 +105,7 @@ public class TaskListBoxTests
     [Fact]
     public void OnAndroidTheMapGetsAMarkerPerTaskTheCityAndAnUpdateAsk()
     {
-        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        App app = TaskListTestKit.Start(App.User2);
         TextWriter err = Console.Error;
         StringWriter log = new StringWriter();
         try
@@ -134,7 +126,7 @@ public class TaskListBoxTests
     [Fact]
     public void ReadingTaskCountsDownThenPaysAndItsMarkerMakesRoom()
     {
-        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        App app = TaskListTestKit.Start(App.User2);
         try
         {
             TaskListTestKit.OnMap(app);
@@ -170,7 +162,7 @@ public class TaskListBoxTests
     [Fact]
     public void LinkTaskNeedsEveryPictureThenSendsThemForReviewAndTakenOnesShowLook()
     {
-        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        App app = TaskListTestKit.Start(App.User2);
         try
         {
             TaskListTestKit.OnMap(app);
@@ -244,7 +236,7 @@ public class TaskListBoxTests
     [InlineData("menuShare")]
     public void UserOutOfTodaysTakesGetsThePopupToShareOrBecomeVip(string menu)
     {
-        App app = TaskListTestKit.Start(TaskListTestKit.Guid2);
+        App app = TaskListTestKit.Start(App.User2);
         try
         {
             TaskListTestKit.OnMap(app);

@@ -11,8 +11,6 @@ using Xunit;
 /// <summary>Issue 8, jobs 6-8: the Vip tab, the Children tab (desktop and Android) and the mail page.</summary>
 public class VipChildrenMailTests
 {
-    private const string Guid2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
-    private const string GuidFile = "/sdcard/FJHB/cache.ixtevia";
 
     private static Dictionary<string, object> User(App app, string id) { return app.Server.Users().First(u => (string)u["guid_id"] == id); }
     private static Dictionary<string, object> Letter(App app, string id) { return app.Server.Notes("temp_letter").First(n => (string)n["id"] == id); }
@@ -132,16 +130,14 @@ public class VipChildrenMailTests
     public void Children_Android_SharesLinkAndSavesAndSharesPoster()
     {
         string dir = "/sdcard/DCIM/Camera";
-        bool hadDir = Directory.Exists(dir), hadDcim = Directory.Exists("/sdcard/DCIM"), hadFjhb = Directory.Exists("/sdcard/FJHB");
+        bool hadDir = Directory.Exists(dir), hadDcim = Directory.Exists("/sdcard/DCIM");
         string[] before = hadDir ? Directory.GetFiles(dir) : new string[0];
-        Directory.CreateDirectory("/sdcard/FJHB");
-        File.WriteAllText(GuidFile, Guid2);
         try
         {
-            using (App app = new App(android: true))
+            using (App app = new App(android: true, savedGuid: App.User2))
             {
                 Children ch = Open<Children>(app, "1");
-                File.Delete(GuidFile);
+                File.Delete(App.SavedLogin);
                 Assert.True(app.Shows("3人"));
                 app.Do("tap m_buttons.linker");
                 Assert.Equal("分享完成", Alert(app));
@@ -177,8 +173,6 @@ public class VipChildrenMailTests
         }
         finally
         {
-            if (File.Exists(GuidFile)) { File.Delete(GuidFile); }
-            if (!hadFjhb && Directory.Exists("/sdcard/FJHB") && !Directory.EnumerateFileSystemEntries("/sdcard/FJHB").Any()) { Directory.Delete("/sdcard/FJHB"); }
             if (Directory.Exists(dir))
             {
                 foreach (string f in Directory.GetFiles(dir).Except(before)) { File.Delete(f); }

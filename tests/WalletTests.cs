@@ -176,14 +176,11 @@ public class WalletTests
     [Fact]
     public void AndroidChongzhiOpensThePayLinkInAlipay()
     {
-        const string file = "/sdcard/FJHB/cache.ixtevia";
-        Directory.CreateDirectory("/sdcard/FJHB");
-        File.WriteAllText(file, "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019");
         TextWriter old = Console.Error;
         StringWriter err = new StringWriter();
         try
         {
-            using (App app = new App(android: true))
+            using (App app = new App(android: true, savedGuid: App.User2))
             {
                 Assert.True(app.Shows("m_cargo1.close"));
                 app.Do("tap m_cargo1.close");
@@ -204,6 +201,6 @@ public class WalletTests
                 Assert.Equal("A", (string)app.Server.Notes("temp_chongzhi")[0]["o_state"]);
             }
         }
-        finally { Console.SetError(old); File.Delete(file); }
+        finally { Console.SetError(old); }
     }
 }

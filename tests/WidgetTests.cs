@@ -10,7 +10,7 @@ using Xunit;
 // The ads MainInit hands to Youlianghui, and the widgets the pages use.
 public class WidgetTests
 {
-    private static MainInit Main() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
+    private static MainInit Scene() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
 
     private static T Make<T>(Transform parent) where T : Component
     {
@@ -117,7 +117,7 @@ public class WidgetTests
     {
         using (App app = new App())
         {
-            MainInit main = Main();
+            MainInit main = Scene();
             app.Page<TaskList>(5);
             SenderBar bar = Make<SenderBar>(main.m_root);
             bar.m_imgRat = 1.5f;
