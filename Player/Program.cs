@@ -6,18 +6,27 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static class Program
 {
     private static readonly string[] TabPages = { "ServerList", "Children", "TaskList", "Vip", "Mine" };
+    // Mine's menu rows (m_items): the page each opens (modName) and its title (name).
+    private static readonly string[,] MineRows = { { "Children", "推广赚钱" }, { "Vip", "开通城主" }, { "TaskProxyManage", "代发管理" },
+        { "TaskProxySenderHelp", "代发说明" }, { "Helper", "新手帮助" }, { "Business", "商务合作" } };
+    // The order states: the names of Mine's order buttons and of TaskOrder's tabs, and the tabs' labels.
+    private static readonly string[] OrderStates = { "A", "C", "D", "E", "F" };
+    private static readonly string[] OrderLabels = { "进行中", "审核中", "已通过", "未通过", "申诉中" };
 
     /// <summary>
     /// Builds "Main Camera" carrying MainInit, its fields filled as a prefab's would be, then set as
     /// the scene sets them. Awake runs once it is all in place. Returns "Main Camera".
+    /// Pages made later get their prefab's data through Engine.PrefabMade.
     /// </summary>
     public static GameObject BuildMainScene()
     {
+        Engine.PrefabMade = PrefabData;
         GameObject holder = new GameObject("scene");
         holder.SetActive(false);
         GameObject cam = Object.Instantiate(Resources.Load<GameObject>("MainInit"), holder.transform);
@@ -25,20 +34,13 @@ public static class Program
         MainInit main = cam.GetComponent<MainInit>();
 
         BottomNavigation bottom = main.m_bottomNavigation;
-        BottomNavigation.GuideMenuStr[] tabs = new BottomNavigation.GuideMenuStr[TabPages.Length];
-        for (int i = 0; i < tabs.Length; i++)
+        bottom.m_guideMenus = Grow(bottom.m_guideMenus, TabPages.Length, "m_guideMenus", n => new BottomNavigation.GuideMenuStr
         {
-            if (i < bottom.m_guideMenus.Length) { tabs[i] = bottom.m_guideMenus[i]; }
-            else
-            {
-                string n = "m_guideMenus[" + i + "]";
-                tabs[i].image = Part(n + ".image", bottom.transform).GetComponent<UnityEngine.UI.RawImage>();
-                tabs[i].value = Part(n + ".value", bottom.transform).GetComponent<UnityEngine.UI.Text>();
-                tabs[i].button = Part(n + ".button", bottom.transform).GetComponent<UnityEngine.UI.Button>();
-            }
-            tabs[i].modName = TabPages[i];
-        }
-        bottom.m_guideMenus = tabs;
+            image = Part(n + ".image", bottom.transform).GetComponent<RawImage>(),
+            value = Part(n + ".value", bottom.transform).GetComponent<Text>(),
+            button = Part(n + ".button", bottom.transform).GetComponent<Button>()
+        });
+        for (int i = 0; i < TabPages.Length; i++) { bottom.m_guideMenus[i].modName = TabPages[i]; }
         Object.DestroyImmediate(bottom.m_target);
         bottom.m_target = bottom.gameObject;
         bottom.m_target.SetActive(false);
@@ -47,9 +49,6 @@ public static class Program
         Into(top.m_target, top.m_title, top.m_back, top.m_topMenu.transform);
         top.m_target.SetActive(false);
 
-        Into(main.m_alert.target, main.m_alert.message, main.m_alert.submit);
-        Into(main.m_message.target, main.m_message.message, main.m_message.ok, main.m_message.cancle);
-        Into(main.m_toastBar.target, main.m_toastBar.value);
         main.m_alert.target.SetActive(false);
         main.m_message.target.SetActive(false);
         main.m_toastBar.target.SetActive(false);
@@ -61,6 +60,44 @@ public static class Program
         cam.transform.SetParent(null, false);
         Object.DestroyImmediate(holder);
         return cam;
+    }
+
+    // What the prefabs of pages made later hold and no code can infer.
+    private static void PrefabData(GameObject page)
+    {
+        switch (page.name)
+        {
+            case "Mine":
+                Mine mine = page.GetComponent<Mine>();
+                mine.m_items = Grow(mine.m_items, MineRows.GetLength(0), "m_items", n => new Mine.ItemStr { submit = Part(n + ".submit", page.transform).GetComponent<Button>() });
+                for (int i = 0; i < mine.m_items.Length; i++) { mine.m_items[i].modName = MineRows[i, 0]; mine.m_items[i].name = MineRows[i, 1]; }
+                mine.m_orders = Grow(mine.m_orders, OrderStates.Length, "m_orders", n => Part(n, page.transform).GetComponent<Button>());
+                for (int i = 0; i < OrderStates.Length; i++) { mine.m_orders[i].name = OrderStates[i]; }
+                break;
+            case "TaskOrder":
+                TaskOrder order = page.GetComponent<TaskOrder>();
+                order.m_buttons = Grow(order.m_buttons, OrderStates.Length, "m_buttons", n => new TaskOrder.ButtonStr
+                {
+                    target = Part(n + ".target", page.transform).GetComponent<Button>(),
+                    value = Part(n + ".value", page.transform).GetComponent<Text>()
+                });
+                for (int i = 0; i < OrderStates.Length; i++) { order.m_buttons[i].name = OrderStates[i]; order.m_buttons[i].value.text = OrderLabels[i]; }
+                break;
+            case "Loading":
+                // The login panel, hidden until the page finds no saved login.
+                Loading loading = page.GetComponent<Loading>();
+                Into(loading.m_target, loading.m_submit, loading.m_cancle, loading.m_note);
+                loading.m_target.SetActive(false);
+                break;
+        }
+    }
+
+    // The array as the prefab holds it: the filler's parts, then the rest up to count made alike.
+    private static T[] Grow<T>(T[] filled, int count, string field, Func<string, T> make)
+    {
+        T[] res = new T[count];
+        for (int i = 0; i < count; i++) { res[i] = i < filled.Length ? filled[i] : make(field + "[" + i + "]"); }
+        return res;
     }
 
     private static GameObject Part(string name, Transform parent)

@@ -138,7 +138,7 @@ public class Cash : MonoBehaviour {
       }
       if (m_navBar.flag > 0 && m_navBar.isVip == false) {
         MainInit.Alert("城主专享提现需要开通城主", delegate {
-          MainInit.SwitchTo(1);
+          MainInit.SwitchTo(3);
         });
         return;
       }

@@ -46,11 +46,6 @@ public class MineLookTests
         using (App app = new App())
         {
             Mine mine = OpenMine(app);
-            // What the scene gives the items: two tab switches and one page.
-            mine.m_items[0].modName = "Children";
-            mine.m_items[1].modName = "Vip";
-            mine.m_items[2].modName = "Note";
-            mine.m_items[2].name = "协议";
             Assert.True(Loaded(app));
             string s = app.Screen;
             Assert.Contains("text \"红包达人<size=40>(000002)</size>\"", s);
@@ -64,37 +59,40 @@ public class MineLookTests
 
             string[,] pages = { { "m_menus.look", "Look", "明细" }, { "m_menus.cash", "Cash", "金币提现" },
                 { "m_menus.cashJoin", "CashJoin", "邀请币提现" }, { "m_menus.chongzhi", "Chongzhi", "任务币充值" },
-                { "m_mail.submit", "Mail", "站内信" }, { "m_note", "Note", "隐私政策与服务协议" }, { "m_items[2].submit", "Note", "协议" } };
+                { "m_mail.submit", "Mail", "站内信" }, { "m_note", "Note", "隐私政策与服务协议" },
+                { "m_items[2].submit", "TaskProxyManage", "代发管理" }, { "m_items[3].submit", "TaskProxySenderHelp", "代发说明" },
+                { "m_items[4].submit", "Helper", "新手帮助" }, { "m_items[5].submit", "Business", "商务合作" } };
             for (int i = 0; i < pages.GetLength(0); i++)
             {
                 Assert.Equal("", app.Do("tap Mine/" + pages[i, 0]));
-                Assert.True(Engine.RunUntil(() => GameObject.Find(pages[i, 1]) != null), pages[i, 1]);
+                app.Do("wait 0.1");
+                Assert.True(Engine.RunUntil(() => GameObject.Find(pages[i, 1]) != null && !MainInit.IsLoading()), pages[i, 1]);
                 Assert.Contains("\"" + pages[i, 2] + "\"", Top(app));
                 app.Do("tap m_topNavigation/m_target/m_back");
                 Assert.True(Engine.RunUntil(() => GameObject.Find(pages[i, 1]) == null));
             }
 
-            // An order button opens TaskOrder in the state its object is named after.
-            mine.m_orders[1].name = "C";
-            app.Do("tap Mine/C");
-            Assert.True(app.Shows("TaskOrderItem/m_state  text \"审核中\""));
-            app.Do("tap m_topNavigation/m_target/m_back");
-            Assert.True(Engine.RunUntil(() => GameObject.Find("TaskOrder") == null));
+            // Each order button opens TaskOrder on the state it is named after: user 2 has one take in each but A.
+            string[] states = { "A", "C", "D", "E", "F" }, labels = { "进行中", "审核中", "已通过", "未通过", "申诉中" };
+            for (int i = 0; i < states.Length; i++)
+            {
+                Assert.Equal("", app.Do("tap Mine/" + states[i]));
+                app.Do("wait 0.1");
+                Assert.True(Engine.RunUntil(() => GameObject.Find("TaskOrder") != null && !MainInit.IsLoading()));
+                Assert.Equal(i == 0 ? 0 : 1, app.Screen.Split('\n').Count(l => l.Contains("TaskOrderItem/m_state  text \"" + labels[i] + "\"")));
+                Assert.Equal(i == 0 ? 0 : 1, app.Screen.Split('\n').Count(l => l.Contains("TaskOrderItem/m_state")));
+                app.Do("tap m_topNavigation/m_target/m_back");
+                Assert.True(Engine.RunUntil(() => GameObject.Find("TaskOrder") == null));
+            }
 
             app.Do("tap Mine/m_items[0].submit");
             Assert.True(app.Shows("m_canvas/Children/"));
             Assert.True(Engine.RunUntil(() => GameObject.Find("Mine") == null));
-            OpenMine2(app).m_items[1].modName = "Vip";
+            app.Do("tap m_guideMenus[4].button");
             Assert.True(Loaded(app));
             app.Do("tap Mine/m_items[1].submit");
             Assert.True(app.Shows("m_canvas/Vip/"));
         }
-    }
-
-    private static Mine OpenMine2(App app)
-    {
-        app.Do("tap m_guideMenus[4].button");
-        return GameObject.Find("Mine").GetComponent<Mine>();
     }
 
     [Fact]
@@ -167,18 +165,16 @@ public class MineLookTests
             Assert.EndsWith("m_value  text \"+5.0000\"", rows[4]);
             Assert.DoesNotContain("充值[任务币]\"", string.Join("\n", rows));
 
-            // Drag the list (laid out taller than its view) past its bottom: the next page comes.
-            UnityEngine.UI.ScrollRect sr = look.m_scrollRect;
-            sr.content.sizeDelta = new Vector2(sr.content.sizeDelta.x, 2000);
-            sr.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData());
-            sr.OnDrag(new UnityEngine.EventSystems.PointerEventData { delta = new Vector2(0, 1960) });
-            sr.OnEndDrag(new UnityEngine.EventSystems.PointerEventData());
+            // Dragged past its bottom: the next page comes.
+            app.Do("scroll Look/m_scrollRect");
             Assert.True(Engine.RunUntil(() => look.m_itemList.transform.childCount == 13, 3));
             string all = app.Screen;
             Assert.Contains("m_title  text \"充值[任务币]\"", all);
             Assert.EndsWith("m_timer  text \"2020-03-01 09:00:00\"", all.Split('\n').Last(l => l.Contains("LookItem/")));
-            // Still at the bottom: nothing is asked again within 5 s, and nothing more comes after.
-            app.Do("wait 6");
+            // Dragged again once the page listens again (after 5 s): nothing more comes.
+            app.Do("wait 5");
+            app.Do("scroll Look/m_scrollRect");
+            app.Do("wait 1");
             Assert.Equal(13, look.m_itemList.transform.childCount);
         }
     }

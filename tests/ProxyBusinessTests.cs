@@ -17,15 +17,12 @@ public class ProxyBusinessTests
         Assert.True(app.Shows("奖励金币:"));
     }
 
-    /// <summary>The Mine tab's first menu row, carrying the page its prefab names (the filler leaves names empty).</summary>
-    private static void OpenMineRow(App app, string modName, string title)
+    /// <summary>The Mine tab's menu row N (the start's data: 2 代发管理, 5 商务合作), under its title.</summary>
+    private static void OpenMineRow(App app, int row, string title)
     {
         Tap(app, "m_guideMenus[4].button");
-        Mine mine = GameObject.Find("Mine").GetComponent<Mine>(); // made by the tap; its Start runs next frame
-        mine.m_items[0].modName = modName;
-        mine.m_items[0].name = title;
-        Tap(app, "m_items[0].submit");
-        Assert.True(app.Shows(title));
+        Tap(app, "m_items[" + row + "].submit");
+        Assert.True(app.Shows("m_title  text \"" + title + "\""));
     }
 
     [Fact]
@@ -94,7 +91,7 @@ public class ProxyBusinessTests
         using (App app = new App())
         {
             ServiceTests.Begin(app);
-            OpenMineRow(app, "TaskProxyManage", "代发管理");
+            OpenMineRow(app, 2, "代发管理");
             Assert.True(app.Shows("红包编号:5"));
             string s = app.Screen;
             Assert.Contains("100%已完成", s);
@@ -137,7 +134,7 @@ public class ProxyBusinessTests
                 app.Do("wait 1");
                 app.Do("back");
                 app.Do("wait 1");
-                OpenMineRow(app, "TaskProxyManage", "代发管理");
+                OpenMineRow(app, 2, "代发管理");
                 Assert.True(app.Shows("0%已完成"));
                 Assert.Contains("[进行中]", app.Screen);
                 Assert.Contains("预计完成:0/3", app.Screen);
@@ -155,7 +152,7 @@ public class ProxyBusinessTests
         using (App app = new App())
         {
             ServiceTests.Begin(app);
-            OpenMineRow(app, "Business", "商务合作");
+            OpenMineRow(app, 5, "商务合作");
             string[,] steps = {
                 { "", "联系人不能为空" }, { "m_linkman 张三", "请填写有效手机号" }, { "m_phone 12345678901", "请填写有效手机号" },
                 { "m_phone 13800138000", "微信号不能为空" }, { "m_wechat wx_zs", "意向/目的不能为空" } };

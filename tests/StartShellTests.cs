@@ -18,14 +18,6 @@ public class StartShellTests
         if (Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any()) { Directory.Delete(dir); }
     }
 
-    // The Loading prefab holds its login panel hidden; the filler makes it active.
-    private static Loading LoadingPage(App app)
-    {
-        Loading loading = app.Page<Loading>(5);
-        loading.m_target.SetActive(false);
-        return loading;
-    }
-
     [Fact]
     public void DesktopStartLogsInAsUser2AndOpensTheMapTabAfterHalfASecond()
     {
@@ -48,9 +40,10 @@ public class StartShellTests
         using (App app = new App(android: true))
         {
             MainInit main = Scene();
-            Loading loading = LoadingPage(app);
+            Assert.NotNull(app.Page<Loading>(5));
             float t0 = Engine.time;
-            Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+            Assert.DoesNotContain("m_submit", app.Screen);
+            Assert.True(app.Shows("Loading/m_target/m_submit  [button]", 5));
             Assert.True(Engine.time - t0 >= 1f);
             Assert.Equal(60f, main.m_immersive.GetStateBarHeight());
             Assert.False(main.m_navigationBar.activeSelf);
@@ -70,11 +63,12 @@ public class StartShellTests
 
         using (App app = new App(android: true, savedGuid: App.User2))
         {
-            Loading loading = LoadingPage(app);
+            Loading loading = app.Page<Loading>(5);
             Assert.NotNull(app.Page<TaskList>(5));
             Assert.Equal("2", MainInit.GetMyGuidID());
             app.Do("wait 0.5");
             Assert.False(loading);
+            Assert.DoesNotContain("m_submit", app.Screen);
             Assert.True(app.Shows("杭州市城主", 5));
         }
     }
@@ -88,7 +82,7 @@ public class StartShellTests
             Environment.SetEnvironmentVariable("WECHAT_LOGIN", "code42");
             using (App app = new App(android: true))
             {
-                Loading loading = LoadingPage(app);
+                Loading loading = app.Page<Loading>(5);
                 Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
                 app.Do("tap m_submit");
                 Assert.NotNull(app.Page<TaskList>(10));
@@ -114,7 +108,7 @@ public class StartShellTests
         {
             using (App app = new App(android: true))
             {
-                Loading loading = LoadingPage(app);
+                Loading loading = app.Page<Loading>(5);
                 Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
 
                 Environment.SetEnvironmentVariable("WECHAT_LOGIN", "FAIL");
@@ -138,7 +132,7 @@ public class StartShellTests
             DeleteGuid();
             using (App app = new App(android: true))
             {
-                Loading loading = LoadingPage(app);
+                Loading loading = app.Page<Loading>(5);
                 Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
                 app.Do("tap m_cancle");
                 Assert.True(Engine.QuitRequested);

@@ -160,14 +160,11 @@ public class TaskManageVerifyOrderTests
         }
     }
 
-    // The order buttons and the state buttons carry their state in data their prefabs hold (the
-    // button object's name, ButtonStr.name); the filler leaves them unset, so the test sets them.
-    private static TaskOrder Named(App app, TaskOrder old)
+    // The page TaskOrder, once a new one stands in place of old.
+    private static TaskOrder Next(App app, TaskOrder old)
     {
         TaskOrder to = null;
         Assert.True(Engine.RunUntil(() => (to = GameObject.Find("TaskOrder")?.GetComponent<TaskOrder>()) != null && to != old));
-        string[] states = { "E", "D", "F" };
-        for (int i = 0; i < states.Length; i++) { to.m_buttons[i].name = states[i]; }
         return to;
     }
 
@@ -179,10 +176,10 @@ public class TaskManageVerifyOrderTests
             app.Page<TaskList>();
             app.Do("wait 0.5");
             app.Do("tap m_guideMenus[4].button");
-            app.Page<Mine>().m_orders[0].name = "C";
+            app.Page<Mine>();
             app.Do("wait 0.2");
             app.Do("tap Mine/C");
-            TaskOrder to = Named(app, null);
+            TaskOrder to = Next(app, null);
             Assert.True(app.Shows("m_state  text \"审核中\""));
             string s = app.Screen;
             Assert.Contains("m_title  text \"链接红包\"", s);
@@ -191,29 +188,29 @@ public class TaskManageVerifyOrderTests
             Assert.DoesNotContain("m_buttons.force", s);
 
             // the state buttons switch the list: E offers delete and appeal
-            app.Do("tap m_buttons[0].target");
+            app.Do("tap m_buttons[3].target");
             Assert.True(app.Shows("m_state  text \"未通过\""));
-            Assert.DoesNotContain("审核中", app.Screen);
+            Assert.DoesNotContain("m_state  text \"审核中\"", app.Screen);
             Assert.Contains("任务佣金　: 0.50", app.Screen);
             Assert.Contains("m_buttons.detele", app.Screen);
             Assert.DoesNotContain("m_buttons.cancle", app.Screen);
             app.Do("tap m_buttons.force");
             Assert.True(app.Shows("是否确定提出申诉，等待官方评判？"));
             app.Do("tap m_message.ok");
-            to = Named(app, to);
+            to = Next(app, to);
             Assert.Equal("F", State(app, "8_3"));
             app.Do("wait 0.5");
             Assert.DoesNotContain("TaskOrderItem", app.Screen); // reloaded in E: none left
 
             // F (both appeals now) offers resign
-            app.Do("tap m_buttons[2].target");
+            app.Do("tap m_buttons[4].target");
             Assert.True(app.Shows("m_state  text \"申诉中\""));
-            Assert.Equal(2, app.Screen.Split('\n').Count(l => l.Contains("申诉中")));
+            Assert.Equal(2, app.Screen.Split('\n').Count(l => l.Contains("m_state  text \"申诉中\"")));
             app.Do("tap m_buttons.cancle");
             Assert.True(app.Shows("是否确定放弃任务？"));
             app.Do("tap m_message.ok");
-            Named(app, to);
-            Assert.True(Engine.RunUntil(() => app.Screen.Split('\n').Count(l => l.Contains("申诉中")) == 1));
+            Next(app, to);
+            Assert.True(Engine.RunUntil(() => app.Screen.Split('\n').Count(l => l.Contains("m_state  text \"申诉中\"")) == 1));
             Assert.Equal(1, app.Server.Notes("temp_task").Count(n => (string)n["o_state"] == "B"));
 
             app.Do("tap m_buttons.detail");

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using LitJson;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using Xunit;
 
@@ -203,8 +202,7 @@ public class VipChildrenMailTests
             Assert.Equal("开启普通红包，获得金币0.1500，请尽快领取！", mail.m_itemList.transform.GetChild(6).GetComponent<MailItem>().m_detail.value.text);
 
             // Scrolled past the end by more than 50: the next page comes (the two letters the start collected).
-            mail.m_scrollRect.content.sizeDelta = new Vector2(1080, 2000);
-            mail.m_scrollRect.OnDrag(new PointerEventData { delta = new Vector2(0, 2000 - mail.m_scrollRect.viewport.rect.height + 60) });
+            app.Do("scroll Mail/m_scrollRect");
             Assert.True(Engine.RunUntil(() => mail.m_itemList.transform.childCount == 12, 5));
             Assert.Equal(new[] { "好友发布任务", "红包任务已完成 look" }, rows(mail).Skip(10));
             Assert.Equal("您提交的红包任务[7]已审核通过，获得金币0.3500，请尽快领取！", mail.m_itemList.transform.GetChild(11).GetComponent<MailItem>().m_detail.value.text);

@@ -9,7 +9,7 @@ public class WalletTests
 {
     private static void Open(App app, string menu)
     {
-        if (GameObject.Find("Children") != null) { app.Do("tap m_guideMenus[4].button"); app.Do("wait 0.5"); }
+        if (GameObject.Find("Children") != null || GameObject.Find("Vip") != null) { app.Do("tap m_guideMenus[4].button"); app.Do("wait 0.5"); }
         else if (GameObject.Find("Mine") == null) { MineLookTests.OpenMine(app); }
         else { app.Do("tap m_topNavigation/m_target/m_back"); app.Do("wait 0.3"); }
         Assert.True(MineLookTests.Loaded(app));
@@ -74,7 +74,7 @@ public class WalletTests
             MineLookTests.EditMe(app, "{\"login_date\":\"20200301\"}");
             Open(app, "cash");
             Submit(app, 1, "城主专享提现需要开通城主");
-            Assert.True(app.Shows("m_canvas/Children/"));
+            Assert.True(app.Shows("99个任务币开通城主"));
             MineLookTests.EditMe(app, "{\"is_vip\":\"Y\",\"vip_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
             Open(app, "cash");
             Submit(app, 1, "平台正在调试金币提现接口，七个工作日后可恢复正常提现");
@@ -139,7 +139,6 @@ public class WalletTests
             Assert.True(MineLookTests.Loaded(app));
             app.Do("tap Mine/m_menus.chongzhi");
             Chongzhi page = app.Page<Chongzhi>();
-            page.m_box.target.SetActive(false);
             Assert.True(app.Shows("ChongzhiItem/m_title  text \"100元\""));
             Assert.Equal(new[] { "10元", "30元", "50元", "100元" },
                 Enumerable.Range(0, page.m_itemList.transform.childCount).Select(i => page.m_itemList.transform.GetChild(i).GetComponent<ChongzhiItem>().m_title.text).ToArray());
@@ -148,16 +147,18 @@ public class WalletTests
             Assert.True(page.m_box.target.activeSelf);
             app.Do("tap m_box.no");
             Assert.False(page.m_box.target.activeSelf);
+            Assert.Equal("no active button m_box.yes", app.Do("tap m_box.yes"));
             app.Do("wait 0.2");
             Assert.Equal(0, Count(app, "temp_chongzhi"));
 
-            app.Do("tap ChongzhiItem/m_button");
+            // The first row, 10元.
+            app.Do("tap ChongzhiItem/m_button 1");
             app.Do("tap m_box.yes");
             Assert.False(page.m_box.target.activeSelf);
             Assert.True(Engine.RunUntil(() => Count(app, "temp_chongzhi") == 1 && !MainInit.IsLoading(), 5));
             app.Do("wait 0.2");
             var order = app.Server.Notes("temp_chongzhi")[0];
-            Assert.Equal(("6", "100", "A"), ((string)order["temp_chongzhi_id"], (string)order["cost"], (string)order["o_state"]));
+            Assert.Equal(("3", "10", "A"), ((string)order["temp_chongzhi_id"], (string)order["cost"], (string)order["o_state"]));
             Assert.DoesNotContain("m_alert.message", app.Screen);
 
             // Zero and text open nothing; a typed amount goes to id 2 with its cost.

@@ -1,5 +1,5 @@
 // Stands in for the phone's screen and touch: console commands that list the active UI and act
-// on it (screen, tap, type, choose, back, wait, quit), plus commands the device stand-ins register
+// on it (screen, tap, scroll, type, choose, back, wait, quit), plus commands the device stand-ins register
 // (pick, marker).
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,7 @@ namespace UnityEngine
                 {
                     case "screen": return ScreenText();
                     case "tap": return Tap(arg);
+                    case "scroll": return Scroll(arg);
                     case "type": return TypeInto(arg);
                     case "choose": return Choose(arg);
                     case "back":
@@ -51,7 +52,7 @@ namespace UnityEngine
                 Func<string, string> h;
                 lock (s_commands) { s_commands.TryGetValue(cmd, out h); }
                 if (h != null) { return h(arg) ?? ""; }
-                return "unknown command: " + cmd + " (screen, tap NAME, type NAME TEXT, choose NAME N, back, wait S, "
+                return "unknown command: " + cmd + " (screen, tap NAME [N], scroll NAME, type NAME TEXT, choose NAME N, back, wait S, "
                     + string.Join(", ", s_commands.Keys) + ", quit)";
             }
             catch (Exception ex)
@@ -101,28 +102,62 @@ namespace UnityEngine
             return parts.Count == 0 ? null : string.Join(" ", parts);
         }
 
-        // The newest active object whose path ends with name and that has a T.
-        private static T Find<T>(string name) where T : Component
+        // The active objects whose path ends with name and that have a T, in `screen`'s order.
+        private static List<T> Matches<T>(string name) where T : Component
         {
-            GameObject best = null;
+            var res = new List<T>();
             foreach (GameObject go in Engine.AllObjects())
             {
-                if (!go.activeInHierarchy || !go.m_components.Any(c => c is T && !c.m_destroyed)) { continue; }
+                if (!go.activeInHierarchy) { continue; }
+                Component c = go.m_components.FirstOrDefault(x => x is T && !x.m_destroyed);
                 string p = Engine.PathOf(go);
-                if ((p == name || p.EndsWith("/" + name)) && (best == null || go.m_serial > best.m_serial)) { best = go; }
+                if (c != null && (p == name || p.EndsWith("/" + name))) { res.Add((T)c); }
             }
-            return best == null ? null : (T)best.m_components.First(c => c is T && !c.m_destroyed);
+            return res;
         }
 
-        private static string Tap(string name)
+        // The newest of them.
+        private static T Find<T>(string name) where T : Component
         {
-            Button b = Find<Button>(name);
-            if (b == null) { return "no active button " + name; }
+            return Matches<T>(name).OrderBy(c => c.gameObject.m_serial).LastOrDefault();
+        }
+
+        // `tap NAME` presses the newest match, `tap NAME N` the Nth in `screen`'s order (from 1).
+        private static string Tap(string arg)
+        {
+            int sp = arg.LastIndexOf(' '), n;
+            string name = arg;
+            Button b;
+            if (sp > 0 && int.TryParse(arg.Substring(sp + 1), out n))
+            {
+                name = arg.Substring(0, sp).Trim();
+                List<Button> all = Matches<Button>(name);
+                b = n >= 1 && n <= all.Count ? all[n - 1] : null;
+            }
+            else { b = Find<Button>(name); }
+            if (b == null) { return "no active button " + arg; }
             if (!b.IsInteractable()) { return "button " + name + " is disabled"; }
             PointerEventData e = new PointerEventData();
             foreach (var h in b.gameObject.GetComponents<IPointerDownHandler>()) { h.OnPointerDown(e); }
             foreach (var h in b.gameObject.GetComponents<IPointerUpHandler>()) { h.OnPointerUp(e); }
             foreach (var h in b.gameObject.GetComponents<IPointerClickHandler>()) { h.OnPointerClick(e); }
+            return "";
+        }
+
+        // Drags a list longer than the screen (content taller than its viewport) 100 past its end for a
+        // frame, so the page's own end-of-list check runs; released, it springs back to its end.
+        private static string Scroll(string name)
+        {
+            ScrollRect sr = Find<ScrollRect>(name);
+            if (sr == null) { return "no active scroll view " + name; }
+            RectTransform content = sr.content, view = sr.viewport;
+            if (content.rect.height <= view.rect.height) { content.sizeDelta = new Vector2(content.sizeDelta.x, view.rect.height + Screen.height); }
+            float end = content.rect.height - view.rect.height;
+            sr.OnBeginDrag(new PointerEventData());
+            sr.OnDrag(new PointerEventData { delta = new Vector2(0, end + 100 - content.anchoredPosition.y) });
+            Engine.Step();
+            sr.OnEndDrag(new PointerEventData());
+            content.anchoredPosition = new Vector2(content.anchoredPosition.x, end);
             return "";
         }
 

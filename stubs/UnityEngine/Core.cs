@@ -372,7 +372,11 @@ namespace UnityEngine
             GameObject go = Filler.NewObject(name, parent);
             Type t = AppType(name);
             Engine.s_suspendAwake++;
-            try { if (t != null) { Filler.AddFilled(go, t); } }
+            try
+            {
+                if (t != null) { Filler.AddFilled(go, t); }
+                Engine.PrefabMade?.Invoke(go);
+            }
             finally { Engine.s_suspendAwake--; }
             Engine.Refresh(go);
             return go;
@@ -439,8 +443,13 @@ namespace UnityEngine
                 }
                 list.InsertRange(0, own);
             }
-            // Grids first, so a Button beside a grid can be made inside it.
-            return list.OrderBy(f => typeof(GridLayoutGroup).IsAssignableFrom(f.FieldType) ? 0 : 1).ToList();
+            // A GameObject `target` first, then grids, so the fields beside them can be made inside them.
+            return list.OrderBy(f => IsTarget(f) ? 0 : typeof(GridLayoutGroup).IsAssignableFrom(f.FieldType) ? 1 : 2).ToList();
+        }
+
+        private static bool IsTarget(FieldInfo f)
+        {
+            return f.Name == "target" && f.FieldType == typeof(GameObject);
         }
 
         private static void FillFields(object target, GameObject owner, string prefix, int depth)
@@ -452,6 +461,8 @@ namespace UnityEngine
                 object v = Make(f.FieldType, prefix + f.Name, where, depth);
                 if (v == Skip) { continue; }
                 f.SetValue(target, v);
+                // A struct's GameObject `target` is its popup or panel: the struct's other parts go inside it.
+                if (prefix != "" && IsTarget(f)) { owner = (GameObject)v; }
                 if (v is GridLayoutGroup g && prefix != "") { grid = g.gameObject; }
                 // The grid's add button holds only its Button: the bars tell pictures from it by
                 // GetComponent<ImageUploadItem>() == null.
