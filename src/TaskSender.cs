@@ -393,11 +393,12 @@ public class TaskSender : MonoBehaviour {
 					}
 				} break;
 
-				//链接红包任务(上传两个文件夹，一个json)
+				//链接红包任务(上传三个文件夹，一个json)
 				case 1: {
 					string _text = _LJ.GetMessage();
 					string _title = _LJ.GetTitle();
 					GridLayoutGroup _uploadGrid = _LJ.GetBasePicGroup();
+					GridLayoutGroup _verifyGrid = _LJ.GetVerifyPicGroup();
 					string _shareType = _LJ.GetShareType();
 					List<StepItem> _stepList = _LJ.GetStepList();
 
@@ -412,10 +413,16 @@ public class TaskSender : MonoBehaviour {
 					}
 
 					_postJson["serverDatas"].Add(GetUploadControlJsonData("001/",true));
+					_postJson["serverDatas"].Add(GetUploadControlJsonData("002/",true));
 					_postJson["serverDatas"].Add(GetUploadControlJsonData("003/",true));
 					for (var i = 0; i < _uploadGrid.transform.childCount; i++) {
 						if (_uploadGrid.transform.GetChild(i).GetComponent<ImageUploadItem>() != null) {
 							_postJson["serverDatas"].Add(GetUploadAddJsonData("001/","uploadFileA" + i,true));
+						}
+					}
+					for (var i = 0; i < _verifyGrid.transform.childCount; i++) {
+						if (_verifyGrid.transform.GetChild(i).GetComponent<ImageUploadItem>() != null) {
+							_postJson["serverDatas"].Add(GetUploadAddJsonData("002/","uploadFileB" + i,true));
 						}
 					}
 					// A step gets a JSON upload entry when IsUpdate is true, but gets a file part
@@ -434,6 +441,12 @@ public class TaskSender : MonoBehaviour {
 							_postData.AddBinaryData("uploadFileA" + i,_iui.GetUploadBytes(),"tmp_name");
 						}
 					}
+					for (var i = 0; i < _verifyGrid.transform.childCount; i++) {
+						ImageUploadItem _iui = _verifyGrid.transform.GetChild(i).GetComponent<ImageUploadItem>();
+						if (_iui != null) {
+							_postData.AddBinaryData("uploadFileB" + i,_iui.GetUploadBytes(),"tmp_name");
+						}
+					}
 					for (var i = 0; i < _stepList.Count; i++) {
 						byte[] _stepPicData = _stepList[i].GetUpdate();
 						if (_stepPicData != null) {
@@ -442,16 +455,23 @@ public class TaskSender : MonoBehaviour {
 					}
 				} break;
 			
-				//海报红包任务(上传一个文件夹，一个json)
+				//海报红包任务(上传两个文件夹，一个json)
 				case 2: {
 					string _text = _HB.GetMessage();
 					GridLayoutGroup _uploadGrid = _HB.GetBasePicGroup();
+					GridLayoutGroup _verifyGrid = _HB.GetVerifyPicGroup();
 					string _shareType = _HB.GetShareType();
 
 					_postJson["serverDatas"].Add(GetUploadControlJsonData("001/",true));
+					_postJson["serverDatas"].Add(GetUploadControlJsonData("002/",true));
 					for (var i = 0; i < _uploadGrid.transform.childCount; i++) {
 						if (_uploadGrid.transform.GetChild(i).GetComponent<ImageUploadItem>() != null) {
 							_postJson["serverDatas"].Add(GetUploadAddJsonData("001/","uploadFileA" + i,true));
+						}
+					}
+					for (var i = 0; i < _verifyGrid.transform.childCount; i++) {
+						if (_verifyGrid.transform.GetChild(i).GetComponent<ImageUploadItem>() != null) {
+							_postJson["serverDatas"].Add(GetUploadAddJsonData("002/","uploadFileB" + i,true));
 						}
 					}
 					_postJson["serverDatas"].Add(GetTaskNoteAddJsonData(_text,_shareType,_everyCost,_count,_areaType,true));
@@ -461,6 +481,12 @@ public class TaskSender : MonoBehaviour {
 						ImageUploadItem _iui = _uploadGrid.transform.GetChild(i).GetComponent<ImageUploadItem>();
 						if (_iui != null) {
 							_postData.AddBinaryData("uploadFileA" + i,_iui.GetUploadBytes(),"tmp_name");
+						}
+					}
+					for (var i = 0; i < _verifyGrid.transform.childCount; i++) {
+						ImageUploadItem _iui = _verifyGrid.transform.GetChild(i).GetComponent<ImageUploadItem>();
+						if (_iui != null) {
+							_postData.AddBinaryData("uploadFileB" + i,_iui.GetUploadBytes(),"tmp_name");
 						}
 					}
 				} break;
@@ -578,6 +604,7 @@ public class TaskSender : MonoBehaviour {
 		_temp["other"]["dat"] = new JsonData();
 		_temp["other"]["dat"]["pic"] = new JsonData();
 		_temp["other"]["dat"]["pic"]["title/"] = "001/";
+		_temp["other"]["dat"]["pic"]["verify/"] = "002/";
 		_temp["other"]["dat"]["pic"]["step/"] = "003/";
 		_temp["other"]["dat"]["file"] = new JsonData();
 		// The step list goes in as a JSON string, not as nested JSON.
@@ -617,6 +644,7 @@ public class TaskSender : MonoBehaviour {
 		_temp["other"]["dat"] = new JsonData();
 		_temp["other"]["dat"]["pic"] = new JsonData();
 		_temp["other"]["dat"]["pic"]["title/"] = "001/";
+		_temp["other"]["dat"]["pic"]["verify/"] = "002/";
 
 		if (__mix) {
 			return new JsonData{

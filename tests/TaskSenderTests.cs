@@ -79,6 +79,7 @@ public class TaskSenderTests
             string box = Tab + "1].box/";
             app.Do("tap " + box + "m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add");
             app.Do("pick " + png);
+            for (int i = 0; i < 2; i++) { app.Do("tap " + box + "m_uploadVerify.navGuid/m_uploadVerify.add"); app.Do("pick " + png); }
             app.Do("type " + box + "m_title 我的分享");
             app.Do("type " + box + "m_message 请分享");
             app.Do("type StepItem/m_input 第一步");
@@ -108,6 +109,7 @@ public class TaskSenderTests
             Assert.False(steps.get<DecodeJson>(1).get<bool>("pic"));
             Assert.Single(Directory.GetFiles(dir + "step/c"));
             Assert.Single(Directory.GetFiles(dir + "title/c"));
+            Assert.Equal(2, Directory.GetFiles(dir + "verify/c").Length); // TaskBox gives a submit slot a sample
         }
         finally { TaskListTestKit.End(app); }
     }
