@@ -83,6 +83,14 @@ public static class Program
                 });
                 for (int i = 0; i < OrderStates.Length; i++) { order.m_buttons[i].name = OrderStates[i]; order.m_buttons[i].value.text = OrderLabels[i]; }
                 break;
+            case "TaskBox":
+                // A part a task type, hidden until the task's type shows one; the link and poster parts'
+                // verify slots hold their pictures and button, hidden until a sample fills them.
+                GameObject[] parts = page.GetComponent<TaskBox>().m_box.target;
+                foreach (GameObject part in parts) { part.SetActive(false); }
+                foreach (TaskHonbaoLJ.PicStr pic in parts[1].GetComponent<TaskHonbaoLJ>().m_verify.pics) { Into(pic.transform.gameObject, pic.help, pic.load, pic.addImage); pic.transform.gameObject.SetActive(false); }
+                foreach (TaskHonbaoHB.PicStr pic in parts[2].GetComponent<TaskHonbaoHB>().m_verify.pics) { Into(pic.transform.gameObject, pic.help, pic.load, pic.addImage); pic.transform.gameObject.SetActive(false); }
+                break;
             case "Loading":
                 // The login panel, hidden until the page finds no saved login.
                 Loading loading = page.GetComponent<Loading>();

@@ -210,7 +210,8 @@ public class TaskListBoxTests
         try
         {
             TaskListTestKit.OnMap(app);
-            app.Do(TaskListTestKit.MarkerOf(app, "3")); // a poster task, not taken by user 3
+            File.Delete(Path.Combine(app.Server.WwwRoot, "other/000009/temp_task/3/verify/c/03.jpg"));
+            app.Do(TaskListTestKit.MarkerOf(app, "3")); // a poster task, not taken by user 3, with two samples
             Assert.True(app.Shows("分享海报红包"));
             Assert.True(app.Shows("保存海报分享到朋友圈，截图提交审核"));
             app.Do("wait 0.5");
@@ -223,7 +224,10 @@ public class TaskListBoxTests
             Assert.True(app.Shows("分享完成", 5));
             app.Do("tap m_alert.submit");
             string png = TaskListTestKit.Picture();
-            for (int i = 0; i < 3; i++) { app.Do("tap m_verify.pics[" + i + "].addImage"); app.Do("pick " + png); }
+            // A submit slot a sample.
+            Assert.Contains("m_verify.pics[1].transform/m_verify.pics[1].addImage", app.Screen);
+            Assert.DoesNotContain("m_verify.pics[2]", app.Screen);
+            for (int i = 0; i < 2; i++) { app.Do("tap m_verify.pics[" + i + "].addImage"); app.Do("pick " + png); }
             app.Do("tap m_submit.open");
             Assert.True(app.Shows("提交完成，请等待审核"));
             Assert.Equal("C", app.Server.Notes("temp_task").Single(n => (string)n["temp_task_id"] == "3" && (string)n["guid_id"] == "3")["o_state"]);
