@@ -308,6 +308,7 @@ public class Mail : MonoBehaviour
 		case 10: __result = 12; break;
 		case 12: __result = 13; break;
 		case 16: __result = 15; break;
+		case 17: __result = 1; break;
 		case 18: __result = 21; break;
 
 		default:

@@ -159,12 +159,14 @@ public class MineLookTests
             app.Do("wait 0.5");
             string[] rows = app.Screen.Split('\n').Where(l => l.Contains("LookItem/")).ToArray();
             Assert.Equal(30, rows.Length);
-            // Newest first (note 13, 提现驳回[邀请币] 15), each with its title by kind, sign and time.
-            Assert.EndsWith("m_title  text \"提现驳回[邀请币]\"", rows[0]);
-            Assert.EndsWith("m_value  text \"+15.0000\"", rows[1]);
-            Assert.EndsWith("m_timer  text \"2020-03-01 21:00:00\"", rows[2]);
-            Assert.EndsWith("m_title  text \"任务退款[任务币]\"", rows[3]);
-            Assert.EndsWith("m_value  text \"+5.0000\"", rows[4]);
+            // Newest first (the two letters the start collected, then note 13, 提现驳回[邀请币] 15), each with its title by kind, sign and time.
+            Assert.EndsWith("m_title  text \"好友抢红包奖励[邀请币]\"", rows[0]);
+            Assert.EndsWith("m_value  text \"+0.0500\"", rows[1]);
+            Assert.EndsWith("m_title  text \"红包收入[金币]\"", rows[3]);
+            Assert.EndsWith("m_value  text \"+0.3500\"", rows[4]);
+            Assert.EndsWith("m_title  text \"提现驳回[邀请币]\"", rows[6]);
+            Assert.EndsWith("m_value  text \"+15.0000\"", rows[7]);
+            Assert.EndsWith("m_timer  text \"2020-03-01 21:00:00\"", rows[8]);
             Assert.DoesNotContain("充值[任务币]\"", string.Join("\n", rows));
 
             // Drag the list (laid out taller than its view) past its bottom: the next page comes.
@@ -173,13 +175,13 @@ public class MineLookTests
             sr.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData());
             sr.OnDrag(new UnityEngine.EventSystems.PointerEventData { delta = new Vector2(0, 1960) });
             sr.OnEndDrag(new UnityEngine.EventSystems.PointerEventData());
-            Assert.True(Engine.RunUntil(() => look.m_itemList.transform.childCount == 13, 3));
+            Assert.True(Engine.RunUntil(() => look.m_itemList.transform.childCount == 15, 3));
             string all = app.Screen;
             Assert.Contains("m_title  text \"充值[任务币]\"", all);
             Assert.EndsWith("m_timer  text \"2020-03-01 09:00:00\"", all.Split('\n').Last(l => l.Contains("LookItem/")));
             // Still at the bottom: nothing is asked again within 5 s, and nothing more comes after.
             app.Do("wait 6");
-            Assert.Equal(13, look.m_itemList.transform.childCount);
+            Assert.Equal(15, look.m_itemList.transform.childCount);
         }
     }
 }

@@ -50,6 +50,7 @@ public class ProxyBusinessTests
             var note = app.Server.Notes("temp_proxytask").Last();
             Assert.Equal("2", note["temp_proxytask_id"]);
             Assert.Equal("B", app.Server.Rows("temp_task").Single(r => r["id"].Equals(note["temp_task_id"]))["a_type"]);
+            Assert.Equal("470", VipChildrenMailTests.User(app, "2")["money_task"]); // its 30 task coins
             Tap(app, "m_alert.submit");
             // Reloaded with the same type.
             Assert.True(Engine.RunUntil(() => app.Page<TaskProxySenderMain>() != page && !MainInit.IsLoading()));

@@ -153,6 +153,7 @@ public class ServiceTests
             Assert.Equal("2", note["temp_cashier_id"]);
             Assert.Equal("开锁服务", note["title"]);
             Assert.Equal("A", note["paytype"]);
+            Assert.Equal("470", VipChildrenMailTests.User(app, "2")["money_task"]); // the top service's 30
             string dir = Path.Combine(app.Server.WwwRoot, "other/000009/temp_cashier_dat/2", note["id"].ToString(), "detail/c");
             Assert.Single(Directory.GetFiles(dir)); // the kept picture only, not the add button
         }

@@ -3,9 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using LitJson;
 using UnityEngine;
-using UnityEngine.Networking;
 using Xunit;
 
 /// <summary>Starts for the map tests: the map page's statics as a fresh process has them, an Android login.</summary>
@@ -240,25 +238,28 @@ public class TaskListBoxTests
         try
         {
             TaskListTestKit.OnMap(app);
-            JsonData edit = new JsonData();
-            edit["dbName"] = "data";
-            edit["where"] = new JsonData();
-            edit["where"]["guid_id"] = MainInit.BuildWhere(1, "2");
-            edit["dat"] = new JsonData();
-            edit["dat"]["done_task_count"] = "0";
-            edit["dat"]["done_task_date"] = DateTime.Now.ToString("yyyyMMdd");
-            AsyncOperation op = UnityWebRequest.Post(MainInit.GetPostUrl("game_userEdit"), MainInit.BuildPostData(edit)).SendWebRequest();
-            Assert.True(Engine.RunUntil(() => op.isDone, 10));
+            foreach (string id in new[] { "1", "5" }) // the day's 2 takes (seed.json daily_takes), two reading tasks
+            {
+                app.Do(TaskListTestKit.MarkerOf(app, id)); // a taken task's marker comes back last
+                Assert.True(app.Shows("m_forceTime.text  text \"1\"", 15));
+                app.Do("wait 1.1");
+                app.Do("tap m_open");
+                Assert.True(app.Shows("领取成功"));
+                app.Do("tap m_alert.submit");
+                Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
+                app.Do("wait 0.5");
+            }
+            Assert.Equal("0", VipChildrenMailTests.User(app, "2")["done_task_count"]);
 
-            app.Do(TaskListTestKit.MarkerOf(app, "1")); // a reading task
-            Assert.True(app.Shows("普通浏览红包"));
+            app.Do("marker 1"); // task 4, now first
+            Assert.True(app.Shows("分享链接红包"));
             TaskBox box = app.Page<TaskBox>();
             app.Do("wait 0.5");
-            app.Do("tap m_open");
+            app.Do("tap m_submit.open");
             Assert.True(box.m_addFake.canvas.activeInHierarchy);
             app.Do("tap m_addFake." + menu);
             if (menu == "menuVip") { Assert.NotNull(app.Page<Vip>()); } else { Assert.NotNull(app.Page<Children>()); }
-            Assert.DoesNotContain(app.Server.Notes("temp_task"), n => (string)n["temp_task_id"] == "1");
+            Assert.DoesNotContain(app.Server.Notes("temp_task"), n => (string)n["temp_task_id"] == "4" && (string)n["guid_id"] == "2");
         }
         finally { TaskListTestKit.End(app); }
     }

@@ -50,6 +50,7 @@ public class TaskManageVerifyOrderTests
             Assert.True(app.Shows("追加成功"));
             app.Do("tap m_alert.submit");
             Assert.Equal("310", Row(app, "temp_task", "4")["count"]);
+            Assert.Equal("496", VipChildrenMailTests.User(app, "2")["money_task"]);
             Assert.True(app.Shows("总量　:310"));
 
             // delete asks, then takes it down and reloads

@@ -62,6 +62,13 @@ public class TaskSenderTests
             Assert.Single(app.Server.Notes("temp_hotmany"), n => (string)n["temp_task_id"] == (string)task["id"]);
             string title = Path.Combine(app.Server.WwwRoot, "other/000009/temp_task/" + task["id"] + "/title/c");
             Assert.Single(Directory.GetFiles(title));
+
+            // 0.20 × 1000 came off the task coins, with its ledger row
+            app.Do("tap m_guideMenus[4].button");
+            Assert.True(app.Shows("任务币<color=#FF0000FF>300.0000</color>"));
+            app.Do("tap Mine/m_menus.look");
+            Assert.True(app.Shows("LookItem/m_value  text \"-200.0000\""));
+            Assert.Contains("LookItem/m_title  text \"任务发布消费[任务币]\"", app.Screen);
         }
         finally { TaskListTestKit.End(app); }
     }

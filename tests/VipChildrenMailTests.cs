@@ -12,7 +12,7 @@ using Xunit;
 public class VipChildrenMailTests
 {
 
-    private static Dictionary<string, object> User(App app, string id) { return app.Server.Users().First(u => (string)u["guid_id"] == id); }
+    internal static Dictionary<string, object> User(App app, string id) { return app.Server.Users().First(u => (string)u["guid_id"] == id); }
     private static Dictionary<string, object> Letter(App app, string id) { return app.Server.Notes("temp_letter").First(n => (string)n["id"] == id); }
 
     private static string Alert(App app)
@@ -211,7 +211,11 @@ public class VipChildrenMailTests
 
             app.Do("tap m_buttons.getter");
             Assert.True(Engine.RunUntil(() => Letter(app, "6")["o_state"] as string == "C", 5));
-            Assert.Equal("0", Letter(app, "6")["lid"]);
+            Assert.Equal("1", Letter(app, "6")["lid"]);
+            // its 0.15 went to 金币 (12.5 and the start's 0.35) with a 红包收入[金币] row
+            Assert.Equal("13", User(app, "2")["money"]);
+            var row = app.Server.Notes("temp_look").Last();
+            Assert.Equal(("1", "0.15"), ((string)row["temp_look_id"], (string)row["cost"]));
             Func<Mail> page = () => GameObject.Find("Mail")?.GetComponent<Mail>();
             Assert.True(Engine.RunUntil(() => (mail = page()) != null && mail.GetFlushMark() && mail.m_itemList.transform.childCount == 10, 5));
             Assert.Equal("普通红包 look", rows(mail)[6]);

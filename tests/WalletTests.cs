@@ -37,7 +37,7 @@ public class WalletTests
         {
             MineLookTests.EditMe(app, "{\"money\":\"100\",\"is_vip\":\"Y\",\"vip_date\":\"20200101\"}");
             Open(app, "cash");
-            Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>100.00</color></size>"));
+            Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>100.35</color></size>")); // and the letter the start collected
             app.Do("tap m_navBar.buttons[1].target");
             app.Do("tap m_submit");
             Assert.True(app.Shows("是否确定提现30元？"));
@@ -46,7 +46,9 @@ public class WalletTests
             var note = app.Server.Notes("temp_cashset").Last();
             Assert.Equal(("3", "2", "30", "A"), ((string)note["temp_cashset_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]));
             app.Do("tap m_alert.submit");
-            // The page came again and now counts the new request.
+            // The page came again with the 30 taken (a 提现[金币] row) and now counts the new request.
+            Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>70.35</color></size>"));
+            Assert.Contains(app.Server.Notes("temp_look"), n => (string)n["temp_look_id"] == "8" && (string)n["cost"] == "30");
             Submit(app, 1, "24小时内最多提现1次");
             Assert.Equal(2, Count(app, "temp_cashset"));
 
@@ -99,7 +101,7 @@ public class WalletTests
         using (App app = new App())
         {
             Open(app, "cashJoin");
-            Assert.True(app.Shows("您的邀请币：<size=70><color=#FF0000FF>60.00</color></size>"));
+            Assert.True(app.Shows("您的邀请币：<size=70><color=#FF0000FF>60.05</color></size>")); // and the letter the start collected
             Submit(app, -1, "请选择提现金额");
             MineLookTests.EditMe(app, "{\"money_join\":\"20\"}");
             Open(app, "cashJoin");
@@ -119,6 +121,7 @@ public class WalletTests
             var note = app.Server.Notes("temp_cashjoin").Last();
             Assert.Equal(("1", "2", "15", "A"), ((string)note["temp_cashjoin_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]));
             app.Do("tap m_alert.submit");
+            Assert.True(app.Shows("您的邀请币：<size=70><color=#FF0000FF>5.00</color></size>"));
             Submit(app, 0, "48小时内最多提现1次");
 
             app.Do("tap CashJoin/m_look");

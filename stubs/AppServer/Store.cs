@@ -28,6 +28,7 @@ namespace AppServer
         private readonly Dictionary<string, List<Dictionary<string, object>>> m_notes = new Dictionary<string, List<Dictionary<string, object>>>();
         private readonly List<Dictionary<string, object>> m_users = new List<Dictionary<string, object>>();
         private readonly string m_www;
+        private readonly int m_dailyTakes;
         // per request
         private string m_caller;
         private Dictionary<string, byte[]> m_files;
@@ -37,6 +38,7 @@ namespace AppServer
         {
             m_www = www;
             JsonObject root = JsonNode.Parse(seed).AsObject();
+            m_dailyTakes = (int)Dbl(Str(root["daily_takes"]));
             foreach (JsonNode u in root["users"].AsArray()) { m_users.Add((Dictionary<string, object>)FromNode(u)); }
             foreach (KeyValuePair<string, JsonNode> t in root["shops"].AsObject())
             {
@@ -285,7 +287,7 @@ namespace AppServer
             if (shop == null) { throw new ApiError(301); }
             JsonObject dat = d["dat"] as JsonObject ?? new JsonObject();
             List<Dictionary<string, object>> notes = m_notes[db];
-            string noteId = (notes.Select(n => (long)Dbl(Get(n, "id"))).DefaultIfEmpty(0).Max() + 1).ToString(CI);
+            string noteId = NextId(notes);
             Dictionary<string, object> note = new Dictionary<string, object>();
             note["id"] = noteId;
             note[db + "_id"] = id;
@@ -305,11 +307,10 @@ namespace AppServer
             Dictionary<string, object> user = User(caller);
             Dictionary<string, object> task = null;
             string taskDir = null;
+            double cost = Dbl(Get(note, "cost"));
             if (db == "temp_chongzhi" && id == "1" && Get(note, "paytype") == "A")
             {
-                double cost = Dbl(Get(note, "cost")), have = Dbl(Get(user, "money_task"));
-                if (have < cost) { throw new ApiError(305); }
-                user["money_task"] = Num(Math.Round(have - cost, 8));
+                Move(user, 11, -cost);
                 user["is_vip"] = "Y";
                 user["vip_date"] = DateTime.Now.ToString("yyyyMMdd", CI);
             }
@@ -317,11 +318,13 @@ namespace AppServer
             {
                 Dictionary<string, object> t = Shop("temp_task", Get(note, "temp_task_id"));
                 if (t == null) { throw new ApiError(301); }
+                Move(user, 17, -Dbl(Get(t, "cost")) * Dbl(Get(note, "count")));
                 t["count"] = Num(Dbl(Get(t, "count")) + Dbl(Get(note, "count")));
             }
             else if (db == "temp_hotmany" && (id == "1" || id == "2" || id == "3"))
             {
                 JsonObject ex = dat["_extra"] as JsonObject ?? new JsonObject();
+                Move(user, 17, -Dbl(Str(ex["every_cost"])) * Dbl(Str(ex["count"])));
                 task = new Dictionary<string, object>();
                 foreach (KeyValuePair<string, JsonNode> kv in ex) { if (kv.Key != "every_cost") { task[kv.Key] = Str(kv.Value); } }
                 task["a_type"] = id == "1" ? "A" : id == "2" ? "B" : "C";
@@ -336,6 +339,7 @@ namespace AppServer
             }
             else if (db == "temp_proxytask")
             {
+                Move(user, 18, -cost);
                 task = new Dictionary<string, object>();
                 task["a_type"] = Get(shop, "a_type");
                 task["cost"] = Get(shop, "money") ?? Get(shop, "cost");
@@ -347,10 +351,13 @@ namespace AppServer
                 task["is_verify"] = "N";
                 taskDir = "temp_proxytask/" + id + "/";
             }
+            else if (db == "temp_cashier") { Move(user, 4, -cost); }
+            else if (db == "temp_cashset") { Move(user, 8, -cost); }
+            else if (db == "temp_cashjoin") { Move(user, 20, -cost); }
             if (task != null)
             {
                 List<Dictionary<string, object>> tasks = m_shops["temp_task"];
-                string taskId = (tasks.Select(t => (long)Dbl(Get(t, "id"))).DefaultIfEmpty(0).Max() + 1).ToString(CI);
+                string taskId = NextId(tasks);
                 task["create_time"] = note["create_time"];
                 task = new Dictionary<string, object> { ["id"] = taskId, ["guid_id"] = caller }.Concat(task).ToDictionary(kv => kv.Key, kv => kv.Value);
                 tasks.Add(task);
@@ -361,6 +368,11 @@ namespace AppServer
             {
                 done = Get(shop, "a_type") == "A";
                 note["o_state"] = done ? "D" : "C";
+                // a take uses one of the day's takes, counted again from the daily number each day
+                string today = DateTime.Now.ToString("yyyyMMdd", CI);
+                int left = Get(user, "done_task_date") == today ? (int)Dbl(Get(user, "done_task_count")) : m_dailyTakes;
+                user["done_task_count"] = (left - 1).ToString(CI);
+                user["done_task_date"] = today;
             }
             notes.Add(note);
             if (d["other"] is JsonObject other) { StoreOther(other, Str(other["path"]) + id + "/" + noteId + "/"); }
@@ -402,6 +414,27 @@ namespace AppServer
             if (user != null) { user["money"] = Num(Math.Round(Dbl(Get(user, "money")) + Dbl(Get(note, "cost")), 8)); }
         }
 
+        // Ledger kinds 1-21 (Look.GetNameTitle): the balance each names in brackets, M [金币], T [任务币], J [邀请币].
+        private const string Kinds = "MTTTTJJMMTTMMJTTTTMJJ";
+
+        // Moves the user's balance that ledger kind names by amount (305 when it would fall below 0)
+        // and writes the user's temp_look note of that kind for it; a kind naming none moves nothing.
+        private void Move(Dictionary<string, object> user, int kind, double amount)
+        {
+            if (user == null || kind < 1 || kind > Kinds.Length) { return; }
+            string field = Kinds[kind - 1] == 'M' ? "money" : Kinds[kind - 1] == 'T' ? "money_task" : "money_join";
+            double left = Math.Round(Dbl(Get(user, field)) + amount, 8);
+            if (left < 0) { throw new ApiError(305); }
+            user[field] = Num(left);
+            List<Dictionary<string, object>> look = m_notes["temp_look"];
+            string id = NextId(look);
+            look.Add(new Dictionary<string, object>
+            {
+                ["id"] = id, ["temp_look_id"] = kind.ToString(CI), ["guid_id"] = Get(user, "guid_id"), ["master_guid_id"] = "0", ["o_state"] = "B",
+                ["create_time"] = Now().ToString(CI), ["cost"] = Num(Math.Round(Math.Abs(amount), 8)), ["paytype"] = "A", ["oid"] = kind + "_" + id,
+            });
+        }
+
         private JsonObject NoteEdit(JsonObject d)
         {
             string db = Str(d["dbName"]);
@@ -414,9 +447,11 @@ namespace AppServer
             JsonObject dat = d["dat"] as JsonObject ?? new JsonObject();
             foreach (Dictionary<string, object> n in hit)
             {
-                bool wasDone = Get(n, "o_state") == "D";
+                string was = Get(n, "o_state");
                 Set(n, dat, "id", "oid", db + "_id");
-                if (db == "temp_task" && !wasDone && Get(n, "o_state") == "D") { TaskDone(n); }
+                if (db == "temp_task" && was != "D" && Get(n, "o_state") == "D") { TaskDone(n); }
+                // a letter collected: its cost goes to the balance its ledger kind (lid) names
+                if (db == "temp_letter" && was != "C" && Get(n, "o_state") == "C") { Move(User(Get(n, "getter_guid_id")), (int)Dbl(Get(n, "lid")), Dbl(Get(n, "cost"))); }
             }
             return Ok(new JsonObject { ["count"] = hit.Count.ToString(CI) });
         }
@@ -487,7 +522,7 @@ namespace AppServer
             Dictionary<string, object> u = m_users.FirstOrDefault(x => Get(Acc(x), "unionid") == union);
             if (u == null)
             {
-                string id = (m_users.Select(x => (long)Dbl(Get(x, "guid_id"))).DefaultIfEmpty(0).Max() + 1).ToString(CI);
+                string id = NextId(m_users, "guid_id");
                 string sum = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(union + "^" + Guid.NewGuid()))).ToLowerInvariant();
                 string today = DateTime.Now.ToString("yyyyMMdd", CI);
                 u = new Dictionary<string, object>
@@ -688,6 +723,11 @@ namespace AppServer
         private Dictionary<string, object> Shop(string db, string id)
         {
             return id == null ? null : Shops(db).FirstOrDefault(r => Eq(Get(r, "id") ?? "", id));
+        }
+
+        private static string NextId(List<Dictionary<string, object>> rows, string key = "id")
+        {
+            return (rows.Select(r => (long)Dbl(Get(r, key))).DefaultIfEmpty(0).Max() + 1).ToString(CI);
         }
 
         private Dictionary<string, object> User(string guidId) { return m_users.FirstOrDefault(u => Get(u, "guid_id") == guidId); }
