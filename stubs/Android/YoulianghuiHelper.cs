@@ -7,10 +7,7 @@ namespace Android
     [JavaClass("com.ixtevia.youlianghui.YoulianghuiHelper")]
     public class YoulianghuiHelper
     {
-        public class SplashContainer
-        {
-            public bool shown = true;
-        }
+        public class SplashContainer { }
 
         private static SplashContainer s_container;
 
@@ -23,7 +20,6 @@ namespace Android
         public static SplashContainer YoulianghuiHideSplashAd(object __activity)
         {
             SplashContainer hidden = s_container;
-            if (hidden != null) { hidden.shown = false; }
             s_container = null;
             return hidden;
         }

@@ -44,7 +44,6 @@ namespace UnityEngine
         public static void Destroy(Object o) { if (o) { Engine.QueueDestroy(o); } }
         public static void Destroy(Object o, float t) { Destroy(o); }
         public static void DestroyImmediate(Object o) { if (o) { Engine.DestroyNow(o); } }
-        public static void DontDestroyOnLoad(Object o) { }
     }
 
     public class GameObject : Object
@@ -55,7 +54,6 @@ namespace UnityEngine
         public Transform transform { get; internal set; }
         public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
@@ -152,13 +150,11 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
         public Vector3 localPosition { get; set; }
-        public Vector3 localScale { get; set; } = Vector3.one;
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 position
         {
             get { return m_parent == null ? localPosition : m_parent.position + localPosition; }
@@ -168,22 +164,18 @@ namespace UnityEngine
         public int childCount { get { return m_children.Count; } }
         public Transform root { get { return m_parent == null ? this : m_parent.root; } }
         public Transform GetChild(int index) { return m_children[index]; }
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
         public void SetSiblingIndex(int i)
         {
             if (m_parent == null) { return; }
             m_parent.m_children.Remove(this);
             m_parent.m_children.Insert(Math.Max(0, Math.Min(i, m_parent.m_children.Count)), this);
         }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public Transform Find(string n)
         {
             foreach (Transform c in m_children) { if (c.name == n) { return c; } }
             return null;
         }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) { if (t == p) { return true; } } return false; }
-        public IEnumerator GetEnumerator() { return m_children.ToList().GetEnumerator(); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -245,11 +237,6 @@ namespace UnityEngine
             }
         }
         public Rect rect { get { return new Rect(0, 0, sizeDelta.x, sizeDelta.y); } }
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        }
-        public enum Axis { Horizontal, Vertical }
     }
 
     public class Behaviour : Component
@@ -292,17 +279,12 @@ namespace UnityEngine
         {
             foreach (Coroutine c in Engine.s_coroutines.ToArray()) { if (c.m_owner == this && c.m_stack.Contains(routine)) { Engine.Stop(c); } }
         }
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.s_coroutines.ToArray()) { if ((object)c.m_owner == this) { Engine.Stop(c); } }
-        }
         public void Invoke(string method, float time) { StartCoroutine(InvokeLater(method, time)); }
         private IEnumerator InvokeLater(string method, float time)
         {
             yield return new WaitForSeconds(time);
             SendMessage(method);
         }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
@@ -317,7 +299,6 @@ namespace UnityEngine
         internal volatile bool m_isDone;
         public bool isDone { get { return m_isDone; } }
         public float progress { get { return m_isDone ? 1 : 0; } }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Finish()
         {

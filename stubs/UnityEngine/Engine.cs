@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static float time { get { return (float)(s_frame * (double)FrameTime); } }
         internal static double Now { get { return s_frame * (double)FrameTime; } }
-        public static int frameCount { get { return (int)s_frame; } }
         public static bool QuitRequested { get { return s_quit; } internal set { s_quit = value; } }
         /// <summary>Set by the start: gives each object made from a prefab template what its prefab holds
         /// beyond the filler (data no code can infer), before its Awake.</summary>

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using UnityEngine.Networking;
 
 namespace UnityEngine
 {
@@ -16,7 +15,6 @@ namespace UnityEngine
         internal readonly List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
         internal readonly List<(string name, byte[] data, string file, string mime)> m_files = new List<(string, byte[], string, string)>();
         public void AddField(string fieldName, string value) { m_fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
         {
             m_files.Add((fieldName, contents ?? new byte[0], fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
@@ -63,33 +61,20 @@ namespace UnityEngine.Networking
         private static int s_inFlight;
         internal static int InFlight { get { return Volatile.Read(ref s_inFlight); } }
 
-        private readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
         private WWWForm m_form;
         public string url { get; set; }
         public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone { get; private set; }
-        public bool isNetworkError { get { return result == Result.ConnectionError; } }
-        public bool isHttpError { get { return result == Result.ProtocolError; } }
-        public int timeout { get; set; }
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url, string method = "GET") { this.url = url; this.method = method; }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET"); }
         public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, "POST") { m_form = formData ?? new WWWForm() }; }
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            WWWForm f = new WWWForm();
-            foreach (var kv in formFields) { f.AddField(kv.Key, kv.Value); }
-            return Post(uri, f);
-        }
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace("+", " ")); }
-        public void SetRequestHeader(string name, string value) { m_headers[name] = value; }
 
         internal static string Redirect(string u)
         {
@@ -108,11 +93,10 @@ namespace UnityEngine.Networking
             {
                 msg = new HttpRequestMessage(new HttpMethod(method), Redirect(url));
                 if (m_form != null) { msg.Content = m_form.ToContent(); }
-                foreach (var h in m_headers) { msg.Headers.TryAddWithoutValidation(h.Key, h.Value); }
             }
             catch (Exception ex)
             {
-                Done(op, Result.ConnectionError, ex.Message, 0, null);
+                Done(op, Result.ConnectionError, ex.Message, null);
                 return op;
             }
             Interlocked.Increment(ref s_inFlight);
@@ -120,33 +104,30 @@ namespace UnityEngine.Networking
             {
                 try
                 {
-                    using (CancellationTokenSource cts = new CancellationTokenSource(timeout > 0 ? timeout * 1000 : 8000))
-                    using (HttpResponseMessage resp = await s_client.SendAsync(msg, cts.Token))
+                    using (HttpResponseMessage resp = await s_client.SendAsync(msg))
                     {
                         byte[] body = await resp.Content.ReadAsByteArrayAsync();
                         int code = (int)resp.StatusCode;
-                        if (code >= 400) { Done(op, Result.ProtocolError, "HTTP/1.1 " + code + " " + resp.ReasonPhrase, code, body); }
-                        else { Done(op, Result.Success, null, code, body); }
+                        if (code >= 400) { Done(op, Result.ProtocolError, "HTTP/1.1 " + code + " " + resp.ReasonPhrase, body); }
+                        else { Done(op, Result.Success, null, body); }
                     }
                 }
-                catch (Exception ex) { Done(op, Result.ConnectionError, ex is OperationCanceledException ? "Request timeout" : "Cannot connect to destination host", 0, null); }
+                catch (Exception ex) { Done(op, Result.ConnectionError, ex is OperationCanceledException ? "Request timeout" : "Cannot connect to destination host", null); }
                 finally { msg.Dispose(); Interlocked.Decrement(ref s_inFlight); }
             });
             return op;
         }
 
-        private void Done(UnityWebRequestAsyncOperation op, Result r, string err, long code, byte[] body)
+        private void Done(UnityWebRequestAsyncOperation op, Result r, string err, byte[] body)
         {
             downloadHandler.m_data = body ?? new byte[0];
             downloadHandler.isDone = true;
             error = err;
-            responseCode = code;
             result = r;
             isDone = true;
             op.Finish();
         }
 
-        public void Abort() { }
         public void Dispose() { }
     }
 }

@@ -1,8 +1,8 @@
 // Stands in for the Unity player's platform services: Application (platform from the setting
 // UNITY_PLATFORM, Quit ends the loop), Screen (a 1080x1920 phone), Input (Escape and the pointer,
-// fed by the console), Time, Debug (to stderr), GUIUtility's clipboard and the SceneManager.
+// fed by the console), Debug (to stderr), GUIUtility's clipboard, and an empty SceneManager (a
+// script names its namespace; nothing calls it).
 using System;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -15,12 +15,7 @@ namespace UnityEngine
         {
             get { return Environment.GetEnvironmentVariable("UNITY_PLATFORM") == "Android" ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer; }
         }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android; } }
-        public static string persistentDataPath { get { return System.IO.Path.GetTempPath(); } }
-        public static int targetFrameRate { get; set; } = 30;
         public static void Quit() { Engine.QuitRequested = true; }
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }
 
     public static class Screen
@@ -30,7 +25,6 @@ namespace UnityEngine
         // A phone with a 60 px status bar at the top.
         public static Rect safeArea { get { return new Rect(0, 0, 1080, 1860); } }
         public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
     }
 
     public static class Input
@@ -38,26 +32,14 @@ namespace UnityEngine
         private static KeyCode s_down;
         public static Vector3 mousePosition { get; set; }
         public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && s_down == key; }
-        public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
         internal static void Press(KeyCode key) { s_down = key; }
         internal static void EndFrame() { s_down = KeyCode.None; }
         internal static void Reset() { s_down = KeyCode.None; mousePosition = Vector3.zero; }
     }
 
-    public static class Time
-    {
-        public static float time { get { return Engine.time; } }
-        public static float unscaledTime { get { return Engine.time; } }
-        public static float deltaTime { get { return Engine.FrameTime; } }
-        public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
-        public static int frameCount { get { return Engine.frameCount; } }
-        public static float timeScale { get; set; } = 1;
-    }
-
     public static class Debug
     {
         public static void Log(object message) { Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception ex) { Console.Error.WriteLine("Exception: " + ex); }
     }
@@ -70,15 +52,5 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-    }
-
-    public static class SceneManager
-    {
-        // There is one scene, built by the Player; loading it again is not stood in for.
-        public static Scene GetActiveScene() { return new Scene { name = "Main", buildIndex = 0 }; }
-    }
+    public static class SceneManager { }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> m_calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { m_calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_calls.Remove(call); }
-        public void RemoveAllListeners() { m_calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in m_calls.ToArray()) { a(); } }
     }
 
@@ -26,8 +24,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_calls.Remove(call); }
-        public void RemoveAllListeners() { m_calls.Clear(); }
         public void Invoke(T0 arg) { foreach (UnityAction<T0> a in m_calls.ToArray()) { a(arg); } }
     }
 }
@@ -39,7 +35,6 @@ namespace UnityEngine.EventSystems
     {
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
     }
     public interface IEventSystemHandler { }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
@@ -74,8 +69,6 @@ namespace UnityEngine
         public int bottom { get; set; }
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
     }
 }
 
@@ -85,39 +78,23 @@ namespace UnityEngine.UI
     {
         internal Texture m_texture;
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
-        public virtual Texture mainTexture { get { return m_texture; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public virtual void SetAllDirty() { }
     }
 
     public class MaskableGraphic : Graphic { }
-
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public class Text : MaskableGraphic
     {
         private string m_text = "";
         public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
         public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
-        public float preferredHeight { get { return fontSize * 1.2f * (1 + m_text.Split('\n').Length - 1); } }
-        public float preferredWidth { get { return fontSize * m_text.Length; } }
     }
 
-    public class Image : MaskableGraphic
-    {
-        public float fillAmount { get; set; } = 1;
-    }
+    public class Image : MaskableGraphic { }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get { return m_texture; } set { m_texture = value; } }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
-        public void SetNativeSize()
-        {
-            if (m_texture != null && rectTransform != null) { rectTransform.sizeDelta = new Vector2(m_texture.width, m_texture.height); }
-        }
     }
 
     [Serializable]
@@ -142,7 +119,6 @@ namespace UnityEngine.UI
     {
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic { get; set; }
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
         public bool IsInteractable()
@@ -169,20 +145,14 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public class SubmitEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
         private string m_text = "";
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public Graphic placeholder { get; set; }
-        public Text textComponent { get; set; }
         public int characterLimit { get; set; }
-        public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
         public bool readOnly { get; set; }
-        public bool isFocused { get { return false; } }
         public string text
         {
             get { return m_text; }
@@ -195,8 +165,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public void ActivateInputField() { }
-        public void DeactivateInputField() { }
     }
 
     public class Dropdown : Selectable
@@ -223,9 +191,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-        public void ClearOptions() { options.Clear(); m_value = 0; }
-        public void AddOptions(List<string> list) { foreach (string s in list) { options.Add(new OptionData(s)); } }
-        public void RefreshShownValue() { }
     }
 
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -233,11 +198,7 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public bool horizontal { get; set; }
-        public bool vertical { get; set; } = true;
-        public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public float verticalNormalizedPosition { get; set; } = 1;
         public Vector2 normalizedPosition { get; set; } = new Vector2(0, 1);
 
         // Made when added, so a page's Awake already finds them (a prefab holds them).
@@ -252,7 +213,7 @@ namespace UnityEngine.UI
             if (content != null) { content.anchoredPosition += new Vector2(0, eventData.delta.y); onValueChanged.Invoke(normalizedPosition); }
         }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public void StopMovement() { velocity = Vector2.zero; }
+        public void StopMovement() { }
     }
 
     public class LayoutGroup : UIBehaviour
@@ -262,10 +223,8 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; } = Constraint.FixedColumnCount;
         public int constraintCount { get; set; } = 3;
     }
 }
