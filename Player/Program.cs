@@ -46,8 +46,7 @@ public static class Program
         bottom.m_target.SetActive(false);
 
         TopNavigation top = main.m_topNavigation;
-        Into(top.m_target, top.m_title, top.m_back, top.m_topMenu.transform);
-        top.m_target.SetActive(false);
+        Panel(top.m_target, top.m_title, top.m_back, top.m_topMenu.transform);
 
         main.m_alert.target.SetActive(false);
         main.m_message.target.SetActive(false);
@@ -85,17 +84,19 @@ public static class Program
                 break;
             case "TaskBox":
                 // A part a task type, hidden until the task's type shows one; the link and poster parts'
-                // verify slots hold their pictures and button, hidden until a sample fills them.
-                GameObject[] parts = page.GetComponent<TaskBox>().m_box.target;
+                // verify slots hold their pictures and button, hidden until a sample fills them; the
+                // popup for a user out of the day's takes holds its buttons and starts hidden.
+                TaskBox box = page.GetComponent<TaskBox>();
+                Panel(box.m_addFake.canvas, box.m_addFake.close, box.m_addFake.menuShare, box.m_addFake.menuVip);
+                GameObject[] parts = box.m_box.target;
                 foreach (GameObject part in parts) { part.SetActive(false); }
-                foreach (TaskHonbaoLJ.PicStr pic in parts[1].GetComponent<TaskHonbaoLJ>().m_verify.pics) { Into(pic.transform.gameObject, pic.help, pic.load, pic.addImage); pic.transform.gameObject.SetActive(false); }
-                foreach (TaskHonbaoHB.PicStr pic in parts[2].GetComponent<TaskHonbaoHB>().m_verify.pics) { Into(pic.transform.gameObject, pic.help, pic.load, pic.addImage); pic.transform.gameObject.SetActive(false); }
+                foreach (TaskHonbaoLJ.PicStr pic in parts[1].GetComponent<TaskHonbaoLJ>().m_verify.pics) { Panel(pic.transform.gameObject, pic.help, pic.load, pic.addImage); }
+                foreach (TaskHonbaoHB.PicStr pic in parts[2].GetComponent<TaskHonbaoHB>().m_verify.pics) { Panel(pic.transform.gameObject, pic.help, pic.load, pic.addImage); }
                 break;
             case "Loading":
                 // The login panel, hidden until the page finds no saved login.
                 Loading loading = page.GetComponent<Loading>();
-                Into(loading.m_target, loading.m_submit, loading.m_cancle, loading.m_note);
-                loading.m_target.SetActive(false);
+                Panel(loading.m_target, loading.m_submit, loading.m_cancle, loading.m_note);
                 break;
         }
     }
@@ -115,9 +116,11 @@ public static class Program
         return go;
     }
 
-    private static void Into(GameObject target, params Component[] parts)
+    // A panel or popup that holds its parts and starts hidden.
+    private static void Panel(GameObject target, params Component[] parts)
     {
         foreach (Component c in parts) { c.transform.SetParent(target.transform, false); }
+        target.SetActive(false);
     }
 
     public static void Main(string[] args)

@@ -257,10 +257,10 @@ public class TaskListBoxTests
 
             app.Do("marker 1"); // task 4, now first
             Assert.True(app.Shows("分享链接红包"));
-            TaskBox box = app.Page<TaskBox>();
+            Assert.DoesNotContain("m_addFake", app.Screen);
             app.Do("wait 0.5");
             app.Do("tap m_submit.open");
-            Assert.True(box.m_addFake.canvas.activeInHierarchy);
+            Assert.True(app.Shows("m_addFake.canvas/m_addFake.menuVip"));
             app.Do("tap m_addFake." + menu);
             if (menu == "menuVip") { Assert.NotNull(app.Page<Vip>()); } else { Assert.NotNull(app.Page<Children>()); }
             Assert.DoesNotContain(app.Server.Notes("temp_task"), n => (string)n["temp_task_id"] == "4" && (string)n["guid_id"] == "2");
