@@ -162,7 +162,7 @@ namespace AppServer
         private static JsonObject WeChatToken(string code)
         {
             if (string.IsNullOrEmpty(code)) { return new JsonObject { ["errcode"] = 40029, ["errmsg"] = "invalid code" }; }
-            return new JsonObject { ["access_token"] = "AT_" + code, ["expires_in"] = 7200, ["openid"] = "OP_" + code, ["scope"] = "snsapi_userinfo" };
+            return new JsonObject { ["access_token"] = "AT_" + code, ["openid"] = "OP_" + code };
         }
 
         private static JsonObject WeChatUser(string token, string openid)

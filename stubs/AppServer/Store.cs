@@ -592,7 +592,7 @@ namespace AppServer
             double total = Math.Round(orders.Sum(n => Dbl(Get(n, "cost"))), 8);
             if (total <= 0) { throw new ApiError(305); }
             string link = "http://" + m_host + "/pay?db=" + Uri.EscapeDataString(Str(d["dbName"])) + "&oids=" + Uri.EscapeDataString(string.Join(",", oids)) + "&total=" + Num(total);
-            return Ok(new JsonObject { ["qrcode"] = link, ["total"] = Num(total) });
+            return Ok(new JsonObject { ["qrcode"] = link });
         }
 
         private string UploadDir(string dir)
