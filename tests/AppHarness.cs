@@ -1,30 +1,38 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// The app as the Player starts it (Program.BuildMainScene), against the server stand-in on a
 /// free loopback port, driven through the console's commands. Dispose ends both.
-/// With a saved guid, the Android start finds it as the saved login; Dispose removes it again.
+/// An Android start is a device with no saved login but savedGuid (user 2's is User2); Dispose
+/// removes the saved login, the pictures the run saved and the WeChat setting.
 /// </summary>
 public sealed class App : IDisposable
 {
-    /// <summary>Where the Android start reads the saved login (user 2's is User2).</summary>
+    /// <summary>Where the Android start reads the saved login.</summary>
     public const string SavedLogin = "/sdcard/FJHB/cache.ixtevia";
     public const string User2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
-    private static readonly string SavedDir = Path.GetDirectoryName(SavedLogin);
+    public const string Camera = "/sdcard/DCIM/Camera";
 
     public readonly AppServer.Server Server = new AppServer.Server();
-    private readonly bool m_saved, m_madeDir;
+    private readonly bool m_android;
+    private readonly string[] m_pictures = Directory.Exists(Camera) ? Directory.GetFiles(Camera) : new string[0];
 
     public App(bool android = false, string savedGuid = null)
     {
-        if (m_saved = savedGuid != null)
+        if (m_android = android)
         {
-            m_madeDir = !Directory.Exists(SavedDir);
-            Directory.CreateDirectory(SavedDir);
-            File.WriteAllText(SavedLogin, savedGuid);
+            RemoveSavedGuid();
+            if (savedGuid != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(SavedLogin));
+                File.WriteAllText(SavedLogin, savedGuid);
+            }
         }
         try
         {
@@ -33,10 +41,10 @@ public sealed class App : IDisposable
             Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", "http://127.0.0.1:" + Server.Start());
             Program.BuildMainScene();
         }
-        catch { RemoveSavedGuid(); throw; }
+        catch { Dispose(); throw; }
     }
 
-    /// <summary>Runs one console command (screen, tap NAME, type NAME TEXT, back, wait S, pick, marker…).</summary>
+    /// <summary>Runs one console command (screen, tap NAME, scroll NAME, type NAME TEXT, back, wait S, pick, marker…).</summary>
     public string Do(string command) { return EngineConsole.Execute(command); }
 
     public string Screen { get { return EngineConsole.Execute("screen"); } }
@@ -52,19 +60,31 @@ public sealed class App : IDisposable
         return page;
     }
 
+    /// <summary>Arranges user 2's fields (or, with account, its account's) through the server's own user edit.</summary>
+    public void EditUser2(string dat, bool account = false)
+    {
+        string json = "{\"dbName\":\"" + (account ? "guid\",\"where\":{\"id\"" : "data\",\"where\":{\"guid_id\"") + ":\"\\u00012\"},\"dat\":" + dat + ",\"guid\":\"" + User2 + "\"}";
+        using (HttpClient http = new HttpClient())
+        {
+            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["postData"] = json });
+            string url = "http://127.0.0.1:" + Server.Port + "/v/server/post_app.php?webNo=000009&type=game_userEdit";
+            Assert.Contains("\"code\":0", http.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result);
+        }
+    }
+
     public void Dispose()
     {
         Engine.Reset();
         Server.Dispose();
-        Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", null);
-        RemoveSavedGuid();
+        foreach (string v in new[] { "UNITY_PLATFORM", "UNITY_WEB_REDIRECT", "WECHAT_LOGIN" }) { Environment.SetEnvironmentVariable(v, null); }
+        if (m_android) { RemoveSavedGuid(); }
+        if (Directory.Exists(Camera)) { foreach (string f in Directory.GetFiles(Camera).Except(m_pictures)) { File.Delete(f); } }
     }
 
-    private void RemoveSavedGuid()
+    private static void RemoveSavedGuid()
     {
-        if (!m_saved) { return; }
+        string dir = Path.GetDirectoryName(SavedLogin);
         if (File.Exists(SavedLogin)) { File.Delete(SavedLogin); }
-        if (m_madeDir && Directory.Exists(SavedDir) && !Directory.EnumerateFileSystemEntries(SavedDir).Any()) { Directory.Delete(SavedDir); }
+        if (Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any()) { Directory.Delete(dir); }
     }
 }

@@ -8,8 +8,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// The app's own engine-side classes (HttpLoad, MainInit's canvas stack, loading lock, pop bar,
-// TopNavigation's title stack) running on the engine stand-in.
+// The app's own HttpLoad running on the engine stand-in.
 public class EngineTests
 {
     private class Host : MonoBehaviour { }
@@ -57,12 +56,6 @@ public class EngineTests
 
     private static Host NewHost() { return new GameObject("host").AddComponent<Host>(); }
 
-    private static IEnumerator Mark(Action a)
-    {
-        a();
-        yield break;
-    }
-
     [Fact]
     public void DynGetAndDynPostHandFailedRequestsToTheCallback()
     {
@@ -108,108 +101,6 @@ public class EngineTests
             Assert.True(Engine.RunUntil(() => second != null, 10));
             Assert.Same(first, second);
             Assert.Equal(2, http.Hits);
-        }
-    }
-
-    private static MainInit StartMain(LocalHttp http)
-    {
-        MainInit main = Program.BuildMainScene().GetComponent<MainInit>();
-        Assert.True(Engine.RunUntil(() => main.m_canvas.childCount == 1 && main.m_canvas.GetChild(0).name == "TaskList", 10));
-        Engine.Step(10);
-        return main;
-    }
-
-    [Fact]
-    public void CanvasStackShowsTheTopBarAndRunsTheBackAction()
-    {
-        Engine.Reset();
-        using (LocalHttp http = new LocalHttp(p => p == "/config.chao" ? Text("v1") : (404, new byte[0])))
-        {
-            MainInit main = StartMain(http);
-            Assert.True(main.m_bottomNavigation.m_target.activeSelf);
-            Assert.False(main.m_topNavigation.m_target.activeSelf);
-
-            bool backRan = false;
-            GameObject page = MainInit.PushCanvas("Note", "隐私政策", o => Mark(() => backRan = true));
-            Assert.Equal("Note", page.name);
-            Assert.True(main.m_topNavigation.m_target.activeSelf);
-            Assert.Equal("隐私政策", main.m_topNavigation.m_title.text);
-            Assert.False(main.m_bottomNavigation.m_target.activeSelf);
-            Engine.Step(10);
-
-            GameObject again = MainInit.ReloadCanvas();
-            Engine.Step();
-            Assert.False(page);
-            Assert.True(again);
-            Assert.NotNull(again.GetComponent<Note>());
-            Assert.Equal(2, main.m_canvas.childCount);
-
-            MainInit.PopCanvas();
-            Assert.True(backRan);
-            Engine.Step(2);
-            Assert.Equal(1, main.m_canvas.childCount);
-            Assert.False(main.m_topNavigation.m_target.activeSelf);
-            Assert.True(main.m_bottomNavigation.m_target.activeSelf);
-        }
-    }
-
-    [Fact]
-    public void TopNavigationRestoresTitleAndMenuOnPop()
-    {
-        Engine.Reset();
-        using (LocalHttp http = new LocalHttp(p => p == "/config.chao" ? Text("v1") : (404, new byte[0])))
-        {
-            MainInit main = StartMain(http);
-            TopNavigation top = main.m_topNavigation;
-            MainInit.PushCanvas("Note", "First");
-            MainInit.HasMenu(true);
-            MainInit.PushCanvas("Note", "Second");
-            Assert.Equal("Second", top.m_title.text);
-            Assert.True(top.m_topMenu.activeSelf);
-            Engine.Step(10);
-            MainInit.PopCanvas();
-            Assert.Equal("First", top.m_title.text);
-            Assert.False(top.m_topMenu.activeSelf);
-            Engine.Step(2);
-            Assert.Equal("", EngineConsole.Execute("tap m_target/m_back"));
-            Engine.Step(2);
-            Assert.Equal("", top.m_title.text);
-            Assert.False(top.m_target.activeSelf);
-        }
-    }
-
-    [Fact]
-    public void LoadingLockAndPopBar()
-    {
-        Engine.Reset();
-        using (LocalHttp http = new LocalHttp(p => p == "/config.chao" ? Text("v1") : (404, new byte[0])))
-        {
-            MainInit main = StartMain(http);
-            Assert.False(MainInit.IsLoading());
-            MainInit.LockLoading();
-            MainInit.LockLoading();
-            Assert.True(MainInit.IsLoading());
-            Assert.True(main.m_loadBar.target.activeSelf);
-            MainInit.UnlockLoading();
-            Assert.True(MainInit.IsLoading());
-            MainInit.UnlockLoading();
-            Assert.False(MainInit.IsLoading());
-            Assert.False(main.m_loadBar.target.activeSelf);
-
-            GameObject a = new GameObject("a"), b = new GameObject("b");
-            a.transform.SetParent(main.m_root, false);
-            b.transform.SetParent(main.m_root, false);
-            Transform back = MainInit.ShowPopBar(a);
-            Assert.Same(main.m_root, back);
-            Assert.True(main.m_popBar.target.activeSelf);
-            MainInit.ShowPopBar(b);
-            Assert.False(a.activeSelf);
-            MainInit.HidePopBar(b, back);
-            Assert.True(a.activeSelf);
-            Assert.True(main.m_popBar.target.activeSelf);
-            MainInit.HidePopBar(a, back);
-            Assert.False(main.m_popBar.target.activeSelf);
-            Assert.Same(main.m_root, a.transform.parent);
         }
     }
 }

@@ -21,23 +21,6 @@ public class MineLookTests
 
     internal static bool Loaded(App app) { return app.Shows("Mine/m_infor.money  text"); }
 
-    /// <summary>Arranges the server's data through its own API, as user 2.</summary>
-    internal static string Post(App app, string type, string json)
-    {
-        using (HttpClient http = new HttpClient())
-        {
-            json = json.Substring(0, json.Length - 1) + ",\"guid\":\"2^9ce176e1b837335581e036dfac6d2a76^2020022949561019\"}";
-            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["postData"] = json });
-            string url = "http://127.0.0.1:" + app.Server.Port + "/v/server/post_app.php?webNo=000009&type=" + type;
-            return http.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result;
-        }
-    }
-
-    internal static void EditMe(App app, string dat)
-    {
-        Assert.Contains("\"code\":0", Post(app, "game_userEdit", "{\"dbName\":\"data\",\"where\":{\"guid_id\":\"\\u00012\"},\"dat\":" + dat + "}"));
-    }
-
     private static string Top(App app) { return app.Screen.Split('\n').First(l => l.Contains("m_topNavigation/m_target/m_title")); }
 
     [Fact]
@@ -100,7 +83,7 @@ public class MineLookTests
     {
         using (App app = new App())
         {
-            EditMe(app, "{\"is_vip\":\"Y\"}");
+            app.EditUser2("{\"is_vip\":\"Y\"}");
             Mine mine = OpenMine(app);
             mine.m_infor.vip.SetActive(false);
             Assert.True(Loaded(app));

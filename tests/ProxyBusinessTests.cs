@@ -72,7 +72,7 @@ public class ProxyBusinessTests
         using (App app = new App())
         {
             ServiceTests.Begin(app);
-            ServiceTests.SetTaskCoins("20");
+            app.EditUser2("{\"money_task\":\"20\"}");
             Tap(app, "m_myProxyTask");
             Assert.True(app.Shows("TaskProxySender/m_submits[2]"));
             Tap(app, "m_submits[0]");
@@ -120,31 +120,26 @@ public class ProxyBusinessTests
     [Fact]
     public void ProxyManage_AndroidSharesARunningSend()
     {
-        string[] before = ServiceTests.CameraFiles();
-        try
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
-            using (App app = new App(android: true, savedGuid: App.User2))
-            {
-                OpenProxyType(app, 2);
-                Tap(app, "TaskProxySenderMainItem/m_button");
-                Tap(app, "m_message.ok");
-                Assert.True(app.Shows("代发红包完成"));
-                Tap(app, "m_alert.submit");
-                app.Do("wait 1");
-                app.Do("back");
-                app.Do("wait 1");
-                app.Do("back");
-                app.Do("wait 1");
-                OpenMineRow(app, 2, "代发管理");
-                Assert.True(app.Shows("0%已完成"));
-                Assert.Contains("[进行中]", app.Screen);
-                Assert.Contains("预计完成:0/3", app.Screen);
-                app.Do("wait 0.5"); // the cover loads, then share listens
-                Tap(app, "m_buttons.share");
-                Assert.True(app.Shows("分享完成"));
-            }
+            OpenProxyType(app, 2);
+            Tap(app, "TaskProxySenderMainItem/m_button");
+            Tap(app, "m_message.ok");
+            Assert.True(app.Shows("代发红包完成"));
+            Tap(app, "m_alert.submit");
+            app.Do("wait 1");
+            app.Do("back");
+            app.Do("wait 1");
+            app.Do("back");
+            app.Do("wait 1");
+            OpenMineRow(app, 2, "代发管理");
+            Assert.True(app.Shows("0%已完成"));
+            Assert.Contains("[进行中]", app.Screen);
+            Assert.Contains("预计完成:0/3", app.Screen);
+            app.Do("wait 0.5"); // the cover loads, then share listens
+            Tap(app, "m_buttons.share");
+            Assert.True(app.Shows("分享完成"));
         }
-        finally { ServiceTests.DeleteNewPictures(before); }
     }
 
     [Fact]

@@ -22,34 +22,6 @@ public class ServiceTests
         Assert.Equal("", app.Do("tap " + name));
     }
 
-    /// <summary>The pictures before an Android run; DeleteNewPictures removes the ones saved meanwhile.</summary>
-    internal static string[] CameraFiles()
-    {
-        return Directory.Exists(Camera) ? Directory.GetFiles(Camera) : new string[0];
-    }
-
-    internal static void DeleteNewPictures(string[] before)
-    {
-        if (Directory.Exists(Camera)) { foreach (string f in Directory.GetFiles(Camera).Except(before)) { File.Delete(f); } }
-    }
-
-    internal const string Camera = "/sdcard/DCIM/Camera";
-
-    /// <summary>Sets user 2's task coins through the app's own request path.</summary>
-    internal static void SetTaskCoins(string coins)
-    {
-        JsonData d = new JsonData();
-        d["dbName"] = "data";
-        d["where"] = new JsonData();
-        d["where"]["guid_id"] = MainInit.BuildWhere(1, "2");
-        d["dat"] = new JsonData();
-        d["dat"]["money_task"] = coins;
-        bool done = false;
-        GameObject.Find("Main Camera").GetComponent<MainInit>().StartCoroutine(
-            HttpLoad.DynPost(MainInit.GetPostUrl("game_userEdit"), MainInit.BuildPostData(d), r => done = true));
-        Assert.True(Engine.RunUntil(() => done, 10));
-    }
-
     private static void OpenServices(App app)
     {
         Begin(app);
@@ -165,7 +137,7 @@ public class ServiceTests
         using (App app = new App())
         {
             OpenServices(app);
-            SetTaskCoins("20");
+            app.EditUser2("{\"money_task\":\"20\"}");
             Tap(app, "ServerList/m_sender");
             Assert.True(app.Shows("共计:10.00个任务币"));
             Tap(app, "m_topSel.button");
@@ -180,25 +152,20 @@ public class ServiceTests
     [Fact]
     public void ServerBox_AndroidSavesAndSharesThePicture()
     {
-        string[] before = CameraFiles();
-        try
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
-            using (App app = new App(android: true, savedGuid: App.User2))
-            {
-                OpenServices(app);
-                Tap(app, "ServerItem/m_button");
-                Assert.True(app.Shows("发布人:平台客服"));
-                Tap(app, "m_navBar.transform/New Game Object");
-                Assert.True(Engine.RunUntil(() => !MainInit.IsLoading()));
-                Tap(app, "m_shown.save");
-                Assert.True(app.Shows("图片已保存至/sdcard/DCIM/Camera/IMG_FJHB_"));
-                string screen = app.Screen;
-                Assert.True(File.Exists(screen.Substring(screen.IndexOf("/sdcard/DCIM/Camera/")).Split('"')[0]));
-                Tap(app, "m_alert.submit");
-                Tap(app, "m_shown.share");
-                Assert.True(app.Shows("分享完成"));
-            }
+            OpenServices(app);
+            Tap(app, "ServerItem/m_button");
+            Assert.True(app.Shows("发布人:平台客服"));
+            Tap(app, "m_navBar.transform/New Game Object");
+            Assert.True(Engine.RunUntil(() => !MainInit.IsLoading()));
+            Tap(app, "m_shown.save");
+            Assert.True(app.Shows("图片已保存至/sdcard/DCIM/Camera/IMG_FJHB_"));
+            string screen = app.Screen;
+            Assert.True(File.Exists(screen.Substring(screen.IndexOf("/sdcard/DCIM/Camera/")).Split('"')[0]));
+            Tap(app, "m_alert.submit");
+            Tap(app, "m_shown.share");
+            Assert.True(app.Shows("分享完成"));
         }
-        finally { DeleteNewPictures(before); }
     }
 }

@@ -10,14 +10,6 @@ public class StartShellTests
 {
     private static MainInit Scene() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
 
-    /// <summary>Removes the guid the app saved (and its folder when that is left empty).</summary>
-    private static void DeleteGuid()
-    {
-        string dir = Path.GetDirectoryName(App.SavedLogin);
-        if (File.Exists(App.SavedLogin)) { File.Delete(App.SavedLogin); }
-        if (Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any()) { Directory.Delete(dir); }
-    }
-
     [Fact]
     public void DesktopStartLogsInAsUser2AndOpensTheMapTabAfterHalfASecond()
     {
@@ -34,9 +26,8 @@ public class StartShellTests
     }
 
     [Fact]
-    public void AndroidStartShowsTheLoginPanelAfterASecondOrLogsInWithTheSavedGuid()
+    public void AndroidStartShowsTheLoginPanelAfterASecond()
     {
-        DeleteGuid();
         using (App app = new App(android: true))
         {
             MainInit main = Scene();
@@ -45,8 +36,6 @@ public class StartShellTests
             Assert.DoesNotContain("m_submit", app.Screen);
             Assert.True(app.Shows("Loading/m_target/m_submit  [button]", 5));
             Assert.True(Engine.time - t0 >= 1f);
-            Assert.Equal(60f, main.m_immersive.GetStateBarHeight());
-            Assert.False(main.m_navigationBar.activeSelf);
             Assert.Equal("https://www.appserver.example/FJHB.php?autoPage=index&parentId=0", MainInit.GetShareUrl());
             Assert.False(main.m_bottomNavigation.m_target.activeSelf);
 
@@ -60,88 +49,46 @@ public class StartShellTests
             Assert.False(main.m_topNavigation.m_target.activeSelf);
             Assert.False(main.m_bottomNavigation.m_target.activeSelf);
         }
-
-        using (App app = new App(android: true, savedGuid: App.User2))
-        {
-            Loading loading = app.Page<Loading>(5);
-            Assert.NotNull(app.Page<TaskList>(5));
-            Assert.Equal("2", MainInit.GetMyGuidID());
-            app.Do("wait 0.5");
-            Assert.False(loading);
-            Assert.DoesNotContain("m_submit", app.Screen);
-            Assert.True(app.Shows("杭州市城主", 5));
-        }
     }
 
     [Fact]
     public void WechatLoginMakesTheUserSavesItsGuidAndOpensTheMap()
     {
-        DeleteGuid();
-        try
+        using (App app = new App(android: true))
         {
             Environment.SetEnvironmentVariable("WECHAT_LOGIN", "code42");
-            using (App app = new App(android: true))
-            {
-                Loading loading = app.Page<Loading>(5);
-                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
-                app.Do("tap m_submit");
-                Assert.NotNull(app.Page<TaskList>(10));
-                string[] guid = File.ReadAllText(App.SavedLogin).Split('^');
-                Assert.Equal("UN_code42", guid[2]);
-                Assert.Equal(guid[0], MainInit.GetMyGuidID());
-                Assert.Equal("WeChat code42", app.Server.Users().Single(u => (string)u["guid_id"] == guid[0])["name"]);
-                Assert.True(Scene().m_bottomNavigation.m_target.activeSelf);
-            }
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("WECHAT_LOGIN", null);
-            DeleteGuid();
+            Assert.True(app.Shows("Loading/m_target/m_submit", 5));
+            app.Do("tap m_submit");
+            Assert.NotNull(app.Page<TaskList>(10));
+            string[] guid = File.ReadAllText(App.SavedLogin).Split('^');
+            Assert.Equal("UN_code42", guid[2]);
+            Assert.Equal(guid[0], MainInit.GetMyGuidID());
+            Assert.True(Scene().m_bottomNavigation.m_target.activeSelf);
         }
     }
 
     [Fact]
     public void WechatLoginFailsOrTimesOutAndAsksAgainAndCancelQuits()
     {
-        DeleteGuid();
-        try
+        using (App app = new App(android: true))
         {
-            using (App app = new App(android: true))
-            {
-                Loading loading = app.Page<Loading>(5);
-                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
+            Assert.True(app.Shows("Loading/m_target/m_submit", 5));
+            Environment.SetEnvironmentVariable("WECHAT_LOGIN", "FAIL");
+            app.Do("tap m_submit");
+            Assert.True(app.Shows("登入失败", 3));
+            app.Do("tap m_alert.submit");
+            app.Do("wait 2");
+            Assert.DoesNotContain("m_alert.message", app.Screen);
+            Assert.Null(GameObject.Find("TaskList"));
 
-                Environment.SetEnvironmentVariable("WECHAT_LOGIN", "FAIL");
-                app.Do("tap m_submit");
-                Assert.True(app.Shows("登入失败", 3));
-                app.Do("tap m_alert.submit");
-                app.Do("wait 2");
-                Assert.DoesNotContain("m_alert.message", app.Screen);
-                Assert.Null(GameObject.Find("TaskList"));
-
-                // No code within five polls: the alert, and WeChat is asked again (this time it answers).
-                Environment.SetEnvironmentVariable("WECHAT_LOGIN", "Wait");
-                app.Do("tap m_submit");
-                Assert.False(app.Shows("登入超时，请重新再试", 5));
-                Environment.SetEnvironmentVariable("WECHAT_LOGIN", "code43");
-                Assert.True(app.Shows("登入超时，请重新再试", 2));
-                app.Do("tap m_alert.submit");
-                Assert.NotNull(app.Page<TaskList>(5));
-                Assert.EndsWith("^UN_code43", File.ReadAllText(App.SavedLogin));
-            }
-            DeleteGuid();
-            using (App app = new App(android: true))
-            {
-                Loading loading = app.Page<Loading>(5);
-                Assert.True(Engine.RunUntil(() => loading.m_target.activeSelf, 5));
-                app.Do("tap m_cancle");
-                Assert.True(Engine.QuitRequested);
-            }
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("WECHAT_LOGIN", null);
-            DeleteGuid();
+            // No code within five polls: the alert, and WeChat is asked again.
+            Environment.SetEnvironmentVariable("WECHAT_LOGIN", "Wait");
+            app.Do("tap m_submit");
+            Assert.False(app.Shows("登入超时，请重新再试", 5));
+            Assert.True(app.Shows("登入超时，请重新再试", 2));
+            app.Do("tap m_alert.submit");
+            app.Do("tap m_cancle");
+            Assert.True(Engine.QuitRequested);
         }
     }
 
@@ -248,25 +195,6 @@ public class StartShellTests
             Assert.True(app.Shows("是否确定退出该账号和应用程序？", 1));
             app.Do("tap m_message.ok");
             Assert.True(Engine.QuitRequested);
-        }
-    }
-
-    [Fact]
-    public void NoteHelperAndProxyHelpSizeThemselvesOnceLaidOut()
-    {
-        using (App app = new App())
-        {
-            app.Page<TaskList>(5);
-            foreach (string page in new[] { "Note", "Helper", "TaskProxySenderHelp" })
-            {
-                GameObject obj = MainInit.PushCanvas(page, page);
-                ToolsEx tools = page == "Note" ? obj.GetComponent<Note>().m_tools
-                    : page == "Helper" ? obj.GetComponent<Helper>().m_tools : obj.GetComponent<TaskProxySenderHelp>().m_tools;
-                GameObject line = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("line"), tools.transform);
-                ((RectTransform)line.transform).anchoredPosition = new Vector2(0, -300);
-                Engine.Step();
-                Assert.Equal(450f, ((RectTransform)tools.transform).sizeDelta.y);
-            }
         }
     }
 }

@@ -33,15 +33,6 @@ internal static class TaskListTestKit
         app.Do("wait 0.2");
     }
 
-    public static void End(App app)
-    {
-        app.Dispose();
-        if (Directory.Exists("/sdcard/DCIM/Camera"))
-        {
-            foreach (string p in Directory.GetFiles("/sdcard/DCIM/Camera", "IMG_FJHB_*")) { File.Delete(p); }
-        }
-    }
-
     public static string Picture()
     {
         string path = Path.Combine(Path.GetTempPath(), "j7a-pick.png");
@@ -97,7 +88,7 @@ public class TaskListBoxTests
             Assert.NotNull(app.Page<TaskManage>());
             Assert.True(app.Shows("m_title  text \"我的发布\""));
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 
     [Fact]
@@ -110,6 +101,8 @@ public class TaskListBoxTests
         {
             File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/version_android_value.chao"), "1.0.4");
             Assert.True(app.Shows("杭州市城主"));
+            app.Do("wait 1");
+            Assert.DoesNotContain("Loading/", app.Screen); // a saved login: no login panel
             int up = app.Server.Rows("temp_task").Count(r => (string)r["is_up"] == "Y");
             Assert.StartsWith(Math.Min(up, 10) + " marker(s)", TaskListTestKit.Markers(app));
             Assert.True(app.Shows("检测到新版本V1.0.4，请尽快更新体验。"));
@@ -118,7 +111,7 @@ public class TaskListBoxTests
             app.Do("wait 0.2");
             Assert.Contains("autoPageInJump=download", log.ToString());
         }
-        finally { Console.SetError(err); TaskListTestKit.End(app); }
+        finally { Console.SetError(err); app.Dispose(); }
     }
 
     [Fact]
@@ -154,7 +147,7 @@ public class TaskListBoxTests
             Assert.DoesNotContain(first + " ", markers + " ");
             Assert.StartsWith("5 marker(s)", markers); // one more was loaded in its place
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 
     [Fact]
@@ -198,7 +191,7 @@ public class TaskListBoxTests
             Assert.Equal(3, Directory.GetFiles(dir).Length);
             Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 
     [Fact]
@@ -230,7 +223,7 @@ public class TaskListBoxTests
             Assert.True(app.Shows("提交完成，请等待审核"));
             Assert.Equal("C", app.Server.Notes("temp_task").Single(n => (string)n["temp_task_id"] == "3" && (string)n["guid_id"] == "3")["o_state"]);
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 
     [Theory]
@@ -265,6 +258,6 @@ public class TaskListBoxTests
             if (menu == "menuVip") { Assert.NotNull(app.Page<Vip>()); } else { Assert.NotNull(app.Page<Children>()); }
             Assert.DoesNotContain(app.Server.Notes("temp_task"), n => (string)n["temp_task_id"] == "4" && (string)n["guid_id"] == "2");
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 }

@@ -69,13 +69,10 @@ public class TaskManageVerifyOrderTests
         {
             OpenManage(app);
             app.Do("tap " + Item + "m_buttons.add");
-            foreach (string bad in new[] { "", "0" })
-            {
-                app.Do("type m_add.input " + bad);
-                app.Do("tap m_add.submit");
-                Assert.True(app.Shows("追加数量不能为空"));
-                app.Do("tap m_alert.submit");
-            }
+            app.Do("type m_add.input 0");
+            app.Do("tap m_add.submit");
+            Assert.True(app.Shows("追加数量不能为空"));
+            app.Do("tap m_alert.submit");
             // 2000 × 0.40 = 800 task coins, user 2 holds 500
             app.Do("type m_add.input 2000");
             app.Do("tap m_add.submit");

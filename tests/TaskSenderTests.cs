@@ -70,7 +70,7 @@ public class TaskSenderTests
             Assert.True(app.Shows("LookItem/m_value  text \"-200.0000\""));
             Assert.Contains("LookItem/m_title  text \"任务发布消费[任务币]\"", app.Screen);
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 
     [Fact]
@@ -118,7 +118,7 @@ public class TaskSenderTests
             Assert.Single(Directory.GetFiles(dir + "title/c"));
             Assert.Equal(2, Directory.GetFiles(dir + "verify/c").Length); // TaskBox gives a submit slot a sample
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 
     [Fact]
@@ -163,6 +163,6 @@ public class TaskSenderTests
             Assert.True(app.Shows("m_title  text \"发布规则\""));
             Assert.NotNull(GameObject.Find("TaskAddLook"));
         }
-        finally { TaskListTestKit.End(app); }
+        finally { app.Dispose(); }
     }
 }

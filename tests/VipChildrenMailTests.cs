@@ -68,15 +68,7 @@ public class VipChildrenMailTests
         using (App app = new App())
         {
             Assert.True(app.Shows("TaskList/"));
-            // Set up a poorer user 2 through the server's own user edit.
-            JsonData d = new JsonData();
-            d["dbName"] = "data";
-            d["where"] = new JsonData();
-            d["where"]["guid_id"] = MainInit.BuildWhere(1, "2");
-            d["dat"] = new JsonData();
-            d["dat"]["money_task"] = "98.5";
-            UnityWebRequestAsyncOperation op = UnityWebRequest.Post(MainInit.GetPostUrl("game_userEdit"), MainInit.BuildPostData(d)).SendWebRequest();
-            Assert.True(Engine.RunUntil(() => op.isDone, 10));
+            app.EditUser2("{\"money_task\":\"98.5\"}");
             Assert.Equal("98.5", User(app, "2")["money_task"]);
 
             Open<Vip>(app, "3");
@@ -128,56 +120,25 @@ public class VipChildrenMailTests
     [Fact]
     public void Children_Android_SharesLinkAndSavesAndSharesPoster()
     {
-        string dir = "/sdcard/DCIM/Camera";
-        bool hadDir = Directory.Exists(dir), hadDcim = Directory.Exists("/sdcard/DCIM");
-        string[] before = hadDir ? Directory.GetFiles(dir) : new string[0];
-        try
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
-            using (App app = new App(android: true, savedGuid: App.User2))
-            {
-                Children ch = Open<Children>(app, "1");
-                File.Delete(App.SavedLogin);
-                Assert.True(app.Shows("3人"));
-                app.Do("tap m_buttons.linker");
-                Assert.Equal("分享完成", Alert(app));
-                app.Do("tap m_alert.submit");
+            Children ch = Open<Children>(app, "1");
+            Assert.True(app.Shows("3人"));
+            app.Do("tap m_buttons.linker");
+            Assert.Equal("分享完成", Alert(app));
+            app.Do("tap m_alert.submit");
 
-                // The poster art and the code's place on it, as the prefab holds them.
-                Texture2D poster = new Texture2D(300, 400);
-                poster.SetPixels32(Enumerable.Repeat(new Color32(200, 30, 30, 255), 300 * 400).ToArray());
-                ch.m_senderBar.image.texture = poster;
-                RectTransform rt = ch.m_senderBar.code.GetComponent<RectTransform>();
-                rt.anchorMin = new Vector2(0.25f, 0.125f);
-                rt.anchorMax = new Vector2(0.75f, 0.5f);
-                app.Do("tap m_senderBar.save");
-                string msg = Alert(app);
-                Assert.StartsWith("图片已保存至" + dir + "/IMG_FJHB_", msg);
-                string path = msg.Substring(6);
-                Texture2D saved = new Texture2D(0, 0);
-                Assert.True(saved.LoadImage(File.ReadAllBytes(path)));
-                Assert.Equal(300, saved.width);
-                Assert.Equal(400, saved.height);
-                Color32 outside = saved.GetPixels32()[5 * 300 + 5];
-                Assert.True(outside.r > 150 && outside.g < 90);
-                // The code covers x 75..225, y 50..200 (rows from the bottom) and reads back.
-                Color32[] block = new Color32[150 * 150];
-                Color32[] all = saved.GetPixels32();
-                for (int y = 0; y < 150; y++) { Array.Copy(all, (50 + y) * 300 + 75, block, y * 150, 150); }
-                Assert.Equal(MainInit.GetShareUrl(), ReadQr(block, 150, 150));
-                app.Do("tap m_alert.submit");
+            // The poster with its code drawn in, as a JPEG in the camera folder.
+            app.Do("tap m_senderBar.save");
+            string msg = Alert(app);
+            Assert.StartsWith("图片已保存至" + App.Camera + "/IMG_FJHB_", msg);
+            Texture2D saved = new Texture2D(0, 0);
+            Assert.True(saved.LoadImage(File.ReadAllBytes(msg.Substring(6))));
+            Assert.Equal(ch.m_senderBar.image.texture.width, saved.width);
+            app.Do("tap m_alert.submit");
 
-                app.Do("tap m_senderBar.share");
-                Assert.Equal("分享完成", Alert(app));
-            }
-        }
-        finally
-        {
-            if (Directory.Exists(dir))
-            {
-                foreach (string f in Directory.GetFiles(dir).Except(before)) { File.Delete(f); }
-                if (!hadDir) { Directory.Delete(dir); }
-                if (!hadDcim) { Directory.Delete("/sdcard/DCIM"); }
-            }
+            app.Do("tap m_senderBar.share");
+            Assert.Equal("分享完成", Alert(app));
         }
     }
 

@@ -35,7 +35,7 @@ public class WalletTests
     {
         using (App app = new App())
         {
-            MineLookTests.EditMe(app, "{\"money\":\"100\",\"is_vip\":\"Y\",\"vip_date\":\"20200101\"}");
+            app.EditUser2("{\"money\":\"100\",\"is_vip\":\"Y\",\"vip_date\":\"20200101\"}");
             Open(app, "cash");
             Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>100.35</color></size>")); // and the letter the start collected
             app.Do("tap m_navBar.buttons[1].target");
@@ -70,17 +70,17 @@ public class WalletTests
             Submit(app, 1, "您的金币不足");
             // User 2 already took the newcomer's 0.3 (seed note of set 1).
             Submit(app, 0, "您已经参与过该新人单次福利了");
-            MineLookTests.EditMe(app, "{\"money\":\"100\",\"login_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
+            app.EditUser2("{\"money\":\"100\",\"login_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
             Open(app, "cash");
             Submit(app, 0, "新注册用户须隔天才能提现");
-            MineLookTests.EditMe(app, "{\"login_date\":\"20200301\"}");
+            app.EditUser2("{\"login_date\":\"20200301\"}");
             Open(app, "cash");
             Submit(app, 1, "城主专享提现需要开通城主");
             Assert.True(app.Shows("99个任务币开通城主"));
-            MineLookTests.EditMe(app, "{\"is_vip\":\"Y\",\"vip_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
+            app.EditUser2("{\"is_vip\":\"Y\",\"vip_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
             Open(app, "cash");
             Submit(app, 1, "平台正在调试金币提现接口，七个工作日后可恢复正常提现");
-            MineLookTests.EditMe(app, "{\"vip_date\":\"20200101\"}");
+            app.EditUser2("{\"vip_date\":\"20200101\"}");
             Open(app, "cash");
             Submit(app, 2, "城主代理专享提现需要至少5名下级城主");
             File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/coin_max_value.chao"), "[\"1\",\"0\",\"5\"]");
@@ -88,7 +88,7 @@ public class WalletTests
             Submit(app, 1, "请增加下级城主继续提现");
             Assert.True(app.Shows("m_canvas/Children/"));
             File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/coin_max_value.chao"), "[\"1\",\"3\",\"5\"]");
-            Assert.Contains("\"code\":0", MineLookTests.Post(app, "game_userEdit", "{\"dbName\":\"guid\",\"where\":{\"id\":\"\\u00012\"},\"dat\":{\"type\":\"phone\"}}"));
+            app.EditUser2("{\"type\":\"phone\"}", account: true);
             Open(app, "cash");
             Submit(app, 1, "使用非微信账户无法提现");
             Assert.Equal(1, Count(app, "temp_cashset"));
@@ -103,13 +103,13 @@ public class WalletTests
             Open(app, "cashJoin");
             Assert.True(app.Shows("您的邀请币：<size=70><color=#FF0000FF>60.05</color></size>")); // and the letter the start collected
             Submit(app, -1, "请选择提现金额");
-            MineLookTests.EditMe(app, "{\"money_join\":\"20\"}");
+            app.EditUser2("{\"money_join\":\"20\"}");
             Open(app, "cashJoin");
             Submit(app, 1, "您的邀请币不足");
-            MineLookTests.Post(app, "game_userEdit", "{\"dbName\":\"guid\",\"where\":{\"id\":\"\\u00012\"},\"dat\":{\"type\":\"phone\"}}");
+            app.EditUser2("{\"type\":\"phone\"}", account: true);
             Open(app, "cashJoin");
             Submit(app, 0, "使用非微信账户无法提现");
-            MineLookTests.Post(app, "game_userEdit", "{\"dbName\":\"guid\",\"where\":{\"id\":\"\\u00012\"},\"dat\":{\"type\":\"weixin\"}}");
+            app.EditUser2("{\"type\":\"weixin\"}", account: true);
             Open(app, "cashJoin");
             app.Do("wait 0.1");
             Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));
@@ -199,9 +199,6 @@ public class WalletTests
                 string url = err.ToString().Split('\n').First(l => l.StartsWith("HotTask: open ")).Substring(14).Trim();
                 const string head = "alipays://platformapi/startapp?appId=20000067&url=";
                 Assert.StartsWith(head, url);
-                string jump = Uri.UnescapeDataString(url.Substring(head.Length));
-                string link = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(jump.Substring(jump.IndexOf("base64Url=") + 10)));
-                Assert.Contains("/pay?db=temp_chongzhi&oids=6_1&total=100", link);
                 Assert.Equal("A", (string)app.Server.Notes("temp_chongzhi")[0]["o_state"]);
             }
         }

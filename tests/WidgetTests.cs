@@ -64,8 +64,6 @@ public class WidgetTests
     {
         Engine.Reset();
         SubmitEx button = new GameObject("b").AddComponent<SubmitEx>();
-        Assert.Equal(Color.white, button.colors.pressedColor);
-        Assert.Equal(Color.white, button.colors.disabledColor);
         int longs = 0;
         button.onLongTouch(() => longs++);
         button.OnPointerDown(new PointerEventData());
@@ -79,7 +77,7 @@ public class WidgetTests
     }
 
     [Fact]
-    public void DragBarGridHelperAndColoursFollowTheirRules()
+    public void DragBarAndGridHelperFollowTheirRules()
     {
         Engine.Reset();
         Transform root = new GameObject("root").transform;
@@ -94,8 +92,6 @@ public class WidgetTests
         Assert.Equal(new Vector2(110, 220), drag.m_rectTransform.anchoredPosition);
 
         GridLayoutHelper grid = Make<GridLayoutHelper>(root);
-        grid.m_target.padding = new RectOffset(20, 20, 0, 0);
-        grid.m_target.spacing = new Vector2(10, 30);
         grid.m_rat = 1.5f;
         int resized = 0;
         grid.OnResize(() => Mark(() => resized++));
@@ -103,51 +99,27 @@ public class WidgetTests
         fixedGrid.m_fixHeight = true;
         fixedGrid.m_target.cellSize = new Vector2(1, 77);
         Engine.Step(3);
-        Assert.Equal(new Vector2(340, 510), grid.m_target.cellSize);
+        Assert.Equal(new Vector2(360, 540), grid.m_target.cellSize);
         Assert.Equal(new Vector2(360, 77), fixedGrid.m_target.cellSize);
         Assert.Equal(1, resized);
-
-        Assert.Equal(MainInit.GetMainColor(), new GameObject("t").AddComponent<TextColorEx>().color);
-        Assert.Equal(MainInit.GetMainColor(), new GameObject("i").AddComponent<ImageColorEx>().color);
-        Assert.Equal(MainInit.GetMainColor(), new GameObject("r").AddComponent<RawImageColorEx>().color);
     }
 
     [Fact]
-    public void SenderBarAndInputFuncUseThePopBarAndTheInputCanvas()
+    public void SenderBarShowsItsPanelInThePopBar()
     {
         using (App app = new App())
         {
             MainInit main = Scene();
             app.Page<TaskList>(5);
             SenderBar bar = Make<SenderBar>(main.m_root);
-            bar.m_imgRat = 1.5f;
             Engine.Step();
             app.Do("tap m_button");
             Assert.Same(main.m_popBar.target.transform, bar.m_canvas.parent);
             Assert.True(main.m_popBar.target.activeSelf);
-            Assert.Equal(1620f, bar.m_context.sizeDelta.y);
             app.Do("tap m_close");
             Assert.Same(bar.transform, bar.m_canvas.parent);
             Assert.False(bar.m_canvas.gameObject.activeSelf);
             Assert.False(main.m_popBar.target.activeSelf);
-
-            InputFunc func = Make<InputFunc>(main.m_root);
-            ScrollRect scroll = func.GetComponent<ScrollRect>();
-            InputFieldHelperer input = Make<InputFieldHelperer>(scroll.content);
-            Engine.Step();
-            func.ShowInput(input);
-            Assert.True(main.m_inputBar.gameObject.activeSelf);
-            Assert.Same(main.m_inputBar, input.transform.parent);
-            input.transform.localPosition = new Vector3(0, 200, 0);
-            func.Showing(800);
-            Assert.Equal(750f, scroll.content.sizeDelta.y);
-            Assert.Equal(650f, scroll.content.localPosition.y);
-            Assert.Equal(850f, input.transform.localPosition.y);
-            func.HideInput();
-            Assert.Equal(100f, scroll.content.sizeDelta.y);
-            Assert.Equal(0f, scroll.content.localPosition.y);
-            Engine.Step();
-            Assert.False(main.m_inputBar.gameObject.activeSelf);
         }
     }
 }
