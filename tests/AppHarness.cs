@@ -52,6 +52,21 @@ public sealed class App : IDisposable
     /// <summary>Runs frames until the screen shows the text; false when it never does.</summary>
     public bool Shows(string text, float seconds = 30) { return Engine.RunUntil(() => Screen.Contains(text), seconds); }
 
+    /// <summary>Asserts that the screen shows each of the texts now.</summary>
+    public void Has(params string[] texts)
+    {
+        string screen = Screen;
+        foreach (string t in texts) { Assert.Contains(t, screen); }
+    }
+
+    /// <summary>Runs the commands, then waits for the alert that shows the text and closes it.</summary>
+    public void Alerts(string text, params string[] commands)
+    {
+        foreach (string c in commands) { Do(c); }
+        Assert.True(Shows(text), text);
+        Do("tap m_alert.submit");
+    }
+
     /// <summary>The active page (or object) named like T, once it is there.</summary>
     public T Page<T>(float seconds = 30) where T : Component
     {

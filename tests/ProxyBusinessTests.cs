@@ -32,9 +32,7 @@ public class ProxyBusinessTests
         {
             OpenProxyType(app, 1);
             string s = app.Screen;
-            Assert.Contains("任务总数:100个", s);
-            Assert.Contains("任务单价:0.30金币", s);
-            Assert.Contains("代付任务币:30.00", s);
+            app.Has("任务总数:100个", "任务单价:0.30金币", "代付任务币:30.00");
             Assert.Contains("奖励金币:35.00", s); // money_reward 5 + cost 30
             Assert.Contains("预计完成天数:3天", s);
             Assert.Single(s.Split('\n').Where(l => l.Contains("TaskProxySenderMainItem/m_button"))); // type B only
@@ -95,13 +93,7 @@ public class ProxyBusinessTests
             OpenMineRow(app, 2, "代发管理");
             Assert.True(app.Shows("红包编号:5"));
             string s = app.Screen;
-            Assert.Contains("100%已完成", s);
-            Assert.Contains("普通红包", s);
-            Assert.Contains("[已完成]", s);
-            Assert.Contains("预计完成:7/3", s);
-            Assert.Contains("代付任务币:30.00", s);
-            Assert.Contains("奖励金币:35.00", s);
-            Assert.Contains("m_buttons.delete", s);
+            app.Has("100%已完成", "普通红包", "[已完成]", "预计完成:7/3", "代付任务币:30.00", "奖励金币:35.00", "m_buttons.delete");
             Assert.DoesNotContain("m_buttons.share", s);
 
             Tap(app, "m_id.btn");
@@ -134,8 +126,7 @@ public class ProxyBusinessTests
             app.Do("wait 1");
             OpenMineRow(app, 2, "代发管理");
             Assert.True(app.Shows("0%已完成"));
-            Assert.Contains("[进行中]", app.Screen);
-            Assert.Contains("预计完成:0/3", app.Screen);
+            app.Has("[进行中]", "预计完成:0/3");
             app.Do("wait 0.5"); // the cover loads, then share listens
             Tap(app, "m_buttons.share");
             Assert.True(app.Shows("分享完成"));

@@ -38,10 +38,7 @@ public class ServiceTests
             string s = app.Screen;
             // Top one first, then newest; each with its poster's name, time and view count.
             Assert.True(s.IndexOf("搬家服务") < s.IndexOf("我的服务") && s.IndexOf("我的服务") < s.IndexOf("家电维修"));
-            Assert.Contains("text \"小明\"", s);
-            Assert.Contains("2020-03-01 08:00:00", s);
-            Assert.Contains("5000+", s);
-            Assert.Contains("ServerItem/m_images.grid/", s);
+            app.Has("text \"小明\"", "2020-03-01 08:00:00", "5000+", "ServerItem/m_images.grid/");
 
             ServerList list = app.Page<ServerList>();
             Tap(app, "m_submits[1].enter");
@@ -54,8 +51,7 @@ public class ServiceTests
             Tap(app, "ServerItem/m_button"); // the newest item made: 家电维修 by 平台客服
             Assert.True(app.Shows("发布人:平台客服"));
             ServerBox box = app.Page<ServerBox>();
-            Assert.Contains("上门维修空调、冰箱、洗衣机", app.Screen);
-            Assert.Contains("服务详情", app.Screen);
+            app.Has("上门维修空调、冰箱、洗衣机", "服务详情");
             Tap(app, "m_navBar.transform/New Game Object");
             Assert.True(Engine.RunUntil(() => box.m_shown.canvas.gameObject.activeInHierarchy));
             Assert.Equal("m_popBar.target", box.m_shown.canvas.parent.name);

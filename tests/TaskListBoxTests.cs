@@ -42,6 +42,13 @@ internal static class TaskListTestKit
 
     public static string Markers(App app) { return app.Do("marker"); }
 
+    /// <summary>Taps the task's marker and waits for its page to show the text.</summary>
+    public static void Open(App app, string taskId, string shows)
+    {
+        app.Do(MarkerOf(app, taskId));
+        Assert.True(app.Shows(shows));
+    }
+
     /// <summary>The marker of an up task on a fresh map: the map takes up to 10 up tasks, newest first.</summary>
     public static string MarkerOf(App app, string taskId)
     {
@@ -56,8 +63,7 @@ public class TaskListBoxTests
     [Fact]
     public void MapPageShowsNoticeInviteAndCityAndLeadsToItsPages()
     {
-        App app = TaskListTestKit.Start();
-        try
+        using (App app = TaskListTestKit.Start())
         {
             Assert.True(app.Shows("公告:欢迎使用附近红包：发红包，抢红包，赚零花！"));
             Assert.True(app.Shows("每邀请一名好友进入平台，奖励1元"));
@@ -88,7 +94,6 @@ public class TaskListBoxTests
             Assert.NotNull(app.Page<TaskManage>());
             Assert.True(app.Shows("m_title  text \"我的发布\""));
         }
-        finally { app.Dispose(); }
     }
 
     [Fact]
@@ -117,21 +122,14 @@ public class TaskListBoxTests
     [Fact]
     public void ReadingTaskCountsDownThenPaysAndItsMarkerMakesRoom()
     {
-        App app = TaskListTestKit.Start(App.User2);
-        try
+        using (App app = TaskListTestKit.Start(App.User2))
         {
             TaskListTestKit.OnMap(app);
             string first = TaskListTestKit.Markers(app).Split(' ')[4 + int.Parse(TaskListTestKit.MarkerOf(app, "5").Substring(7))];
-            app.Do(TaskListTestKit.MarkerOf(app, "5")); // a reading task of 10 s and 0.3
-            Assert.True(app.Shows("普通浏览红包"));
+            TaskListTestKit.Open(app, "5", "普通浏览红包"); // a reading task of 10 s and 0.3
             Assert.True(app.Shows("代发的普通红包"));
-            string screen = app.Screen;
-            Assert.Contains("m_title  text \"红包详情\"", screen);
-            Assert.Contains("m_name  text \"红包达人\"", screen);
-            Assert.Contains("0%</color> 已领取", screen);
-            app.Do("tap m_open");
-            Assert.True(app.Shows("阅读时间未到，请稍后再试"));
-            app.Do("tap m_alert.submit");
+            app.Has("m_title  text \"红包详情\"", "m_name  text \"红包达人\"", "0%</color> 已领取");
+            app.Alerts("阅读时间未到，请稍后再试", "tap m_open");
             Assert.Empty(app.Server.Notes("temp_task").Where(n => (string)n["temp_task_id"] == "5"));
             Assert.True(app.Shows("m_forceTime.text  text \"1\"", 15));
             app.Do("wait 1.1");
@@ -147,18 +145,15 @@ public class TaskListBoxTests
             Assert.DoesNotContain(first + " ", markers + " ");
             Assert.StartsWith("5 marker(s)", markers); // one more was loaded in its place
         }
-        finally { app.Dispose(); }
     }
 
     [Fact]
     public void LinkTaskNeedsEveryPictureThenSendsThemForReviewAndTakenOnesShowLook()
     {
-        App app = TaskListTestKit.Start(App.User2);
-        try
+        using (App app = TaskListTestKit.Start(App.User2))
         {
             TaskListTestKit.OnMap(app);
-            app.Do(TaskListTestKit.MarkerOf(app, "3")); // a poster task user 2 already took (note F)
-            Assert.True(app.Shows("分享海报红包"));
+            TaskListTestKit.Open(app, "3", "分享海报红包"); // a poster task user 2 already took (note F)
             TaskHonbaoHB poster = app.Page<TaskBox>().m_box.target[2].GetComponent<TaskHonbaoHB>();
             Assert.True(Engine.RunUntil(() => poster.m_submit.look.activeSelf, 5));
             Assert.False(poster.m_submit.open.gameObject.activeSelf);
@@ -166,21 +161,13 @@ public class TaskListBoxTests
             Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
             app.Do("wait 0.2");
 
-            app.Do(TaskListTestKit.MarkerOf(app, "4")); // a link task of 0.4 with 1 sold and 2 awaiting review of 300
-            Assert.True(app.Shows("分享链接红包"));
+            TaskListTestKit.Open(app, "4", "分享链接红包"); // a link task of 0.4 with 1 sold and 2 awaiting review of 300
             Assert.True(app.Shows("第一步：长按复制链接"));
-            string screen = app.Screen;
-            Assert.Contains("1%</color> 已领取", screen);
-            Assert.Contains("我的链接红包", screen);
-            Assert.Contains("<size=65>0.40</size>", screen);
-            app.Do("tap m_submit.open");
-            Assert.True(app.Shows("请上传所有待审核图片"));
-            app.Do("tap m_alert.submit");
+            app.Has("1%</color> 已领取", "我的链接红包", "<size=65>0.40</size>");
+            app.Alerts("请上传所有待审核图片", "tap m_submit.open");
             string png = TaskListTestKit.Picture();
             for (int i = 0; i < 2; i++) { app.Do("tap m_verify.pics[" + i + "].addImage"); app.Do("pick " + png); }
-            app.Do("tap m_submit.open");
-            Assert.True(app.Shows("请上传所有待审核图片")); // the third is still missing
-            app.Do("tap m_alert.submit");
+            app.Alerts("请上传所有待审核图片", "tap m_submit.open"); // the third is still missing
             app.Do("tap m_verify.pics[2].addImage");
             app.Do("pick " + png);
             app.Do("tap m_submit.open");
@@ -191,19 +178,16 @@ public class TaskListBoxTests
             Assert.Equal(3, Directory.GetFiles(dir).Length);
             Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
         }
-        finally { app.Dispose(); }
     }
 
     [Fact]
     public void PosterTaskSavesAndSharesItsPictureAndSubmits()
     {
-        App app = TaskListTestKit.Start(TaskListTestKit.Guid3);
-        try
+        using (App app = TaskListTestKit.Start(TaskListTestKit.Guid3))
         {
             TaskListTestKit.OnMap(app);
             File.Delete(Path.Combine(app.Server.WwwRoot, "other/000009/temp_task/3/verify/c/03.jpg"));
-            app.Do(TaskListTestKit.MarkerOf(app, "3")); // a poster task, not taken by user 3, with two samples
-            Assert.True(app.Shows("分享海报红包"));
+            TaskListTestKit.Open(app, "3", "分享海报红包"); // a poster task, not taken by user 3, with two samples
             Assert.True(app.Shows("保存海报分享到朋友圈，截图提交审核"));
             app.Do("wait 0.5");
             app.Do("tap m_public.save");
@@ -223,7 +207,6 @@ public class TaskListBoxTests
             Assert.True(app.Shows("提交完成，请等待审核"));
             Assert.Equal("C", app.Server.Notes("temp_task").Single(n => (string)n["temp_task_id"] == "3" && (string)n["guid_id"] == "3")["o_state"]);
         }
-        finally { app.Dispose(); }
     }
 
     [Theory]
@@ -231,18 +214,14 @@ public class TaskListBoxTests
     [InlineData("menuShare")]
     public void UserOutOfTodaysTakesGetsThePopupToShareOrBecomeVip(string menu)
     {
-        App app = TaskListTestKit.Start(App.User2);
-        try
+        using (App app = TaskListTestKit.Start(App.User2))
         {
             TaskListTestKit.OnMap(app);
             foreach (string id in new[] { "1", "5" }) // the day's 2 takes (seed.json daily_takes), two reading tasks
             {
                 app.Do(TaskListTestKit.MarkerOf(app, id)); // a taken task's marker comes back last
                 Assert.True(app.Shows("m_forceTime.text  text \"1\"", 15));
-                app.Do("wait 1.1");
-                app.Do("tap m_open");
-                Assert.True(app.Shows("领取成功"));
-                app.Do("tap m_alert.submit");
+                app.Alerts("领取成功", "wait 1.1", "tap m_open");
                 Assert.True(Engine.RunUntil(() => GameObject.Find("TaskBox") == null, 5));
                 app.Do("wait 0.5");
             }
@@ -258,6 +237,5 @@ public class TaskListBoxTests
             if (menu == "menuVip") { Assert.NotNull(app.Page<Vip>()); } else { Assert.NotNull(app.Page<Children>()); }
             Assert.DoesNotContain(app.Server.Notes("temp_task"), n => (string)n["temp_task_id"] == "4" && (string)n["guid_id"] == "2");
         }
-        finally { app.Dispose(); }
     }
 }

@@ -46,9 +46,7 @@ public class TaskManageVerifyOrderTests
             app.Do("type m_add.input 10");
             app.Do("tap m_add.submit");
             Assert.True(app.Shows("是否确定追加10个红包？这将消耗4.00个任务币。"));
-            app.Do("tap m_message.ok");
-            Assert.True(app.Shows("追加成功"));
-            app.Do("tap m_alert.submit");
+            app.Alerts("追加成功", "tap m_message.ok");
             Assert.Equal("310", Row(app, "temp_task", "4")["count"]);
             Assert.Equal("496", VipChildrenMailTests.User(app, "2")["money_task"]);
             Assert.True(app.Shows("总量　:310"));
@@ -68,16 +66,9 @@ public class TaskManageVerifyOrderTests
         using (App app = new App())
         {
             OpenManage(app);
-            app.Do("tap " + Item + "m_buttons.add");
-            app.Do("type m_add.input 0");
-            app.Do("tap m_add.submit");
-            Assert.True(app.Shows("追加数量不能为空"));
-            app.Do("tap m_alert.submit");
+            app.Alerts("追加数量不能为空", "tap " + Item + "m_buttons.add", "type m_add.input 0", "tap m_add.submit");
             // 2000 × 0.40 = 800 task coins, user 2 holds 500
-            app.Do("type m_add.input 2000");
-            app.Do("tap m_add.submit");
-            Assert.True(app.Shows("您当前的任务币不足"));
-            app.Do("tap m_alert.submit");
+            app.Alerts("您当前的任务币不足", "type m_add.input 2000", "tap m_add.submit");
             Assert.True(app.Shows("m_canvas/Chongzhi/"));
             Assert.Equal("300", Row(app, "temp_task", "4")["count"]);
             app.Do("tap m_topNavigation/m_target/m_back");
@@ -104,8 +95,7 @@ public class TaskManageVerifyOrderTests
             app.Do("tap " + Item + "m_buttons.verify");
             TaskVerify tv = app.Page<TaskVerify>();
             Assert.True(app.Shows("提交人:小明"));
-            Assert.Contains("m_title  text \"我的链接红包\"", app.Screen);
-            Assert.Contains("+<size=80>0</size>.40", app.Screen);
+            app.Has("m_title  text \"我的链接红包\"", "+<size=80>0</size>.40");
             // note 4_1 holds two pictures: two slots shown, each with its loaded picture
             Assert.True(Engine.RunUntil(() => tv.m_verify.pics.Take(2).All(p => p.m_pic2.texture.name != "blank")));
             Assert.Equal(new[] { true, true, false }, tv.m_verify.pics.Select(p => p.transform.gameObject.activeSelf));
@@ -180,17 +170,14 @@ public class TaskManageVerifyOrderTests
             TaskOrder to = Next(app, null);
             Assert.True(app.Shows("m_state  text \"审核中\""));
             string s = app.Screen;
-            Assert.Contains("m_title  text \"链接红包\"", s);
-            Assert.Contains("任务佣金　: 0.35", s);
-            Assert.Contains("m_buttons.cancle", s);
+            app.Has("m_title  text \"链接红包\"", "任务佣金　: 0.35", "m_buttons.cancle");
             Assert.DoesNotContain("m_buttons.force", s);
 
             // the state buttons switch the list: E offers delete and appeal
             app.Do("tap m_buttons[3].target");
             Assert.True(app.Shows("m_state  text \"未通过\""));
             Assert.DoesNotContain("m_state  text \"审核中\"", app.Screen);
-            Assert.Contains("任务佣金　: 0.50", app.Screen);
-            Assert.Contains("m_buttons.detele", app.Screen);
+            app.Has("任务佣金　: 0.50", "m_buttons.detele");
             Assert.DoesNotContain("m_buttons.cancle", app.Screen);
             app.Do("tap m_buttons.force");
             Assert.True(app.Shows("是否确定提出申诉，等待官方评判？"));

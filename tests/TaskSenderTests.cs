@@ -17,18 +17,10 @@ public class TaskSenderTests
         return app;
     }
 
-    private static void Alerts(App app, string text)
-    {
-        app.Do("tap TaskSender/m_submit");
-        Assert.True(app.Shows(text, 2), text);
-        app.Do("tap m_alert.submit");
-    }
-
     [Fact]
     public void PublishingAReadingTaskSendsItsPictureAndNoteAndReloadsTheMap()
     {
-        App app = OpenSender();
-        try
+        using (App app = OpenSender())
         {
             TaskList map = GameObject.Find("TaskList").GetComponent<TaskList>();
             Assert.True(app.Shows("每一个红包的单价，不低于0.15元"));
@@ -46,9 +38,7 @@ public class TaskSenderTests
             app.Do("tap m_agreeSel.button");
             app.Do("tap TaskSender/m_submit");
             Assert.True(app.Shows("是否确定发布红包？"));
-            app.Do("tap m_message.ok");
-            Assert.True(app.Shows("红包发布成功，等待审核"));
-            app.Do("tap m_alert.submit");
+            app.Alerts("红包发布成功，等待审核", "tap m_message.ok");
             Assert.True(Engine.RunUntil(() => map == null && GameObject.Find("TaskSender") == null, 5)); // the map page was made anew
             Assert.NotNull(app.Page<TaskList>());
 
@@ -70,14 +60,12 @@ public class TaskSenderTests
             Assert.True(app.Shows("LookItem/m_value  text \"-200.0000\""));
             Assert.Contains("LookItem/m_title  text \"任务发布消费[任务币]\"", app.Screen);
         }
-        finally { app.Dispose(); }
     }
 
     [Fact]
     public void PublishingALinkTaskCarriesItsSteps()
     {
-        App app = OpenSender();
-        try
+        using (App app = OpenSender())
         {
             app.Do("tap " + Tab + "1].target");
             Assert.True(app.Shows("每一个红包的单价，不低于0.35元"));
@@ -118,27 +106,25 @@ public class TaskSenderTests
             Assert.Single(Directory.GetFiles(dir + "title/c"));
             Assert.Equal(2, Directory.GetFiles(dir + "verify/c").Length); // TaskBox gives a submit slot a sample
         }
-        finally { app.Dispose(); }
     }
 
     [Fact]
     public void ChecksRunInOrderBeforeAskingToConfirm()
     {
-        App app = OpenSender();
-        try
+        using (App app = OpenSender())
         {
             int tasks = app.Server.Rows("temp_task").Count;
-            Alerts(app, "展示内容不能都为空");
+            app.Alerts("展示内容不能都为空", "tap TaskSender/m_submit");
             app.Do("type " + Tab + "0].box/m_message 广告");
-            Alerts(app, "单价和数量不能为空");
+            app.Alerts("单价和数量不能为空", "tap TaskSender/m_submit");
             app.Do("type m_everyCost.input 0.1");
             app.Do("type m_count.input 1000");
-            Alerts(app, "单价不能低于要求标准");
+            app.Alerts("单价不能低于要求标准", "tap TaskSender/m_submit");
             app.Do("type m_everyCost.input 0.15");
             app.Do("type m_count.input 999");
-            Alerts(app, "数量不能低于要求标准");
+            app.Alerts("数量不能低于要求标准", "tap TaskSender/m_submit");
             app.Do("type m_count.input 1000");
-            Alerts(app, "请阅读并同意发布规则");
+            app.Alerts("请阅读并同意发布规则", "tap TaskSender/m_submit");
             app.Do("type m_everyCost.input 0.6"); // 600 of the 500 task coins user 2 has
             app.Do("tap m_agreeSel.button");
             app.Do("tap TaskSender/m_submit");
@@ -154,15 +140,14 @@ public class TaskSenderTests
             app.Do("type m_everyCost.input 0.35");
             app.Do("type m_count.input 300");
             app.Do("tap " + Tab + "1].target");
-            Alerts(app, "封面图不能为空");
+            app.Alerts("封面图不能为空", "tap TaskSender/m_submit");
             app.Do("tap " + Tab + "2].target");
-            Alerts(app, "海报图不能为空");
+            app.Alerts("海报图不能为空", "tap TaskSender/m_submit");
             Assert.Equal(tasks, app.Server.Rows("temp_task").Count);
 
             app.Do("tap m_agreeSel.look");
             Assert.True(app.Shows("m_title  text \"发布规则\""));
             Assert.NotNull(GameObject.Find("TaskAddLook"));
         }
-        finally { app.Dispose(); }
     }
 }

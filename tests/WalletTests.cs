@@ -126,8 +126,7 @@ public class WalletTests
 
             app.Do("tap CashJoin/m_look");
             Assert.True(app.Shows("CashLookItem/m_value  text \"15.00<size=40>[待放款]</size>\""));
-            Assert.Contains("CashLookItem/m_value  text \"15.00<size=40>[已放款]</size>\"", app.Screen);
-            Assert.Contains("CashLookItem/m_title  text \"提现\"", app.Screen);
+            app.Has("CashLookItem/m_value  text \"15.00<size=40>[已放款]</size>\"", "CashLookItem/m_title  text \"提现\"");
 
             Assert.Equal(2, Count(app, "temp_cashjoin"));
         }
