@@ -77,13 +77,9 @@ public class ServiceTests
             Tap(app, "m_topSel.button");
             Assert.True(app.Shows("共计:10.00个任务币"));
 
-            Tap(app, "m_submit");
-            Assert.True(app.Shows("服务标题不能为空"));
-            Tap(app, "m_alert.submit");
+            app.Alerts("服务标题不能为空", "wait 0.1", "tap m_submit");
             app.Do("type m_title 开锁服务");
-            Tap(app, "m_submit");
-            Assert.True(app.Shows("服务内容不能为空"));
-            Tap(app, "m_alert.submit");
+            app.Alerts("服务内容不能为空", "wait 0.1", "tap m_submit");
 
             string png = Path.GetTempFileName();
             File.WriteAllBytes(png, new Texture2D(8, 6).EncodeToPNG());
@@ -103,9 +99,7 @@ public class ServiceTests
             Assert.True(Engine.RunUntil(() => app.Screen.Split("ImageUploadItem/m_image").Length == 2));
 
             Tap(app, "m_topSel.button");
-            Tap(app, "m_submit");
-            Assert.True(app.Shows("请阅读并同意发布规则"));
-            Tap(app, "m_alert.submit");
+            app.Alerts("请阅读并同意发布规则", "wait 0.1", "tap m_submit");
             Tap(app, "m_agreeSel.look");
             Assert.True(app.Shows("发布规则"));
             app.Do("back");
@@ -137,9 +131,7 @@ public class ServiceTests
             Tap(app, "ServerList/m_sender");
             Assert.True(app.Shows("共计:10.00个任务币"));
             Tap(app, "m_topSel.button");
-            Tap(app, "m_submit");
-            Assert.True(app.Shows("您当前的任务币不足"));
-            Tap(app, "m_alert.submit");
+            app.Alerts("您当前的任务币不足", "wait 0.1", "tap m_submit");
             Assert.True(app.Shows("任务币充值"));
             Assert.Empty(app.Server.Notes("temp_cashier"));
         }

@@ -10,6 +10,13 @@ public class StartShellTests
 {
     private static MainInit Scene() { return GameObject.Find("Main Camera").GetComponent<MainInit>(); }
 
+    /// <summary>The scene once the map page is there.</summary>
+    private static MainInit OnMap(App app)
+    {
+        app.Page<TaskList>(5);
+        return Scene();
+    }
+
     [Fact]
     public void DesktopStartLogsInAsUser2AndOpensTheMapTabAfterHalfASecond()
     {
@@ -97,9 +104,9 @@ public class StartShellTests
     {
         using (App app = new App())
         {
+            GameObject map = app.Page<TaskList>(5).gameObject;
             MainInit main = Scene();
             BottomNavigation.GuideMenuStr[] tabs = main.m_bottomNavigation.m_guideMenus;
-            GameObject map = app.Page<TaskList>(5).gameObject;
             app.Do("tap m_guideMenus[4].button");
             Assert.NotNull(app.Page<Mine>(2));
             app.Do("wait 0.5");
@@ -127,8 +134,7 @@ public class StartShellTests
     {
         using (App app = new App())
         {
-            MainInit main = Scene();
-            app.Page<TaskList>(5);
+            MainInit main = OnMap(app);
             app.Do("tap m_guideMenus[4].button");
             app.Page<Mine>(2);
             app.Do("wait 0.3");
@@ -172,8 +178,7 @@ public class StartShellTests
     {
         using (App app = new App())
         {
-            MainInit main = Scene();
-            app.Page<TaskList>(5);
+            MainInit main = OnMap(app);
             app.Do("tap m_guideMenus[3].button");
             Assert.True(app.Shows("99个任务币开通城主", 5));
             Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));

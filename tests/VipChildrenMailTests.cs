@@ -20,10 +20,12 @@ public class VipChildrenMailTests
         return app.Screen.Split('\n').Where(l => l.Contains("m_alert.message")).Select(l => l.Substring(l.IndexOf("text \"") + 6).TrimEnd('"')).FirstOrDefault();
     }
 
-    private static T Open<T>(App app, string tab) where T : Component
+    /// <summary>Taps bottom tab N and waits for its page T to show the text.</summary>
+    private static T Open<T>(App app, string tab, string shows) where T : Component
     {
         Assert.True(app.Shows("TaskList/"), app.Screen);
         app.Do("tap m_guideMenus[" + tab + "].button");
+        Assert.True(app.Shows(shows));
         return app.Page<T>();
     }
 
@@ -32,11 +34,9 @@ public class VipChildrenMailTests
     {
         using (App app = new App())
         {
-            Vip vip = Open<Vip>(app, "3");
-            Assert.True(app.Shows("m_itemList.transform/VipItem/m_money"));
-            Assert.Equal("每发展1名您的好友成为代理，您将获得10金币奖励。", vip.m_detail.value1.text);
-            Assert.EndsWith("您都能获得5金币奖励（真正实现躺赚）", vip.m_detail.value2.text);
-            Assert.Equal("99个任务币开通城主", vip.m_submit.name.text);
+            Vip vip = Open<Vip>(app, "3", "m_itemList.transform/VipItem/m_money");
+            app.Has("m_detail.value1  text \"每发展1名您的好友成为代理，您将获得10金币奖励。\"", "您都能获得5金币奖励（真正实现躺赚）\"",
+                "m_submit.name  text \"99个任务币开通城主\"");
             // My VIP friends (users 3 and 4, not the plain 5): their VIP friends and the census 1 sums they brought.
             Assert.True(Engine.RunUntil(() => vip.m_itemList.transform.childCount == 2, 5));
             var rows = Enumerable.Range(0, 2).Select(i => vip.m_itemList.transform.GetChild(i).GetComponent<VipItem>())
@@ -71,8 +71,7 @@ public class VipChildrenMailTests
             app.EditUser2("{\"money_task\":\"98.5\"}");
             Assert.Equal("98.5", User(app, "2")["money_task"]);
 
-            Open<Vip>(app, "3");
-            Assert.True(app.Shows("VipItem/m_money"));
+            Open<Vip>(app, "3", "VipItem/m_money");
             app.Do("tap m_submit.submit");
             Assert.Equal("您当前的任务币不足", Alert(app));
             app.Do("tap m_alert.submit");
@@ -87,13 +86,10 @@ public class VipChildrenMailTests
     {
         using (App app = new App())
         {
-            Children ch = Open<Children>(app, "1");
-            Assert.True(app.Shows("邀请币\""));
-            Assert.Contains("您可获得1邀请币奖励；A邀请B", ch.m_detail.value1.text);
-            Assert.EndsWith("您可获得0.1邀请币奖励。", ch.m_detail.value1.text);
-            Assert.Equal("A充值任务币，您可获得充值金额10%邀请币奖励；B充值任务币，您可获得充值金额5%邀请币奖励；C充值任务币，您可获得充值金额2%邀请币奖励；D充值任务币，您可获得充值金额1%邀请币奖励。", ch.m_detail.value2.text);
-            Assert.EndsWith("D完成任务所获得金币金额1%金币奖励。", ch.m_detail.value3.text);
-            Assert.Equal("您每邀请一名A进入平台，您可增加3个抢红包名额奖励。", ch.m_detail.value4.text);
+            Children ch = Open<Children>(app, "1", "邀请币\"");
+            app.Has("您可获得1邀请币奖励；A邀请B", "您可获得0.1邀请币奖励。\"",
+                "m_detail.value2  text \"A充值任务币，您可获得充值金额10%邀请币奖励；B充值任务币，您可获得充值金额5%邀请币奖励；C充值任务币，您可获得充值金额2%邀请币奖励；D充值任务币，您可获得充值金额1%邀请币奖励。\"",
+                "D完成任务所获得金币金额1%金币奖励。\"", "m_detail.value4  text \"您每邀请一名A进入平台，您可增加3个抢红包名额奖励。\"");
             Assert.Equal("15.50邀请币", ch.m_box.money.text);
             Assert.Equal("3人", ch.m_box.sum.text);
             Texture2D code = (Texture2D)ch.m_senderBar.code.texture;
@@ -122,8 +118,7 @@ public class VipChildrenMailTests
     {
         using (App app = new App(android: true, savedGuid: App.User2))
         {
-            Children ch = Open<Children>(app, "1");
-            Assert.True(app.Shows("3人"));
+            Children ch = Open<Children>(app, "1", "3人");
             app.Do("tap m_buttons.linker");
             Assert.Equal("分享完成", Alert(app));
             app.Do("tap m_alert.submit");

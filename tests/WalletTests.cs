@@ -28,7 +28,26 @@ public class WalletTests
         app.Do("tap m_alert.submit");
     }
 
+    /// <summary>Edits user 2 (unless dat is null), opens Cash again and submits amount N, which meets the alert.</summary>
+    private static void CashAfter(App app, string dat, int button, string alert)
+    {
+        if (dat != null) { app.EditUser2(dat); }
+        Open(app, "cash");
+        Submit(app, button, alert);
+    }
+
     private static int Count(App app, string table) { return app.Server.Notes(table).Count; }
+
+    /// <summary>Chooses amount button N, submits and confirms; the request is then the newest note of the table.</summary>
+    private static (string, string, string, string) Withdraw(App app, int button, string yuan, string table)
+    {
+        app.Do("tap m_navBar.buttons[" + button + "].target");
+        app.Do("tap m_submit");
+        Assert.True(app.Shows("是否确定提现" + yuan + "元？"));
+        app.Alerts("m_alert.message  text \"提交完成，请等待审核\"", "tap m_message.ok");
+        var note = app.Server.Notes(table).Last();
+        return ((string)note[table + "_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]);
+    }
 
     [Fact]
     public void CashWithdrawsThirtyAndCashLookListsMyWithdrawals()
@@ -38,14 +57,7 @@ public class WalletTests
             app.EditUser2("{\"money\":\"100\",\"is_vip\":\"Y\",\"vip_date\":\"20200101\"}");
             Open(app, "cash");
             Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>100.35</color></size>")); // and the letter the start collected
-            app.Do("tap m_navBar.buttons[1].target");
-            app.Do("tap m_submit");
-            Assert.True(app.Shows("是否确定提现30元？"));
-            app.Do("tap m_message.ok");
-            Assert.True(app.Shows("m_alert.message  text \"提交完成，请等待审核\""));
-            var note = app.Server.Notes("temp_cashset").Last();
-            Assert.Equal(("3", "2", "30", "A"), ((string)note["temp_cashset_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]));
-            app.Do("tap m_alert.submit");
+            Assert.Equal(("3", "2", "30", "A"), Withdraw(app, 1, "30", "temp_cashset"));
             // The page came again with the 30 taken (a 提现[金币] row) and now counts the new request.
             Assert.True(app.Shows("您的金币：<size=70><color=#FF0000FF>70.35</color></size>"));
             Assert.Contains(app.Server.Notes("temp_look"), n => (string)n["temp_look_id"] == "8" && (string)n["cost"] == "30");
@@ -70,27 +82,17 @@ public class WalletTests
             Submit(app, 1, "您的金币不足");
             // User 2 already took the newcomer's 0.3 (seed note of set 1).
             Submit(app, 0, "您已经参与过该新人单次福利了");
-            app.EditUser2("{\"money\":\"100\",\"login_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
-            Open(app, "cash");
-            Submit(app, 0, "新注册用户须隔天才能提现");
-            app.EditUser2("{\"login_date\":\"20200301\"}");
-            Open(app, "cash");
-            Submit(app, 1, "城主专享提现需要开通城主");
+            CashAfter(app, "{\"money\":\"100\",\"login_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}", 0, "新注册用户须隔天才能提现");
+            CashAfter(app, "{\"login_date\":\"20200301\"}", 1, "城主专享提现需要开通城主");
             Assert.True(app.Shows("99个任务币开通城主"));
-            app.EditUser2("{\"is_vip\":\"Y\",\"vip_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}");
-            Open(app, "cash");
-            Submit(app, 1, "平台正在调试金币提现接口，七个工作日后可恢复正常提现");
-            app.EditUser2("{\"vip_date\":\"20200101\"}");
-            Open(app, "cash");
-            Submit(app, 2, "城主代理专享提现需要至少5名下级城主");
+            CashAfter(app, "{\"is_vip\":\"Y\",\"vip_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}", 1, "平台正在调试金币提现接口，七个工作日后可恢复正常提现");
+            CashAfter(app, "{\"vip_date\":\"20200101\"}", 2, "城主代理专享提现需要至少5名下级城主");
             File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/coin_max_value.chao"), "[\"1\",\"0\",\"5\"]");
-            Open(app, "cash");
-            Submit(app, 1, "请增加下级城主继续提现");
+            CashAfter(app, null, 1, "请增加下级城主继续提现");
             Assert.True(app.Shows("m_canvas/Children/"));
             File.WriteAllText(Path.Combine(app.Server.WwwRoot, "temp/000009/coin_max_value.chao"), "[\"1\",\"3\",\"5\"]");
             app.EditUser2("{\"type\":\"phone\"}", account: true);
-            Open(app, "cash");
-            Submit(app, 1, "使用非微信账户无法提现");
+            CashAfter(app, null, 1, "使用非微信账户无法提现");
             Assert.Equal(1, Count(app, "temp_cashset"));
         }
     }
@@ -113,14 +115,7 @@ public class WalletTests
             Open(app, "cashJoin");
             app.Do("wait 0.1");
             Assert.True(Engine.RunUntil(() => !MainInit.IsLoading(), 5));
-            app.Do("tap m_navBar.buttons[0].target");
-            app.Do("tap m_submit");
-            Assert.True(app.Shows("是否确定提现15元？"));
-            app.Do("tap m_message.ok");
-            Assert.True(app.Shows("m_alert.message  text \"提交完成，请等待审核\""));
-            var note = app.Server.Notes("temp_cashjoin").Last();
-            Assert.Equal(("1", "2", "15", "A"), ((string)note["temp_cashjoin_id"], (string)note["guid_id"], (string)note["cost"], (string)note["o_state"]));
-            app.Do("tap m_alert.submit");
+            Assert.Equal(("1", "2", "15", "A"), Withdraw(app, 0, "15", "temp_cashjoin"));
             Assert.True(app.Shows("您的邀请币：<size=70><color=#FF0000FF>5.00</color></size>"));
             Submit(app, 0, "48小时内最多提现1次");
 

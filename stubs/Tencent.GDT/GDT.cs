@@ -84,32 +84,23 @@ namespace Tencent.GDT
         public void SetListener(IRewardVideoAdListener listener) { m_listener = listener; }
         public void SetVideoMuted(bool muted) { }
 
-        public void LoadAd()
-        {
-            IRewardVideoAdListener l = m_listener;
-            if (l == null) { return; }
-            Engine.RunOnMainThread(() =>
-            {
-                l.OnAdLoaded();
-                l.OnVideoCached();
-            });
-        }
+        public void LoadAd() { Answer(l => { l.OnAdLoaded(); l.OnVideoCached(); }); }
 
         public void ShowAD()
         {
-            IRewardVideoAdListener l = m_listener;
-            if (l == null) { return; }
-            Engine.RunOnMainThread(() =>
+            Answer(l =>
             {
                 l.OnAdShown();
                 l.OnAdExposured();
-                Engine.RunOnMainThread(() =>
-                {
-                    l.OnVideoCompleted();
-                    l.OnRewarded();
-                    l.OnAdClosed();
-                });
+                Engine.RunOnMainThread(() => { l.OnVideoCompleted(); l.OnRewarded(); l.OnAdClosed(); });
             });
+        }
+
+        // The listener's answers, later on the main loop.
+        private void Answer(System.Action<IRewardVideoAdListener> answers)
+        {
+            IRewardVideoAdListener l = m_listener;
+            if (l != null) { Engine.RunOnMainThread(() => answers(l)); }
         }
     }
 }
