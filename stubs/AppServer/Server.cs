@@ -33,7 +33,7 @@ namespace AppServer
             Dispose();
             string data = FindData();
             m_www = Path.Combine(Path.GetTempPath(), "appserver-" + Guid.NewGuid().ToString("N"));
-            CopyDir(Path.Combine(data, "www"), m_www);
+            Store.CopyDir(Path.Combine(data, "www"), m_www);
             m_store = new Store(File.ReadAllText(Path.Combine(data, "seed.json")), m_www);
             for (int tries = 0; ; tries++)
             {
@@ -89,13 +89,6 @@ namespace AppServer
             int p = ((IPEndPoint)t.LocalEndpoint).Port;
             t.Stop();
             return p;
-        }
-
-        private static void CopyDir(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from)) { File.Copy(f, Path.Combine(to, Path.GetFileName(f))); }
-            foreach (string d in Directory.GetDirectories(from)) { CopyDir(d, Path.Combine(to, Path.GetFileName(d))); }
         }
 
         private async Task Loop(HttpListener listener)

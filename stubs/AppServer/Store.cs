@@ -608,7 +608,7 @@ namespace AppServer
             return rel;
         }
 
-        private static void CopyDir(string from, string to)
+        internal static void CopyDir(string from, string to)
         {
             if (!Directory.Exists(from)) { return; }
             Directory.CreateDirectory(to);
