@@ -35,10 +35,11 @@ public class ServiceTests
         using (App app = new App())
         {
             OpenServices(app);
+            Assert.True(app.Shows("ServerItem/m_images.grid/"));
             string s = app.Screen;
             // Top one first, then newest; each with its poster's name, time and view count.
             Assert.True(s.IndexOf("搬家服务") < s.IndexOf("我的服务") && s.IndexOf("我的服务") < s.IndexOf("家电维修"));
-            app.Has("text \"小明\"", "2020-03-01 08:00:00", "5000+", "ServerItem/m_images.grid/");
+            app.Has("text \"小明\"", "2020-03-01 08:00:00", "5000+");
 
             ServerList list = app.Page<ServerList>();
             Tap(app, "m_submits[1].enter");

@@ -23,7 +23,7 @@ public class VipChildrenMailTests
     /// <summary>Taps bottom tab N and waits for its page T to show the text.</summary>
     private static T Open<T>(App app, string tab, string shows) where T : Component
     {
-        Assert.True(app.Shows("TaskList/"), app.Screen);
+        ServiceTests.Begin(app);
         app.Do("tap m_guideMenus[" + tab + "].button");
         Assert.True(app.Shows(shows));
         return app.Page<T>();
@@ -140,9 +140,9 @@ public class VipChildrenMailTests
     [Fact]
     public void Mail_ListsNewestFirst_MoreOnScroll_CollectReadLook()
     {
-        using (App app = new App())
+        using (App app = TaskListTestKit.Start())
         {
-            Assert.True(app.Shows("TaskList/"));
+            TaskListTestKit.OnMap(app); // the invite popup, which holds Escape, closed
             app.Do("tap m_guideMenus[4].button");
             Assert.True(app.Shows("m_mail.submit"));
             app.Do("wait 0.2");
@@ -187,7 +187,7 @@ public class VipChildrenMailTests
             app.Do("back");
             Assert.True(Engine.RunUntil(() => GameObject.Find("ServerBox") == null, 5));
             app.Do("wait 0.5");
-            mail.m_itemList.transform.GetChild(8).GetComponent<MailItem>().m_buttons.look.onClick.Invoke();
+            app.Do("tap m_buttons.look 4"); // 红包发布未通过审核
             Assert.NotNull(app.Page<TaskBox>());
             Assert.True(app.Shows("任务详情"));
             Assert.True(app.Shows("审核中的海报红包"));
