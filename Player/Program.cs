@@ -83,15 +83,34 @@ public static class Program
                 for (int i = 0; i < OrderStates.Length; i++) { order.m_buttons[i].name = OrderStates[i]; order.m_buttons[i].value.text = OrderLabels[i]; }
                 break;
             case "TaskBox":
-                // A part a task type, hidden until the task's type shows one; the link and poster parts'
+                // A part per task type, hidden until the task's type shows one; the link and poster parts'
                 // verify slots hold their pictures and button, hidden until a sample fills them; the
-                // popup for a user out of the day's takes holds its buttons and starts hidden.
+                // popups for a user out of the day's takes and for a picture hold their parts and start hidden.
                 TaskBox box = page.GetComponent<TaskBox>();
+                Panel(box.m_shown.canvas.gameObject, box.m_shown.target, box.m_shown.close, box.m_shown.transform, box.m_shown.save, box.m_shown.share);
                 Panel(box.m_addFake.canvas, box.m_addFake.close, box.m_addFake.menuShare, box.m_addFake.menuVip);
                 GameObject[] parts = box.m_box.target;
                 foreach (GameObject part in parts) { part.SetActive(false); }
                 foreach (TaskHonbaoLJ.PicStr pic in parts[1].GetComponent<TaskHonbaoLJ>().m_verify.pics) { Panel(pic.transform.gameObject, pic.help, pic.load, pic.addImage); }
                 foreach (TaskHonbaoHB.PicStr pic in parts[2].GetComponent<TaskHonbaoHB>().m_verify.pics) { Panel(pic.transform.gameObject, pic.help, pic.load, pic.addImage); }
+                break;
+            case "TaskList":
+                // The invite popup, shown on the first visit only, and a second popup no code shows.
+                Panel(page.GetComponent<TaskList>().m_cargo1.target);
+                Panel(page.GetComponent<TaskList>().m_cargo2.target);
+                break;
+            case "TaskManage":
+                Panel(page.GetComponent<TaskManage>().m_add.target);
+                break;
+            case "TaskSender":
+                Panel(page.GetComponent<TaskSender>().m_navBar.message.target);
+                break;
+            case "Chongzhi":
+                Panel(page.GetComponent<Chongzhi>().m_box.target);
+                break;
+            case "ServerBox":
+                ServerBox.ShownStr shown = page.GetComponent<ServerBox>().m_shown;
+                Panel(shown.canvas.gameObject, shown.target, shown.close, shown.transform, shown.save, shown.share);
                 break;
             case "Loading":
                 // The login panel, hidden until the page finds no saved login.

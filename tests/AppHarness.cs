@@ -1,16 +1,18 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The app as the Player starts it (Program.BuildMainScene), against the server stand-in on a
 /// free loopback port, driven through the console's commands. Dispose ends both.
-/// An Android start is a device with no saved login but savedGuid (user 2's is User2); Dispose
-/// removes the saved login, the pictures the run saved and the WeChat setting.
+/// Each start is a fresh process's. An Android start is a device with no saved login but savedGuid
+/// (user 2's is User2); Dispose removes the saved login, the pictures the run saved and the WeChat setting.
 /// </summary>
 public sealed class App : IDisposable
 {
@@ -38,6 +40,12 @@ public sealed class App : IDisposable
         {
             Environment.SetEnvironmentVariable("UNITY_PLATFORM", android ? "Android" : null);
             Engine.Reset();
+            // A fresh process: TaskList's statics (markers, first visits) as the class starts them.
+            Type t = typeof(TaskList);
+            BindingFlags f = BindingFlags.NonPublic | BindingFlags.Static;
+            ((IList)t.GetField("m_list", f).GetValue(null)).Clear();
+            foreach (string v in new[] { "m_cargoFirstIn", "m_mapFirstIn" }) { t.GetField(v, f).SetValue(null, true); }
+            t.GetField("m_mapIgnore", f).SetValue(null, false);
             Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", "http://127.0.0.1:" + Server.Start());
             Program.BuildMainScene();
         }

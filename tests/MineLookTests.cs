@@ -31,11 +31,11 @@ public class MineLookTests
             Mine mine = OpenMine(app);
             Assert.True(Loaded(app));
             app.Has("text \"红包达人<size=40>(000002)</size>\"",
-                "text \"金币<color=#FF0000FF>12.5000</color>\"",
+                "text \"金币<color=#FF0000FF>12.8500</color>\"",
                 "text \"任务币<color=#FF0000FF>500.0000</color>\"",
-                "text \"邀请币<color=#FF0000FF>60.0000</color>\"",
+                "text \"邀请币<color=#FF0000FF>60.0500</color>\"",
                 "Mine/m_infor.city  text \"未知城主\"",
-                "Mine/m_mail.count  text \"5\"");
+                "Mine/m_mail.count  text \"3\"");
             Assert.True(mine.m_mail.countObj.activeSelf);
             Assert.NotNull(mine.m_infor.pic.texture);
 

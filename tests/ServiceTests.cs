@@ -53,6 +53,7 @@ public class ServiceTests
             Assert.True(app.Shows("发布人:平台客服"));
             ServerBox box = app.Page<ServerBox>();
             app.Has("上门维修空调、冰箱、洗衣机", "服务详情");
+            Assert.False(box.m_shown.canvas.gameObject.activeSelf);
             Tap(app, "m_navBar.transform/New Game Object");
             Assert.True(Engine.RunUntil(() => box.m_shown.canvas.gameObject.activeInHierarchy));
             Assert.Equal("m_popBar.target", box.m_shown.canvas.parent.name);

@@ -1,27 +1,15 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Starts for the map tests: the map page's statics as a fresh process has them, an Android login.</summary>
+/// <summary>Starts for the map tests: an Android login.</summary>
 internal static class TaskListTestKit
 {
     public const string Guid3 = "3^eccbc87e4b5ce2fe28308fd9f2a7baf3^2020030100000003";
 
-    /// <summary>The app as a fresh process starts it: TaskList's statics (markers, first visits) reset.</summary>
-    public static App Start(string androidGuid = null)
-    {
-        Type t = typeof(TaskList);
-        BindingFlags f = BindingFlags.NonPublic | BindingFlags.Static;
-        ((IList)t.GetField("m_list", f).GetValue(null)).Clear();
-        t.GetField("m_cargoFirstIn", f).SetValue(null, true);
-        t.GetField("m_mapFirstIn", f).SetValue(null, true);
-        t.GetField("m_mapIgnore", f).SetValue(null, false);
-        return new App(android: androidGuid != null, savedGuid: androidGuid);
-    }
+    public static App Start(string androidGuid = null) { return new App(android: androidGuid != null, savedGuid: androidGuid); }
 
     /// <summary>Waits for the map page and closes the invite popup of the first visit.</summary>
     public static void OnMap(App app)
@@ -70,6 +58,7 @@ public class TaskListBoxTests
             Assert.True(app.Shows("未知城主"));
             GameObject popBar = GameObject.Find("Main Camera").GetComponent<MainInit>().m_popBar.target;
             Assert.True(Engine.RunUntil(() => popBar.activeSelf, 5));
+            Assert.DoesNotContain("m_cargo2", app.Screen); // only the invite popup
             app.Do("tap m_cargo1.submit");
             Assert.NotNull(app.Page<Children>());
             Assert.False(popBar.activeSelf);
@@ -78,6 +67,7 @@ public class TaskListBoxTests
             app.Page<TaskList>();
             app.Do("wait 1");
             Assert.False(popBar.activeSelf); // the invite popup is for the first visit only
+            Assert.DoesNotContain("m_cargo", app.Screen);
             app.Do("tap m_city.submit");
             Assert.NotNull(app.Page<Vip>());
 
@@ -190,6 +180,11 @@ public class TaskListBoxTests
             TaskListTestKit.Open(app, "3", "分享海报红包"); // a poster task, not taken by user 3, with two samples
             Assert.True(app.Shows("保存海报分享到朋友圈，截图提交审核"));
             app.Do("wait 0.5");
+            Assert.DoesNotContain("m_shown", app.Screen);
+            app.Do("tap m_public.submit");
+            Assert.True(app.Shows("m_popBar.target/m_shown.canvas/m_shown.close"));
+            app.Do("tap m_shown.close");
+            Assert.DoesNotContain("m_shown", app.Screen);
             app.Do("tap m_public.save");
             Assert.True(app.Shows("图片已保存至/sdcard/DCIM/Camera/IMG_FJHB_"));
             string saved = app.Screen.Split("图片已保存至")[1].Split('"')[0];

@@ -34,6 +34,7 @@ public class TaskManageVerifyOrderTests
         {
             OpenManage(app);
             string s = app.Screen;
+            Assert.DoesNotContain("m_add.", s);
             // task 4 (B, up): 300 in all, 1 sold, two submissions awaiting review
             foreach (string t in new[] { "\"链接红包\r\\n[上架中]\"", "单价　:0.40", "总量　:300", "进行中:0", "待审核:2", "已完成:1", "剩余　:297",
                 "\"海报红包\r\\n[审核中]\"", "\"普通红包\r\\n[上架中]\"", "红包编号:6" })
@@ -114,6 +115,8 @@ public class TaskManageVerifyOrderTests
             app.Do("tap m_message.ok");
             Assert.True(app.Shows("提交人:小红"));
             Assert.Equal("D", State(app, "4_1"));
+            // the taker (user 3) earns the take's cost with its 红包收入[金币] row in 明细
+            Assert.Contains(app.Server.Notes("temp_look"), n => (string)n["guid_id"] == "3" && (string)n["temp_look_id"] == "1" && (string)n["cost"] == "0.4");
 
             app.Do("tap m_cancle");
             Assert.True(app.Shows("是否确定拒绝通过？"));

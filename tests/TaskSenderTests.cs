@@ -25,6 +25,11 @@ public class TaskSenderTests
             TaskList map = GameObject.Find("TaskList").GetComponent<TaskList>();
             Assert.True(app.Shows("每一个红包的单价，不低于0.15元"));
             Assert.True(app.Shows("红包数量，不低于1000个"));
+            Assert.DoesNotContain("m_navBar.message", app.Screen);
+            app.Do("tap " + Tab + "2].detail");
+            Assert.True(app.Shows("m_popBar.target/m_navBar.message.target/m_navBar.message.title  text \"海报红包说明\""));
+            app.Do("tap m_navBar.message.ok");
+            Assert.DoesNotContain("m_navBar.message", app.Screen);
             app.Do("choose " + Tab + "0].box/m_forceTime 2");
             Assert.True(app.Shows("不低于0.25元"));
             app.Do("choose " + Tab + "0].box/m_forceTime 1");

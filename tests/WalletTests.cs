@@ -140,6 +140,7 @@ public class WalletTests
             Assert.Equal(new[] { "10元", "30元", "50元", "100元" },
                 Enumerable.Range(0, page.m_itemList.transform.childCount).Select(i => page.m_itemList.transform.GetChild(i).GetComponent<ChongzhiItem>().m_title.text).ToArray());
 
+            Assert.False(page.m_box.target.activeSelf);
             app.Do("tap ChongzhiItem/m_button");
             Assert.True(page.m_box.target.activeSelf);
             app.Do("tap m_box.no");

@@ -410,8 +410,7 @@ namespace AppServer
         {
             Dictionary<string, object> task = Shop("temp_task", Get(note, "temp_task_id"));
             if (task != null) { task["sell_count"] = Num(Dbl(Get(task, "sell_count")) + 1); }
-            Dictionary<string, object> user = User(Get(note, "guid_id"));
-            if (user != null) { user["money"] = Num(Math.Round(Dbl(Get(user, "money")) + Dbl(Get(note, "cost")), 8)); }
+            Move(User(Get(note, "guid_id")), 1, Dbl(Get(note, "cost")));
         }
 
         // Ledger kinds 1-21 (Look.GetNameTitle): the balance each names in brackets, M [金币], T [任务币], J [邀请币].
