@@ -96,8 +96,9 @@ public static class Program
                 break;
             case "TaskList":
                 // The invite popup, shown on the first visit only, and a second popup no code shows.
-                Panel(page.GetComponent<TaskList>().m_cargo1.target);
-                Panel(page.GetComponent<TaskList>().m_cargo2.target);
+                TaskList list = page.GetComponent<TaskList>();
+                Panel(list.m_cargo1.target);
+                Panel(list.m_cargo2.target);
                 break;
             case "TaskManage":
                 Panel(page.GetComponent<TaskManage>().m_add.target);

@@ -12,8 +12,7 @@ public class MineLookTests
     /// <summary>Closes the start page's first-in invite box, then taps the bottom bar's tab 4.</summary>
     internal static Mine OpenMine(App app)
     {
-        Assert.True(app.Shows("m_cargo1.close"));
-        app.Do("tap m_cargo1.close");
+        TaskListTestKit.OnMap(app);
         app.Do("tap m_guideMenus[4].button");
         Mine mine = GameObject.Find("Mine").GetComponent<Mine>();
         return mine;
@@ -113,8 +112,7 @@ public class MineLookTests
     {
         using (App app = new App(android: true, savedGuid: App.User2))
         {
-            Assert.True(app.Shows("m_cargo1.close"));
-            app.Do("tap m_cargo1.close");
+            TaskListTestKit.OnMap(app);
             app.Do("tap m_guideMenus[4].button");
             Assert.True(app.Shows("Mine/m_infor.city  text \"杭州市城主\""));
             Assert.True(Loaded(app));

@@ -10,7 +10,7 @@ public class ProxyBusinessTests
     /// <summary>The map page's proxy button, then the type button N.</summary>
     private static void OpenProxyType(App app, int type)
     {
-        ServiceTests.Begin(app);
+        TaskListTestKit.OnMap(app);
         Tap(app, "m_myProxyTask");
         Assert.True(app.Shows("TaskProxySender/m_submits[2]"));
         Tap(app, "m_submits[" + type + "]");
@@ -69,7 +69,7 @@ public class ProxyBusinessTests
     {
         using (App app = new App())
         {
-            ServiceTests.Begin(app);
+            TaskListTestKit.OnMap(app);
             app.EditUser2("{\"money_task\":\"20\"}");
             Tap(app, "m_myProxyTask");
             Assert.True(app.Shows("TaskProxySender/m_submits[2]"));
@@ -89,7 +89,7 @@ public class ProxyBusinessTests
     {
         using (App app = new App())
         {
-            ServiceTests.Begin(app);
+            TaskListTestKit.OnMap(app);
             OpenMineRow(app, 2, "代发管理");
             Assert.True(app.Shows("红包编号:5"));
             string s = app.Screen;
@@ -138,7 +138,7 @@ public class ProxyBusinessTests
     {
         using (App app = new App())
         {
-            ServiceTests.Begin(app);
+            TaskListTestKit.OnMap(app);
             OpenMineRow(app, 5, "商务合作");
             string[,] steps = {
                 { "", "联系人不能为空" }, { "m_linkman 张三", "请填写有效手机号" }, { "m_phone 12345678901", "请填写有效手机号" },

@@ -7,14 +7,6 @@ using Xunit;
 /// <summary>Issue 9, jobs 1–3: the services tab (ServerList), a service's page (ServerBox), publishing one (ServerSender).</summary>
 public class ServiceTests
 {
-    /// <summary>Waits for the map page; closes the invite pop-up when it shows (first start in a process).</summary>
-    internal static void Begin(App app)
-    {
-        Assert.True(app.Shows("每邀请一名好友"), app.Screen);
-        app.Do("wait 0.1");
-        if (GameObject.Find("Main Camera").GetComponent<MainInit>().m_popBar.target.activeSelf) { Tap(app, "m_cargo1.close"); }
-    }
-
     /// <summary>Taps once the page has run its Start (a few frames after it shows).</summary>
     internal static void Tap(App app, string name)
     {
@@ -24,7 +16,7 @@ public class ServiceTests
 
     private static void OpenServices(App app)
     {
-        Begin(app);
+        TaskListTestKit.OnMap(app);
         Tap(app, "m_guideMenus[0].button");
         Assert.True(app.Shows("家电维修"));
     }

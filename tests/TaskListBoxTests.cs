@@ -4,20 +4,17 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Starts for the map tests: an Android login.</summary>
+/// <summary>The map tests' steps: the map with its first-visit invite popup closed, a picture, a task's page, the markers.</summary>
 internal static class TaskListTestKit
 {
     public const string Guid3 = "3^eccbc87e4b5ce2fe28308fd9f2a7baf3^2020030100000003";
 
-    public static App Start(string androidGuid = null) { return new App(android: androidGuid != null, savedGuid: androidGuid); }
-
     /// <summary>Waits for the map page and closes the invite popup of the first visit.</summary>
     public static void OnMap(App app)
     {
-        Assert.True(app.Shows("奖励1元"));
+        Assert.True(app.Shows("奖励1元"), app.Screen);
         Assert.NotNull(app.Page<TaskList>());
-        Engine.RunUntil(() => app.Page<TaskList>().m_cargo1.target.activeInHierarchy, 5);
-        app.Do("tap m_cargo1.close");
+        Assert.Equal("", app.Do("tap m_cargo1.close"));
         app.Do("wait 0.2");
     }
 
@@ -51,7 +48,7 @@ public class TaskListBoxTests
     [Fact]
     public void MapPageShowsNoticeInviteAndCityAndLeadsToItsPages()
     {
-        using (App app = TaskListTestKit.Start())
+        using (App app = new App())
         {
             Assert.True(app.Shows("公告:欢迎使用附近红包：发红包，抢红包，赚零花！"));
             Assert.True(app.Shows("每邀请一名好友进入平台，奖励1元"));
@@ -89,7 +86,7 @@ public class TaskListBoxTests
     [Fact]
     public void OnAndroidTheMapGetsAMarkerPerTaskTheCityAndAnUpdateAsk()
     {
-        App app = TaskListTestKit.Start(App.User2);
+        App app = new App(android: true, savedGuid: App.User2);
         TextWriter err = Console.Error;
         StringWriter log = new StringWriter();
         try
@@ -112,7 +109,7 @@ public class TaskListBoxTests
     [Fact]
     public void ReadingTaskCountsDownThenPaysAndItsMarkerMakesRoom()
     {
-        using (App app = TaskListTestKit.Start(App.User2))
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
             TaskListTestKit.OnMap(app);
             string first = TaskListTestKit.Markers(app).Split(' ')[4 + int.Parse(TaskListTestKit.MarkerOf(app, "5").Substring(7))];
@@ -140,7 +137,7 @@ public class TaskListBoxTests
     [Fact]
     public void LinkTaskNeedsEveryPictureThenSendsThemForReviewAndTakenOnesShowLook()
     {
-        using (App app = TaskListTestKit.Start(App.User2))
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
             TaskListTestKit.OnMap(app);
             TaskListTestKit.Open(app, "3", "分享海报红包"); // a poster task user 2 already took (note F)
@@ -173,7 +170,7 @@ public class TaskListBoxTests
     [Fact]
     public void PosterTaskSavesAndSharesItsPictureAndSubmits()
     {
-        using (App app = TaskListTestKit.Start(TaskListTestKit.Guid3))
+        using (App app = new App(android: true, savedGuid: TaskListTestKit.Guid3))
         {
             TaskListTestKit.OnMap(app);
             File.Delete(Path.Combine(app.Server.WwwRoot, "other/000009/temp_task/3/verify/c/03.jpg"));
@@ -209,7 +206,7 @@ public class TaskListBoxTests
     [InlineData("menuShare")]
     public void UserOutOfTodaysTakesGetsThePopupToShareOrBecomeVip(string menu)
     {
-        using (App app = TaskListTestKit.Start(App.User2))
+        using (App app = new App(android: true, savedGuid: App.User2))
         {
             TaskListTestKit.OnMap(app);
             foreach (string id in new[] { "1", "5" }) // the day's 2 takes (seed.json daily_takes), two reading tasks

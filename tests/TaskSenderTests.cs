@@ -9,7 +9,7 @@ public class TaskSenderTests
 
     private static App OpenSender()
     {
-        App app = TaskListTestKit.Start();
+        App app = new App();
         TaskListTestKit.OnMap(app);
         app.Do("tap m_sender");
         Assert.NotNull(app.Page<TaskSender>());

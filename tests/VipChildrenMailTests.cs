@@ -23,7 +23,7 @@ public class VipChildrenMailTests
     /// <summary>Taps bottom tab N and waits for its page T to show the text.</summary>
     private static T Open<T>(App app, string tab, string shows) where T : Component
     {
-        ServiceTests.Begin(app);
+        TaskListTestKit.OnMap(app);
         app.Do("tap m_guideMenus[" + tab + "].button");
         Assert.True(app.Shows(shows));
         return app.Page<T>();
@@ -140,7 +140,7 @@ public class VipChildrenMailTests
     [Fact]
     public void Mail_ListsNewestFirst_MoreOnScroll_CollectReadLook()
     {
-        using (App app = TaskListTestKit.Start())
+        using (App app = new App())
         {
             TaskListTestKit.OnMap(app); // the invite popup, which holds Escape, closed
             app.Do("tap m_guideMenus[4].button");

@@ -181,8 +181,7 @@ public class WalletTests
         {
             using (App app = new App(android: true, savedGuid: App.User2))
             {
-                Assert.True(app.Shows("m_cargo1.close"));
-                app.Do("tap m_cargo1.close");
+                TaskListTestKit.OnMap(app);
                 app.Do("tap m_guideMenus[4].button");
                 Assert.True(MineLookTests.Loaded(app));
                 app.Do("tap Mine/m_menus.chongzhi");
