@@ -104,7 +104,10 @@ public static class Program
                 Panel(page.GetComponent<TaskManage>().m_add.target);
                 break;
             case "TaskSender":
-                Panel(page.GetComponent<TaskSender>().m_navBar.message.target);
+                // A type's help, and the boxes and markers of the types not chosen at the open.
+                TaskSender sender = page.GetComponent<TaskSender>();
+                Panel(sender.m_navBar.message.target);
+                for (int i = 1; i < sender.m_navBar.buttons.Length; i++) { Panel(sender.m_navBar.buttons[i].box); Panel(sender.m_navBar.buttons[i].flag); }
                 break;
             case "Chongzhi":
                 Panel(page.GetComponent<Chongzhi>().m_box.target);

@@ -17,6 +17,17 @@ public class TaskSenderTests
         return app;
     }
 
+    // Only the chosen type's box and marker show.
+    private static void OnlyType(App app, int chosen)
+    {
+        TaskSender.ButtonsStr[] buttons = app.Page<TaskSender>().m_navBar.buttons;
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            Assert.Equal(i == chosen, app.Screen.Contains(Tab + i + "].box/"));
+            Assert.Equal(i == chosen, buttons[i].flag.activeInHierarchy);
+        }
+    }
+
     [Fact]
     public void PublishingAReadingTaskSendsItsPictureAndNoteAndReloadsTheMap()
     {
@@ -25,6 +36,7 @@ public class TaskSenderTests
             TaskList map = GameObject.Find("TaskList").GetComponent<TaskList>();
             Assert.True(app.Shows("每一个红包的单价，不低于0.15元"));
             Assert.True(app.Shows("红包数量，不低于1000个"));
+            OnlyType(app, 0);
             Assert.DoesNotContain("m_navBar.message", app.Screen);
             app.Do("tap " + Tab + "2].detail");
             Assert.True(app.Shows("m_popBar.target/m_navBar.message.target/m_navBar.message.title  text \"海报红包说明\""));
@@ -73,8 +85,10 @@ public class TaskSenderTests
         using (App app = OpenSender())
         {
             app.Do("tap " + Tab + "1].target");
+            app.Do("wait 0.1"); // the box shown starts on the next frame
             Assert.True(app.Shows("每一个红包的单价，不低于0.35元"));
             Assert.True(app.Shows("红包数量，不低于300个"));
+            OnlyType(app, 1);
             string png = TaskListTestKit.Picture();
             string box = Tab + "1].box/";
             app.Do("tap " + box + "m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add");
@@ -144,10 +158,8 @@ public class TaskSenderTests
 
             app.Do("type m_everyCost.input 0.35");
             app.Do("type m_count.input 300");
-            app.Do("tap " + Tab + "1].target");
-            app.Alerts("封面图不能为空", "tap TaskSender/m_submit");
-            app.Do("tap " + Tab + "2].target");
-            app.Alerts("海报图不能为空", "tap TaskSender/m_submit");
+            app.Alerts("封面图不能为空", "tap " + Tab + "1].target", "wait 0.1", "tap TaskSender/m_submit");
+            app.Alerts("海报图不能为空", "tap " + Tab + "2].target", "wait 0.1", "tap TaskSender/m_submit");
             Assert.Equal(tasks, app.Server.Rows("temp_task").Count);
 
             app.Do("tap m_agreeSel.look");
