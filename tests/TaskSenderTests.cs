@@ -21,9 +21,10 @@ public class TaskSenderTests
     private static void OnlyType(App app, int chosen)
     {
         TaskSender.ButtonsStr[] buttons = app.Page<TaskSender>().m_navBar.buttons;
+        string screen = app.Screen;
         for (int i = 0; i < buttons.Length; i++)
         {
-            Assert.Equal(i == chosen, app.Screen.Contains(Tab + i + "].box/"));
+            Assert.Equal(i == chosen, screen.Contains(Tab + i + "].box/"));
             Assert.Equal(i == chosen, buttons[i].flag.activeInHierarchy);
         }
     }
