@@ -191,16 +191,18 @@ public class Children : MonoBehaviour
             {
                 using (var actionClass = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
-                    // The WeChat share call is made on the Android UI thread.
+                    // m_icon must be a readable Texture2D. Otherwise ic is null, or
+                    // EncodeToPNG fails. It is encoded here, on Unity's main thread.
+                    Texture2D ic = m_icon as Texture2D;
+                    byte[] thumb = ic.EncodeToPNG();
+                    // The WeChat share call is made on the Android UI thread; the result is
+                    // polled back on the main thread.
                     actionClass.Call("runOnUiThread", new AndroidJavaRunnable(delegate ()
                     {
                         using (var actionClass_wx = new AndroidJavaClass("com.ixtevia.duozan.wxapi.WXEntryActivity"))
                         {
-                            // m_icon must be a readable Texture2D. Otherwise ic is null, or
-                            // EncodeToPNG fails.
-                            Texture2D ic = m_icon as Texture2D;
-                            actionClass_wx.CallStatic("WechatShareWeb", MainInit.GetShareUrl(), "给附近的人发传单广告", "给附近的人发广告，还能抢红包赚零花，公司营销、商家推广、互联网产品广告、微商吸粉...", ic.EncodeToPNG(), 0);
-                            StartCoroutine(ShareWebWaitForResult(30));
+                            actionClass_wx.CallStatic("WechatShareWeb", MainInit.GetShareUrl(), "给附近的人发传单广告", "给附近的人发广告，还能抢红包赚零花，公司营销、商家推广、互联网产品广告、微商吸粉...", thumb, 0);
+                            MainInit.RunOnMainThread(() => StartCoroutine(ShareWebWaitForResult(30)));
                         }
                     }));
                 }
@@ -217,13 +219,14 @@ public class Children : MonoBehaviour
                 {
                     using (var actionClass = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
                     {
+                        Texture2D ic = m_icon as Texture2D;
+                        byte[] thumb = ic.EncodeToPNG();
                         actionClass.Call("runOnUiThread", new AndroidJavaRunnable(delegate ()
                         {
                             using (var actionClass_wx = new AndroidJavaClass("com.ixtevia.duozan.wxapi.WXEntryActivity"))
                             {
-                                Texture2D ic = m_icon as Texture2D;
-                                actionClass_wx.CallStatic("WechatShareImage", __path, __data, ic.EncodeToPNG(), 0);
-                                StartCoroutine(ShareWebWaitForResult(30));
+                                actionClass_wx.CallStatic("WechatShareImage", __path, __data, thumb, 0);
+                                MainInit.RunOnMainThread(() => StartCoroutine(ShareWebWaitForResult(30)));
                             }
                         }));
                     }

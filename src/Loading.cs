@@ -62,7 +62,7 @@ public class Loading : MonoBehaviour
                             {
                                 wxEntry.CallStatic("WechatLogin", "duozan_login");
 
-                                StartCoroutine(LoginWaitForResult(5));
+                                MainInit.RunOnMainThread(() => StartCoroutine(LoginWaitForResult(5)));
                             }
                         }
                     )

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,6 +40,7 @@ public class MainInit : MonoBehaviour {
     private int m_mapTouchLock;
     private bool m_pageLock;
     private Youlianghui m_youlianghui;
+    private readonly ConcurrentQueue<Action> m_mainActions = new ConcurrentQueue<Action>();   //其他线程交给主线程的事
     private static MainInit m_instance;
 
     // Use this for initialization
@@ -81,8 +83,12 @@ public class MainInit : MonoBehaviour {
                                 }
                                 _unityActivity.Call("SetBackgroundColor", 238, 238, 238, 255);
                                 _unityActivity.Call<int>("MapBegin", 0); //初始化
-                                SetNavagationBarEn(_unityActivity.Call<bool>("HasNavigationBar"));
-                                _loading.BeginTask();
+                                bool _hasNavigationBar = _unityActivity.Call<bool>("HasNavigationBar");
+                                RunOnMainThread(() =>
+                                {
+                                    SetNavagationBarEn(_hasNavigationBar);
+                                    _loading.BeginTask();
+                                });
                             }));
                         }
                     });
@@ -119,6 +125,8 @@ public class MainInit : MonoBehaviour {
     // Update is called once per frame
     void Update()
     {
+        Action _action;
+        while (m_mainActions.TryDequeue(out _action)) { _action(); }
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             if (m_instance.m_canvas.childCount > 1)
@@ -168,6 +176,12 @@ public class MainInit : MonoBehaviour {
             navi.offsetMin = new Vector2(0.0f, 0.0f);
             navi.offsetMax = new Vector2(0.0f, naviBarHeight);
         }
+    }
+
+    // Unity 的接口只能在主线程调用：Android UI 线程、SDK 线程把这些事交给主线程的下一次 Update
+    public static void RunOnMainThread(Action __action)
+    {
+        m_instance.m_mainActions.Enqueue(__action);
     }
 
     public static void LoadYoulianghuiSplashAd(string __code, Action<bool> __loadCB)

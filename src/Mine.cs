@@ -185,10 +185,11 @@ public class Mine : MonoBehaviour
                 var _unityActivity = ajc.GetStatic<AndroidJavaObject>("currentActivity");
                 _unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(()=>
                 {
-                    // The city comes from the activity's mMapHelper field. Other platforms show
-                    // "未知" instead.
+                    // The city comes from the activity's mMapHelper field, and is shown on the main
+                    // thread. Other platforms show "未知" instead.
                     var _mapHelper = _unityActivity.Get<AndroidJavaObject>("mMapHelper");
-                    SetCity(_mapHelper.Call<string>("GetCity"));
+                    var _city = _mapHelper.Call<string>("GetCity");
+                    MainInit.RunOnMainThread(()=> SetCity(_city));
                 }));
             }
         }

@@ -166,13 +166,15 @@ public class ServerBox : MonoBehaviour
                 using (AndroidJavaClass ajc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
                     var _unityActivity = ajc.GetStatic<AndroidJavaObject>("currentActivity");
+                    // 图标在主线程编码，分享结果回到主线程轮询
+                    var _tex = m_icon as Texture2D;
+                    var _thumb = _tex.EncodeToPNG();
                     _unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(()=>
                     {
                         using (AndroidJavaClass tmp = new AndroidJavaClass("com.ixtevia.duozan.wxapi.WXEntryActivity"))
                         {
-                            var _tex = m_icon as Texture2D;
-                            tmp.CallStatic("WechatShareImage", __path, __data, _tex.EncodeToPNG(), 0);
-                            StartCoroutine(ShareWebWaitForResult(30));
+                            tmp.CallStatic("WechatShareImage", __path, __data, _thumb, 0);
+                            MainInit.RunOnMainThread(()=> StartCoroutine(ShareWebWaitForResult(30)));
                         }
                     }));
                 }

@@ -180,15 +180,17 @@ public class TaskBox : MonoBehaviour {
 		if(Application.platform == RuntimePlatform.Android) {
 			SaveImage(delegate(string __path, byte[] __data) {
 				using (AndroidJavaClass l_jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer")){
-					// The Java share call is made inside runOnUiThread on the current activity. A
-					// share_to value of "A" passes 1 as the last argument, and any other value
-					// passes 0.
+					// The icon is encoded on Unity's main thread; the Java share call is made
+					// inside runOnUiThread on the current activity, and the result is polled back
+					// on the main thread. A share_to value of "A" passes 1 as the last argument,
+					// and any other value passes 0.
+					Texture2D l_to = m_icon as Texture2D;
+					byte[] l_thumb = l_to.EncodeToPNG();
 					l_jc.GetStatic<AndroidJavaObject>("currentActivity").Call("runOnUiThread", new AndroidJavaRunnable(delegate(){
 						using (AndroidJavaClass l_jc2 = new AndroidJavaClass("com.ixtevia.duozan.wxapi.WXEntryActivity")){
-							Texture2D l_to = m_icon as Texture2D;
 							int l_isTimeLine = (m_shareTo == "A" ? 1 : 0);
-							l_jc2.CallStatic("WechatShareImage", new object[]{__path, __data, l_to.EncodeToPNG(), l_isTimeLine});
-							StartCoroutine(ShareWebWaitForResult(30));
+							l_jc2.CallStatic("WechatShareImage", new object[]{__path, __data, l_thumb, l_isTimeLine});
+							MainInit.RunOnMainThread(delegate(){ StartCoroutine(ShareWebWaitForResult(30)); });
 						}
 					}));
 				}
@@ -204,7 +206,7 @@ public class TaskBox : MonoBehaviour {
 						using (AndroidJavaClass l_jc2 = new AndroidJavaClass("com.ixtevia.duozan.wxapi.WXEntryActivity")){
 							int l_isTimeLine = (m_shareTo == "A" ? 1 : 0);
 							l_jc2.CallStatic("WechatShareWeb", new object[]{MainInit.GetAutoPageInJumpUrl("hongbao&id=" + m_id), __title, "发红包，赚零花", __data, l_isTimeLine});
-							StartCoroutine(ShareWebWaitForResult(30));
+							MainInit.RunOnMainThread(delegate(){ StartCoroutine(ShareWebWaitForResult(30)); });
 						}
 					}));
 				}

@@ -171,7 +171,8 @@ public class TaskList : MonoBehaviour
                 _unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
                 {
                     AndroidJavaObject _mapHelper = _unityActivity.Get<AndroidJavaObject>("mMapHelper");
-                    m_city.name.text = _mapHelper.Call<string>("GetCity") + "城主";
+                    string _city = _mapHelper.Call<string>("GetCity");
+                    MainInit.RunOnMainThread(() => m_city.name.text = _city + "城主");
                 }));
             }
         }
@@ -212,7 +213,12 @@ public class TaskList : MonoBehaviour
         DecodeJson _list = __listData.get<DecodeJson>("list");
         if(Application.platform == RuntimePlatform.Android)
         {
-
+            // Icons are encoded here on the main thread; the runnable hands each new marker back to it for m_list.
+            List<byte[]> _icons = new List<byte[]>();
+            for(int i = 0; i < _list.getCount(); ++i)
+            {
+                _icons.Add(GetHongbaoByte(_list.get<DecodeJson>(i).get<string>("a_type")));
+            }
             using(AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
                 AndroidJavaObject _unityActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
@@ -235,7 +241,7 @@ public class TaskList : MonoBehaviour
                         temp.aType = aType;
                         temp.marker = _mapHelper.Call<string>("AddMarkerInLocationRand", new object[]
                         {
-                        GetHongbaoByte(aType),
+                        _icons[i],
                         60,
                         60,
                         0.5f,
@@ -247,7 +253,7 @@ public class TaskList : MonoBehaviour
                         2,
                         4800d
                         });
-                        m_list.Add(temp);
+                        MainInit.RunOnMainThread(() => m_list.Add(temp));
                     }
                 }));
             }
@@ -372,20 +378,21 @@ public class TaskList : MonoBehaviour
                 using(AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
                     AndroidJavaObject _unityActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
-                    _unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
+                    for(int i = 0; i < m_list.Count; ++i)
                     {
-                        AndroidJavaObject _mapHelper = _unityActivity.Get<AndroidJavaObject>("mMapHelper");
-                        for(int i = 0; i < m_list.Count; ++i)
+                        if(_id == m_list[i].id)
                         {
-                            if(_id == m_list[i].id)
+                            string _marker = m_list[i].marker;
+                            _unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
                             {
-                                _mapHelper.Call("RemoveMarker", m_list[i].marker);
-                                m_list.RemoveAt(i);
-                                LoadMoreMarker();
-                                break;
-                            }
+                                AndroidJavaObject _mapHelper = _unityActivity.Get<AndroidJavaObject>("mMapHelper");
+                                _mapHelper.Call("RemoveMarker", _marker);
+                            }));
+                            m_list.RemoveAt(i);
+                            LoadMoreMarker();
+                            break;
                         }
-                    }));
+                    }
                 }
             }
         }

@@ -144,12 +144,13 @@ public class TaskProxyManage : MonoBehaviour
             SaveImage(__texture, (string __path, byte[] __data) => {
                 using(AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
-                    // The native share call is made on the Android UI thread.
+                    // The native share call is made on the Android UI thread; the result is polled
+                    // back on Unity's main thread.
                     jc.GetStatic<AndroidJavaObject>("currentActivity").Call("runOnUiThread", new AndroidJavaRunnable(delegate() {
                         using(AndroidJavaClass java = new AndroidJavaClass("com.ixtevia.duozan.wxapi.WXEntryActivity"))
                         {
                             java.CallStatic("WechatShareWeb", __url, __title, __detail, __data, (__isCircle ? 1 : 0));
-                            StartCoroutine(ShareWebWaitForResult(30));
+                            MainInit.RunOnMainThread(delegate() { StartCoroutine(ShareWebWaitForResult(30)); });
                         }
                     }));
                 }
@@ -344,7 +345,7 @@ public class TaskProxyManage : MonoBehaviour
         data["where"] = new JsonData();
         data["where"]["id"] = MainInit.BuildWhere(3, __ids);
         data["dbName"] = "temp_task";
-        data["page"] = m_itemList.page;
+        data["page"] = 0;
         if (!__mix)
         {
             return data;

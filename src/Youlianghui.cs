@@ -4,8 +4,10 @@ using System;
 using Tencent.GDT;
 
 /// <summary>
-/// Wraps the GDT splash and reward video ads. SDK listener events are passed on to the app through
-/// coroutines on the given MonoBehaviour, so app callbacks wait for the end of a frame.
+/// Wraps the GDT splash and reward video ads. SDK listener events arrive on the SDK's thread; they
+/// are handed to Unity's main thread (MainInit.RunOnMainThread) and passed on to the app there,
+/// the reward video's through coroutines on the given MonoBehaviour, so its app callbacks wait for
+/// the end of a frame.
 /// </summary>
 public class Youlianghui {
     private SplashAd m_splashAd = null;
@@ -23,8 +25,10 @@ public class Youlianghui {
         m_splashAd = new SplashAd(__code);
         // __loadCb gets false on an SDK error and true only after the splash closes. The load
         // event only starts the coroutine that shows the ad.
-        m_splashAd.SetListener(new YoulianghuiSplashAd(__loadCb, () => { 
-            __mono.StartCoroutine(LoadSplashAd()); 
+        m_splashAd.SetListener(new YoulianghuiSplashAd((bool __isDone) => {
+            MainInit.RunOnMainThread(() => __loadCb(__isDone));
+        }, () => { 
+            MainInit.RunOnMainThread(() => __mono.StartCoroutine(LoadSplashAd())); 
         }));
         m_splashAd.SetFetchDelay(3000);
         m_splashAd.SetSkipView(null);
@@ -36,13 +40,14 @@ public class Youlianghui {
     public void LoadRewardVideoAd(string __code, Action<bool> __loadCB, Action __finishCB, Action __clickCB, MonoBehaviour __mono, bool __reqPost) {
         m_rewardVideoAd = new RewardVideoAd(__code);
         // Listener events map to callbacks: load success or failure goes to __loadCB, the reward
-        // to __finishCB and a click to __clickCB. Each is deferred to the end of a frame.
+        // to __finishCB and a click to __clickCB. Each is handed to the main thread and deferred to
+        // the end of a frame.
         m_rewardVideoAd.SetListener(new YoulianghuiRewardAd((bool __isDone) => {
-            __mono.StartCoroutine(LoadRewardVideoAd(__loadCB, __isDone, __reqPost));
+            MainInit.RunOnMainThread(() => __mono.StartCoroutine(LoadRewardVideoAd(__loadCB, __isDone, __reqPost)));
         }, () => {
-            __mono.StartCoroutine(FinishRewardVideoAd(__finishCB, __reqPost));
+            MainInit.RunOnMainThread(() => __mono.StartCoroutine(FinishRewardVideoAd(__finishCB, __reqPost)));
         }, () => {
-            __mono.StartCoroutine(ClickRewardVideoAd(__clickCB, __reqPost));
+            MainInit.RunOnMainThread(() => __mono.StartCoroutine(ClickRewardVideoAd(__clickCB, __reqPost)));
         }, m_rewardVideoAd));
         m_rewardVideoAd.SetVideoMuted(false);
         m_rewardVideoAd.LoadAd();

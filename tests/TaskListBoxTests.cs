@@ -151,6 +151,8 @@ public class TaskListBoxTests
             TaskListTestKit.Open(app, "4", "分享链接红包"); // a link task of 0.4 with 1 sold and 2 awaiting review of 300
             Assert.True(app.Shows("第一步：长按复制链接"));
             app.Has("1%</color> 已领取", "我的链接红包", "<size=65>0.40</size>");
+            app.Do("wait 0.5");
+            app.Alerts("分享完成", "tap m_public.share");
             app.Alerts("请上传所有待审核图片", "tap m_submit.open");
             string png = TaskListTestKit.Picture();
             for (int i = 0; i < 2; i++) { app.Do("tap m_verify.pics[" + i + "].addImage"); app.Do("pick " + png); }

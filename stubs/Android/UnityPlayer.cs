@@ -2,6 +2,8 @@
 // com.unity3d.player.UnityPlayer (its static currentActivity), the app's activity (UI thread,
 // background colour, map start, navigation bar, marker click callback) and the activity's map
 // helper (mMapHelper: show/hide, touch on/off, the device's place, markers).
+// runOnUiThread runs the runnable at the next frame on a thread of its own, as the activity's UI
+// thread, where the engine refuses Unity's API as a device does.
 // There is no real map: the place is a fixed one and markers are kept in a list. The console's
 // `marker N` taps the Nth marker now on the map, counting from 1 in the order they were added
 // (removed ones drop out); it is sent like UnitySendMessage, GameObject.Find(name).SendMessage
@@ -34,7 +36,7 @@ namespace Android
 
         public void runOnUiThread(AndroidJavaRunnable __runnable)
         {
-            Engine.RunOnMainThread(() => __runnable());
+            Engine.RunOnMainThread(() => Engine.RunOffMainThread(() => __runnable()));
         }
 
         public void SetBackgroundColor(int __r, int __g, int __b, int __a)

@@ -1,7 +1,8 @@
 // Stands in for the Tencent GDT ad SDK (namespace Tencent.GDT): a splash ad and a reward video that
 // show nothing. Loading answers the listener's OnAdLoaded (the reward video then OnVideoCached);
 // showing answers OnAdShown and OnAdExposured, then (reward video) OnVideoCompleted and OnRewarded,
-// then OnAdClosed. Every answer comes later on the main loop, as an SDK's would.
+// then OnAdClosed. Every answer comes at a later frame on the SDK's own listener thread, as an
+// SDK's would, where the engine refuses Unity's API.
 using UnityEngine;
 
 namespace Tencent.GDT
@@ -10,6 +11,11 @@ namespace Tencent.GDT
     {
         public static void Init(string appId)
         {
+        }
+
+        internal static void Later(System.Action answer)
+        {
+            Engine.RunOnMainThread(() => Engine.RunOffMainThread(answer));
         }
     }
 
@@ -57,18 +63,18 @@ namespace Tencent.GDT
         public void LoadAd()
         {
             ISplashAdListener l = m_listener;
-            Engine.RunOnMainThread(() => l?.OnAdLoaded());
+            GDTSDKManager.Later(() => l?.OnAdLoaded());
         }
 
         public void Show(AndroidJavaObject container)
         {
             ISplashAdListener l = m_listener;
             if (l == null) { return; }
-            Engine.RunOnMainThread(() =>
+            GDTSDKManager.Later(() =>
             {
                 l.OnAdShown();
                 l.OnAdExposured();
-                Engine.RunOnMainThread(() => l.OnAdClosed());
+                GDTSDKManager.Later(() => l.OnAdClosed());
             });
         }
     }
@@ -92,15 +98,15 @@ namespace Tencent.GDT
             {
                 l.OnAdShown();
                 l.OnAdExposured();
-                Engine.RunOnMainThread(() => { l.OnVideoCompleted(); l.OnRewarded(); l.OnAdClosed(); });
+                GDTSDKManager.Later(() => { l.OnVideoCompleted(); l.OnRewarded(); l.OnAdClosed(); });
             });
         }
 
-        // The listener's answers, later on the main loop.
+        // The listener's answers, later on the listener thread.
         private void Answer(System.Action<IRewardVideoAdListener> answers)
         {
             IRewardVideoAdListener l = m_listener;
-            if (l != null) { Engine.RunOnMainThread(() => answers(l)); }
+            if (l != null) { GDTSDKManager.Later(() => answers(l)); }
         }
     }
 }

@@ -34,6 +34,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
+            Engine.MainThreadOnly("Instantiate");
             if (original is GameObject go) { return (T)(Object)Prefabs.Make(go.name, parent); }
             if (original is Component c) { return Prefabs.Make(c.gameObject.name, parent).GetComponent(c.GetType()) as T; }
             throw new ArgumentException("cannot instantiate " + original);
@@ -73,6 +74,7 @@ namespace UnityEngine
         }
         public void SetActive(bool value)
         {
+            Engine.MainThreadOnly("SetActive");
             if (m_active == value) { return; }
             m_active = value;
             Engine.Refresh(this);
@@ -262,6 +264,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            Engine.MainThreadOnly("StartCoroutine");
             if (routine == null) { return null; }
             if (!gameObject.activeInHierarchy)
             {

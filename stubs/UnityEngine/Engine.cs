@@ -1,6 +1,7 @@
 // Stands in for the Unity player loop: frames of 1/30 s game time running Start, Update,
 // coroutines, end-of-frame coroutines and deferred Destroy; actions posted from other threads;
-// Reset for tests. The Player paces frames to the wall clock; tests step them directly.
+// work run on a thread of its own (the device's UI thread), where the engine's API refuses calls
+// as Unity's does off its main thread; Reset for tests. The Player paces frames to the wall clock; tests step them directly.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -26,6 +27,7 @@ namespace UnityEngine
         private static long s_serial;
         private static bool s_inFrame, s_inEof;
         private static volatile bool s_quit;
+        [ThreadStatic] private static bool t_offMain;
 
         public static float time { get { return (float)(s_frame * (double)FrameTime); } }
         internal static double Now { get { return s_frame * (double)FrameTime; } }
@@ -52,6 +54,19 @@ namespace UnityEngine
         }
 
         public static void RunOnMainThread(Action a) { s_actions.Enqueue(a); }
+
+        /// <summary>Runs a on a thread of its own and waits for it; what it throws is logged.</summary>
+        public static void RunOffMainThread(Action a)
+        {
+            Thread t = new Thread(() => { t_offMain = true; Safe(a); });
+            t.Start();
+            t.Join();
+        }
+
+        internal static void MainThreadOnly(string api)
+        {
+            if (t_offMain) { throw new UnityException(api + " can only be called from the main thread."); }
+        }
 
         public static void Step(int frames = 1)
         {
@@ -265,5 +280,10 @@ namespace UnityEngine
             for (Transform t = go.transform.m_parent; t != null; t = t.m_parent) { p = t.name + "/" + p; }
             return p;
         }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
     }
 }

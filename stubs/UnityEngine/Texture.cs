@@ -19,7 +19,11 @@ namespace UnityEngine
     {
         private Color32[] m_pixels;
 
-        public Texture2D(int width, int height) { Resize(width, height); }
+        public Texture2D(int width, int height)
+        {
+            Engine.MainThreadOnly("Texture2D");
+            Resize(width, height);
+        }
 
         private void Resize(int w, int h)
         {
@@ -106,6 +110,7 @@ namespace UnityEngine
 
         public byte[] EncodeToPNG()
         {
+            Engine.MainThreadOnly("EncodeToPNG");
             if (width == 0 || height == 0) { return null; }
             using (MemoryStream ms = new MemoryStream())
             {
@@ -116,6 +121,7 @@ namespace UnityEngine
 
         public byte[] EncodeToJPG(int quality = 75)
         {
+            Engine.MainThreadOnly("EncodeToJPG");
             if (width == 0 || height == 0) { return null; }
             using (MemoryStream ms = new MemoryStream())
             {

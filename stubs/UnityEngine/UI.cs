@@ -86,7 +86,7 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         private string m_text = "";
-        public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
+        public virtual string text { get { return m_text; } set { Engine.MainThreadOnly("Text.text"); m_text = value ?? ""; } }
         public int fontSize { get; set; } = 14;
     }
 
