@@ -236,7 +236,10 @@ public class HongbaoLJ : MonoBehaviour
     }
 
     private void DelImageVerfy(ImageUploadItem __item) {
-        m_uploadPublic.ptr.add.gameObject.SetActive(true);
+        // The add button of the bar the image was in shows again.
+        bool _isVerify = __item.transform.parent == m_uploadVerify.navGuid.transform;
+        (_isVerify ? m_uploadVerify.add : m_uploadPublic.ptr.add).gameObject.SetActive(true);
+        Destroy(__item.m_image.texture);
         Destroy(__item.gameObject);
     }
 }

@@ -131,7 +131,7 @@ public class Loading : MonoBehaviour
         {
             code = wxEntry.GetStatic<string>("LoginCode");
 
-            if (__tryCount > 0)
+            if (__tryCount > 0 || !code.Equals("Wait"))
             {
                 if (code.Equals("Wait"))
                 {

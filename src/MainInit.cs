@@ -36,6 +36,7 @@ public class MainInit : MonoBehaviour {
     private string m_uniond;
     private int m_quitCount;
     private Coroutine m_fateAmi;
+    private Coroutine m_toastAmi;
     private bool m_mapEn;
     private int m_mapTouchLock;
     private bool m_pageLock;
@@ -515,7 +516,8 @@ public class MainInit : MonoBehaviour {
         m_instance.m_toastBar.value.text = __message;
         m_instance.m_toastBar.target.SetActive(true);
         m_instance.m_toastBar.action = __action;
-        m_instance.StartCoroutine(ToastClose(__sec));
+        if (m_instance.m_toastAmi != null) { m_instance.StopCoroutine(m_instance.m_toastAmi); }   //新的提示重新计时
+        m_instance.m_toastAmi = m_instance.StartCoroutine(ToastClose(__sec));
     }
     public static IEnumerator ToastClose(float __sec)
     {
@@ -577,13 +579,14 @@ public class MainInit : MonoBehaviour {
                 texture.SetPixel(j, i, newColor);
             }
         }
+        texture.Apply();
         return texture;
     }
     public static void SaveMyGuid(string __guid)
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            string path = "/sdcard/FJHB";
+            string path = Application.persistentDataPath;   //应用私有目录，其他应用读不到
             string file = "cache.ixtevia";
             if (!Directory.Exists(path))
             {
@@ -596,7 +599,7 @@ public class MainInit : MonoBehaviour {
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            string path = "/sdcard/FJHB";
+            string path = Application.persistentDataPath;   //应用私有目录，其他应用读不到
             string file = "cache.ixtevia";
             if (Directory.Exists(path) && File.Exists(path + "/" + file))
             {

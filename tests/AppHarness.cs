@@ -17,7 +17,7 @@ using Xunit;
 public sealed class App : IDisposable
 {
     /// <summary>Where the Android start reads the saved login.</summary>
-    public const string SavedLogin = "/sdcard/FJHB/cache.ixtevia";
+    public static readonly string SavedLogin = Path.Combine(Application.persistentDataPath, "cache.ixtevia");
     public const string User2 = "2^9ce176e1b837335581e036dfac6d2a76^2020022949561019";
     public const string Camera = "/sdcard/DCIM/Camera";
 

@@ -29,6 +29,19 @@ public class TaskSenderTests
         }
     }
 
+    // Three verification pictures hide their add button; deleting one shows it again.
+    private static void FillVerifyThenDeleteOne(App app, string box, string png)
+    {
+        string add = box + "m_uploadVerify.navGuid/m_uploadVerify.add";
+        for (int i = 0; i < 3; i++) { app.Do("tap " + add); app.Do("pick " + png); }
+        Assert.DoesNotContain(add, app.Screen);
+        app.Do("tap " + box + "m_uploadVerify.navGuid/ImageUploadItem/m_cha");
+        app.Do("tap m_message.ok");
+        app.Do("wait 0.1");
+        Assert.Contains(add, app.Screen);
+        Assert.DoesNotContain(box + "m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add", app.Screen);
+    }
+
     [Fact]
     public void PublishingAReadingTaskSendsItsPictureAndNoteAndReloadsTheMap()
     {
@@ -94,7 +107,7 @@ public class TaskSenderTests
             string box = Tab + "1].box/";
             app.Do("tap " + box + "m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add");
             app.Do("pick " + png);
-            for (int i = 0; i < 2; i++) { app.Do("tap " + box + "m_uploadVerify.navGuid/m_uploadVerify.add"); app.Do("pick " + png); }
+            FillVerifyThenDeleteOne(app, box, png);
             app.Do("type " + box + "m_title 我的分享");
             app.Do("type " + box + "m_message 请分享");
             app.Do("type StepItem/m_input 第一步");
@@ -162,6 +175,9 @@ public class TaskSenderTests
             app.Alerts("封面图不能为空", "tap " + Tab + "1].target", "wait 0.1", "tap TaskSender/m_submit");
             app.Alerts("海报图不能为空", "tap " + Tab + "2].target", "wait 0.1", "tap TaskSender/m_submit");
             Assert.Equal(tasks, app.Server.Rows("temp_task").Count);
+            app.Do("tap " + Tab + "2].box/m_uploadPublic.ptr.navGuid/m_uploadPublic.ptr.add");
+            app.Do("pick " + TaskListTestKit.Picture());
+            FillVerifyThenDeleteOne(app, Tab + "2].box/", TaskListTestKit.Picture());
 
             app.Do("tap m_agreeSel.look");
             Assert.True(app.Shows("m_title  text \"发布规则\""));

@@ -1,5 +1,6 @@
 // Stands in for the Unity player's platform services: Application (platform from the setting
-// UNITY_PLATFORM, Quit ends the loop), Screen (a 1080x1920 phone), Input (Escape and the pointer,
+// UNITY_PLATFORM, Quit ends the loop, persistentDataPath the app's own storage: a folder in this
+// user's local data), Screen (a 1080x1920 phone), Input (Escape and the pointer,
 // fed by the console), Debug (to stderr), GUIUtility's clipboard, and an empty SceneManager (a
 // script names its namespace; nothing calls it).
 using System;
@@ -16,6 +17,10 @@ namespace UnityEngine
             get { return Environment.GetEnvironmentVariable("UNITY_PLATFORM") == "Android" ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer; }
         }
         public static void Quit() { Engine.QuitRequested = true; }
+        public static string persistentDataPath
+        {
+            get { return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", "FJHB"); }
+        }
     }
 
     public static class Screen
