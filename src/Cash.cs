@@ -2,6 +2,7 @@ using LitJson;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 public class Cash : MonoBehaviour {
   [Serializable]
@@ -183,7 +184,7 @@ public class Cash : MonoBehaviour {
       DecodeJson _self = _userList.get<DecodeJson>(0);
       DecodeJson _guid = _list.get<DecodeJson>(0);
       DecodeJson _config = _guid.get<DecodeJson>("_g");
-      SetTitle(float.Parse(_guid.get<string>("money")));
+      SetTitle(float.Parse(_guid.get<string>("money"), CultureInfo.InvariantCulture));
       m_navBar.isVip = _guid.get<string>("is_vip") == "Y";
       m_navBar.isNextDay = DateTime.Now.ToString("yyyyMMdd") != _guid.get<string>("login_date");
       m_navBar.isWechat = _config.get<string>("type").Contains("weixin");

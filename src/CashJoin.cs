@@ -2,6 +2,7 @@ using LitJson;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 public class CashJoin : MonoBehaviour {
   [Serializable]
@@ -128,7 +129,7 @@ public class CashJoin : MonoBehaviour {
       DecodeJson _config = _guid.get<DecodeJson>("_g");
       m_navBar.isVip = _guid.get<string>("is_vip") == "Y";
       m_navBar.isWechat = _config.get<string>("type").Contains("weixin");
-      SetTitle(float.Parse(_guid.get<string>("money_join")));
+      SetTitle(float.Parse(_guid.get<string>("money_join"), CultureInfo.InvariantCulture));
     }
   }
   private JsonData GetMineJsonData(bool __mix = false) {

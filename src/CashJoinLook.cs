@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using LitJson;
+using System.Globalization;
 
 public class CashJoinLook : MonoBehaviour
 {
@@ -76,7 +77,7 @@ public class CashJoinLook : MonoBehaviour
 			CashLookItem item = cell.GetComponent<CashLookItem>();
             string _aType = _s.get<string>("a_type");
             item.SetTitle(GetNameTitle(_aType));
-            item.SetValue(float.Parse(_data.get<string>("cost")), GetState(_data.get<string>("o_state")));
+            item.SetValue(float.Parse(_data.get<string>("cost"), CultureInfo.InvariantCulture), GetState(_data.get<string>("o_state")));
 		}
 		m_itemList.kpage += _list.getCount();
 		if(m_itemList.kpage >= m_itemList.loadCount)

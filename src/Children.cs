@@ -10,6 +10,7 @@ using LitJson;
 
 using ZXing;
 using ZXing.Common;
+using System.Globalization;
 
 public class Children : MonoBehaviour
 {
@@ -301,10 +302,10 @@ public class Children : MonoBehaviour
         
         m_detail.value1.text = "您每邀请一名A进入平台，并抢至少5个以上红包，您可获得" + __m1 + "邀请币奖励；A邀请B进入平台，并抢至少5个以上红包，您可获得" + __m2 + "邀请币奖励；B邀请C进入平台，并抢至少5个以上红包，您可获得" + __m3 + "邀请币奖励；C邀请D进入平台，并抢至少5个以上红包，您可获得"+__m14+"邀请币奖励。";
         // Rates arrive as fractions and are shown as percentages, e.g. "0.05" becomes 5.
-        // float.Parse throws on a non-numeric value and reads the decimal separator from the
-        // current culture.
-        m_detail.value2.text = "A充值任务币，您可获得充值金额" + float.Parse(__m7) * 100 + "%邀请币奖励；B充值任务币，您可获得充值金额" + float.Parse(__m8) * 100 + "%邀请币奖励；C充值任务币，您可获得充值金额" + float.Parse(__m9) * 100 + "%邀请币奖励；D充值任务币，您可获得充值金额"+float.Parse(__m15)*100+"%邀请币奖励。";
-        m_detail.value3.text = "您可获得A抢红包所获得金币金额" + float.Parse(__m10) * 100 + "%金币奖励；您可获得B完成任务所获得金币金额" + float.Parse(__m11) * 100 + "%金币奖励；您可获得C完成任务所获得金币金额" + float.Parse(__m12) * 100 + "%金币奖励；您可获得D完成任务所获得金币金额"+float.Parse(__m16)*100+"%金币奖励。";
+        // float.Parse throws on a non-numeric value; it reads the server's dot as the decimal
+        // separator whatever the device's culture.
+        m_detail.value2.text = "A充值任务币，您可获得充值金额" + float.Parse(__m7, CultureInfo.InvariantCulture) * 100 + "%邀请币奖励；B充值任务币，您可获得充值金额" + float.Parse(__m8, CultureInfo.InvariantCulture) * 100 + "%邀请币奖励；C充值任务币，您可获得充值金额" + float.Parse(__m9, CultureInfo.InvariantCulture) * 100 + "%邀请币奖励；D充值任务币，您可获得充值金额"+float.Parse(__m15, CultureInfo.InvariantCulture)*100+"%邀请币奖励。";
+        m_detail.value3.text = "您可获得A抢红包所获得金币金额" + float.Parse(__m10, CultureInfo.InvariantCulture) * 100 + "%金币奖励；您可获得B完成任务所获得金币金额" + float.Parse(__m11, CultureInfo.InvariantCulture) * 100 + "%金币奖励；您可获得C完成任务所获得金币金额" + float.Parse(__m12, CultureInfo.InvariantCulture) * 100 + "%金币奖励；您可获得D完成任务所获得金币金额"+float.Parse(__m16, CultureInfo.InvariantCulture)*100+"%金币奖励。";
         m_detail.value4.text = "您每邀请一名A进入平台，您可增加" + __m13 + "个抢红包名额奖励。";
     }
 

@@ -5,6 +5,7 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
+using System.Globalization;
 
 public class Look : MonoBehaviour
 {
@@ -103,7 +104,7 @@ public class Look : MonoBehaviour
             int flag = int.Parse(label.get<string>("id"));
 
             itemSc.SetTitle(GetNameTitle(flag));
-            itemSc.SetValue(float.Parse(look.get<string>("cost")),
+            itemSc.SetValue(float.Parse(look.get<string>("cost"), CultureInfo.InvariantCulture),
                 IsAdd(flag));
 
             itemSc.SetTimer(look.get<string>("create_time"));

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using LitJson;
+using System.Globalization;
 
 public class Mail : MonoBehaviour
 {
@@ -161,7 +162,7 @@ public class Mail : MonoBehaviour
 
 			string __orState = __single.get<string>("o_state");
             string tempName = __single2.get<string>("target_name");
-            float __cost = float.Parse(__single.get<string>("cost"));
+            float __cost = float.Parse(__single.get<string>("cost"), CultureInfo.InvariantCulture);
 
             __itemObj.SetTitle(GetTitle(__index));
 			__itemObj.SetDetail(GetDetail(__index, __cost, __single.get<string>("orid")));

@@ -9,6 +9,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using LitJson;
+using System.Globalization;
 
 public class MainInit : MonoBehaviour {
     [Serializable] public struct LoadBarStr { public GameObject target; public bool enable; public int level; }
@@ -438,7 +439,7 @@ public class MainInit : MonoBehaviour {
         {
             DecodeJson temp = __array.get<DecodeJson>(i);
             string key = temp.get<string>(__name);
-            float val = float.Parse(temp.get<string>(__item));
+            float val = float.Parse(temp.get<string>(__item), CultureInfo.InvariantCulture);
             if (!res.ContainsKey(key)) { res.Add(key, val); }
             else { res[key] += val; }
         }

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using LitJson;
+using System.Globalization;
 
 // 个人中心
 public class Mine : MonoBehaviour
@@ -279,11 +280,12 @@ public class Mine : MonoBehaviour
             // The guid is padded to six digits, so "42" shows as "000042". A null guid shows as
             // "000000".
             m_infor.idAndName.text = _item.get<string>("name") + "<size=40>(" + (_item.get<string>("guid_id") ?? "").PadLeft(6, '0') + ")</size>";
-            // float.Parse throws on a null or non-numeric value and uses the current culture. N4
-            // gives four decimals with grouping, e.g. 1234.5 → "1,234.5000".
-            m_infor.money.text = "金币<color=#FF0000FF>" + string.Format("{0:N4}", float.Parse(_item.get<string>("money"))) + "</color>";
-            m_infor.moneyTask.text = "任务币<color=#FF0000FF>" + string.Format("{0:N4}", float.Parse(_item.get<string>("money_task"))) + "</color>";
-            m_infor.moneyJoin.text = "邀请币<color=#FF0000FF>" + string.Format("{0:N4}", float.Parse(_item.get<string>("money_join"))) + "</color>";
+            // decimal.Parse throws on a null or non-numeric value; it reads the server's dot
+            // whatever the device's culture and keeps every digit of the amount. N4 gives four
+            // decimals with grouping, e.g. 1234.5 → "1,234.5000".
+            m_infor.money.text = "金币<color=#FF0000FF>" + string.Format("{0:N4}", decimal.Parse(_item.get<string>("money"), CultureInfo.InvariantCulture)) + "</color>";
+            m_infor.moneyTask.text = "任务币<color=#FF0000FF>" + string.Format("{0:N4}", decimal.Parse(_item.get<string>("money_task"), CultureInfo.InvariantCulture)) + "</color>";
+            m_infor.moneyJoin.text = "邀请币<color=#FF0000FF>" + string.Format("{0:N4}", decimal.Parse(_item.get<string>("money_join"), CultureInfo.InvariantCulture)) + "</color>";
             SetVip(_item.get<string>("is_vip") == "Y");
             SetPic(_item.get<string>("guid_id"));
         }

@@ -6,6 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using System.Globalization;
 
 public class ServerSender
   : MonoBehaviour
@@ -222,7 +223,7 @@ public class ServerSender
     if (decodeJson.getCount() <= 0)
       return;
     DecodeJson __data1 = decodeJson.get<DecodeJson>(0);
-    this.m_money = float.Parse(__data1.get<string>("money_task"));
+    this.m_money = float.Parse(__data1.get<string>("money_task"), CultureInfo.InvariantCulture);
   }
 
   private void AnalysisCashierData(DecodeJson __data)
@@ -232,8 +233,8 @@ public class ServerSender
       return;
     DecodeJson __data1 = decodeJson.get<DecodeJson>(0);
     DecodeJson __data2 = decodeJson.get<DecodeJson>(1);
-    float cost1 = float.Parse(__data1.get<string>("cost"));
-    float cost2 = float.Parse(__data2.get<string>("cost"));
+    float cost1 = float.Parse(__data1.get<string>("cost"), CultureInfo.InvariantCulture);
+    float cost2 = float.Parse(__data2.get<string>("cost"), CultureInfo.InvariantCulture);
     this.SetSumCost(cost1);
     this.SetTop(cost1, cost2);
   }

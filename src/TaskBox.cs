@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using System.Collections;
+using System.Globalization;
 
 public class TaskBox : MonoBehaviour {
 
@@ -226,6 +227,7 @@ public class TaskBox : MonoBehaviour {
 				Directory.CreateDirectory(l_dir);
 			}
 			byte[] l_bytes = l_bg.EncodeToJPG();
+			Destroy(l_bg);
 			TimeSpan l_ts = (DateTime.Now - new DateTime(1970,1,1,0,0,0,0));
 			// The file name uses whole seconds since 1970 in local time, so two saves in the same
 			// second write to the same path.
@@ -339,6 +341,7 @@ public class TaskBox : MonoBehaviour {
 					// example, 1080x1920 becomes 800x1422.
 					l_tex = MainInit.ScaleTexture(l_tex, 800, 800 * l_tex.height / l_tex.width);
 					l_form.AddBinaryData("uploadFile" + i, l_tex.EncodeToJPG(), "tmp_name");
+					Destroy(l_tex);
 				}
 			}
 			break;
@@ -362,6 +365,7 @@ public class TaskBox : MonoBehaviour {
 					Texture2D l_tex = (Texture2D)l_uploadData2[i].load.texture;
 					l_tex = MainInit.ScaleTexture(l_tex, 800, 800 * l_tex.height / l_tex.width);
 					l_form.AddBinaryData("uploadFile" + i, l_tex.EncodeToJPG(), "tmp_name");
+					Destroy(l_tex);
 				}
 			}
 			break;
@@ -457,7 +461,7 @@ public class TaskBox : MonoBehaviour {
 						case 0:
 							TaskHonbaoPT l_element = m_box.target[0].GetComponent<TaskHonbaoPT>();
 							l_element.SetEnable(l_top);
-							l_element.SetMoney(float.Parse(l_item.get<String>("cost")));
+							l_element.SetMoney(float.Parse(l_item.get<String>("cost"), CultureInfo.InvariantCulture));
 							l_element.SetMessage(l_item.get<String>("message"));
 							l_element.SetForceTime(int.Parse(l_item.get<String>("force_time")));
 							l_element.SetResize(l_resize);
@@ -473,7 +477,7 @@ public class TaskBox : MonoBehaviour {
 							};
 							TaskHonbaoLJ l_element1 = m_box.target[1].GetComponent<TaskHonbaoLJ>();
 							l_element1.SetEnable(l_top);
-							l_element1.SetMoney(float.Parse(l_item.get<String>("cost")));
+							l_element1.SetMoney(float.Parse(l_item.get<String>("cost"), CultureInfo.InvariantCulture));
 							l_element1.SetMessage(l_item.get<String>("message"));
 							l_element1.SetTitleAndPicText(l_item.get<String>("title"), m_id, l_step.get<DecodeJson>("dat"), l_stepFile, l_shareLink);
 							l_element1.SetResize(l_resize);
@@ -505,7 +509,7 @@ public class TaskBox : MonoBehaviour {
 							};
 							TaskHonbaoHB l_element2 = m_box.target[2].GetComponent<TaskHonbaoHB>();
 							l_element2.SetEnable(l_top);
-							l_element2.SetMoney(float.Parse(l_item.get<String>("cost")));
+							l_element2.SetMoney(float.Parse(l_item.get<String>("cost"), CultureInfo.InvariantCulture));
 							l_element2.SetMessage(l_item.get<String>("message"));
 							l_element2.SetResize(l_resize);
 							l_element2.SetPic(m_id, l_viewHB, l_saveHB, l_shareHB);

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using System;
 using LitJson;
 using UnityEngine.Networking;
+using System.Globalization;
 
 public class TaskManage : MonoBehaviour {
     [Serializable]
@@ -214,7 +215,7 @@ public class TaskManage : MonoBehaviour {
         if (res.getCount() > 0)
         {
             DecodeJson d = res.get<DecodeJson>(0);
-            m_money = float.Parse(d.get<string>("money_task"));
+            m_money = float.Parse(d.get<string>("money_task"), CultureInfo.InvariantCulture);
         }
     }
 
@@ -274,7 +275,7 @@ public class TaskManage : MonoBehaviour {
                     tmi.SetItemSubmit(openItem);
                     tmi.SetButtons(addTask, deleteTask, verifyTask);
                     tmi.SetTitle(nfo.get<string>("a_type"), _iup, _iverify);
-                    tmi.Set6Counts(float.Parse(nfo.get<string>("cost")), int.Parse(nfo.get<string>("count")),
+                    tmi.Set6Counts(float.Parse(nfo.get<string>("cost"), CultureInfo.InvariantCulture), int.Parse(nfo.get<string>("count")),
                         _cdList.get<int> ("task_count_" + _iid), int.Parse(nfo.get<string>("sell_count")), 
                         _ccList.get<int>("task_count_" + _iid), _iup);
                 }

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using LitJson;
 using UnityEngine.Networking;
+using System.Globalization;
 
 public class TaskOrder : MonoBehaviour {
     [System.Serializable]
@@ -190,7 +191,7 @@ public class TaskOrder : MonoBehaviour {
             string aType = data.get<string>("a_type");
             string oState = nfo.get<string>("o_state");
             info.SetTitle(aType);
-            info.SetCost(float.Parse(nfo.get<string>("cost")));
+            info.SetCost(float.Parse(nfo.get<string>("cost"), CultureInfo.InvariantCulture));
             info.SetState (GetState(oState));
             info.SetPid(nfo.get<string>("temp_task_id"));
             info.SetOid(nfo.get<string>("oid"));

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;
+using System.Globalization;
 
 /// <summary>
 /// Lists the current user's open delegated tasks page by page, and loads more when the list is
@@ -285,14 +286,14 @@ public class TaskProxyManage : MonoBehaviour
                     );
                     script.SetTitle(taskType);
                     script.Set9Counts(
-                        float.Parse(tasks[id].get<string>("cost")),
+                        float.Parse(tasks[id].get<string>("cost"), CultureInfo.InvariantCulture),
                         int.Parse(tasks[id].get<string>("count")),
                         listCase1.get<int>("task_count_" + id),
                         int.Parse(tasks[id].get<string>("sell_count")),
                         listCase2.get<int>("task_count_" + id),
                         (tasks[id].get<string>("is_up") == "Y"),
-                        float.Parse(_s.get<string>("cost")),
-                        float.Parse(_s.get<string>("money_reward"))
+                        float.Parse(_s.get<string>("cost"), CultureInfo.InvariantCulture),
+                        float.Parse(_s.get<string>("money_reward"), CultureInfo.InvariantCulture)
                     );
                 }
                 // For example, with loadCount 10, a reply of 10 rows moves to the next page with

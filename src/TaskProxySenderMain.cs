@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using LitJson;
+using System.Globalization;
 
 /// <summary>
 /// Screen that lists paid proxy tasks in pages and sends a red packet for one of them once the
@@ -146,7 +147,7 @@ public class TaskProxySenderMain : MonoBehaviour
         if (temp.getCount() > 0)
         {
             DecodeJson tempJson = temp.get<DecodeJson>(0);
-            m_money = float.Parse(tempJson.get<string>("money_task"));
+            m_money = float.Parse(tempJson.get<string>("money_task"), CultureInfo.InvariantCulture);
         }
     }
 
@@ -161,14 +162,14 @@ public class TaskProxySenderMain : MonoBehaviour
 
             // The server "cost" is the task-coin amount that SendProxy checks. "money" is only
             // shown as the unit price.
-            float cost = float.Parse(tempJson.get<string>("cost"));
+            float cost = float.Parse(tempJson.get<string>("cost"), CultureInfo.InvariantCulture);
             itemScript.SetId(tempJson.get<string>("id"));
             itemScript.SetCount(int.Parse(tempJson.get<string>("count")));
-            itemScript.SetCost(float.Parse(tempJson.get<string>("money")));
+            itemScript.SetCost(float.Parse(tempJson.get<string>("money"), CultureInfo.InvariantCulture));
             itemScript.SetMoney(cost);
             // The shown reward includes the cost. With money_reward 2.5 and cost 10 it shows
             // 12.50.
-            itemScript.SetReward(float.Parse(tempJson.get<string>("money_reward")) + cost);
+            itemScript.SetReward(float.Parse(tempJson.get<string>("money_reward"), CultureInfo.InvariantCulture) + cost);
             itemScript.SetDay(int.Parse(tempJson.get<string>("last_day_will")));
             itemScript.SetSubmit(SendProxy);
         }

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.Networking;
+using System.Globalization;
 
 public class TaskSender : MonoBehaviour {
 	[Serializable]
@@ -514,7 +515,7 @@ public class TaskSender : MonoBehaviour {
 		// An empty list leaves m_money at 0. Only the first row is read.
 		if (_base.getCount() > 0) {
 			var _info = _base.get<DecodeJson>(0);
-			m_money = float.Parse(_info.get<string>("money_task"));
+			m_money = float.Parse(_info.get<string>("money_task"), CultureInfo.InvariantCulture);
 		}
 	}
 

@@ -6,6 +6,7 @@ using UnityEngine.Networking;
 using LitJson;
 using ZXing;
 using ZXing.QrCode;
+using System.Globalization;
 
 /// <summary>
 /// Review screen for pending submissions of the task set via SetId. Submissions are fetched one per
@@ -75,6 +76,10 @@ public class TaskVerify : MonoBehaviour {
 	/// </summary>
 	private int page		= 0;
 	private string m_id		= "";
+	/// <summary>
+	/// Counts the submissions shown. Pictures that arrive for an earlier showing are dropped.
+	/// </summary>
+	private int m_shownCount	= 0;
 	/// <summary>
 	/// Becomes true after any successful approve or reject, and is read through GetFlushMark.
 	/// </summary>
@@ -229,10 +234,11 @@ public class TaskVerify : MonoBehaviour {
 	}
 
 	void SetAllMessage(SaveBufferStr __buffer) {
+		m_shownCount++;
 		m_title.text											= MainInit.FixString(__buffer.title,20);
 		m_name.text												= "提交人:" + MainInit.FixString(__buffer.name,10);
 		// cost must be a numeric string, since float.Parse throws otherwise.
-		SetCost(float.Parse(__buffer.cost));
+		SetCost(float.Parse(__buffer.cost, CultureInfo.InvariantCulture));
 		SetVerfyAndPeople(__buffer.pic,__buffer.oid,__buffer.image1,__buffer.image2);
 		SetPic(__buffer.sendGuidId);
 	}
@@ -261,11 +267,14 @@ public class TaskVerify : MonoBehaviour {
 	}
 
 	public void SetPic(string __guidID) {
+		int _shown							= m_shownCount;
 		StartCoroutine(HttpLoad.DynImage(
 			MainInit.GetWebSite() + MainInit.GetWebDataFile(
 				__guidID + "/head.jpg"),
 			delegate (Texture __texture) {
-				m_pic.texture					= __texture;
+				if (_shown == m_shownCount) {
+					m_pic.texture				= __texture;
+				}
 			},
 			3600
 			));
@@ -284,6 +293,7 @@ public class TaskVerify : MonoBehaviour {
 		// Images are shown only when oid splits into exactly two parts and the images fit in the
 		// available slots.
 		string[] _oidArr					= __oid.Split('_');
+		int _shown							= m_shownCount;
 		if (	__images2.getCount() <= m_verify.pics.Length
 			&&	_oidArr.Length == 2) {
 
@@ -303,7 +313,10 @@ public class TaskVerify : MonoBehaviour {
 			delegate (Texture __texture) {
 								
 			// The submit/c/ image fills the slot first. Once it arrives, the submit/s/ image is
-			// requested and replaces it.
+			// requested and replaces it. Both are dropped once another submission is shown.
+			if (_shown != m_shownCount) {
+				return;
+			}
 			m_verify.pics[_inx].m_pic2.texture		= __texture;
 			if (_inx == (__images2.getCount() - 1)) {
 			StartCoroutine(Resize());
@@ -318,7 +331,9 @@ public class TaskVerify : MonoBehaviour {
 	,
 				delegate (Texture __textureFinish) {
 								
-				m_verify.pics[_inx].m_pic2.texture		= __textureFinish;
+				if (_shown == m_shownCount) {
+					m_verify.pics[_inx].m_pic2.texture	= __textureFinish;
+				}
 				},
 				3600
 				));
@@ -334,8 +349,9 @@ public class TaskVerify : MonoBehaviour {
 
 	void SetCost(float __cost) {
 		// {0:N2} adds grouping and two decimals, e.g. 1234.5 becomes "1,234.50", shown as
-		// "+<size=80>1,234</size>.50". This relies on '.' being the decimal separator.
-		string[] vals		= string.Format("{0:N2}",__cost).Split('.');
+		// "+<size=80>1,234</size>.50". It is formatted with '.' as the decimal separator
+		// whatever the device's culture.
+		string[] vals		= string.Format(CultureInfo.InvariantCulture, "{0:N2}",__cost).Split('.');
 		m_cost.text			= "+<size=80>" + vals[0] + "</size>." + vals[1];
 	}
 

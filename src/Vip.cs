@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine.Networking;
 using UnityEngine.Events;
 using LitJson;
+using System.Globalization;
 
 public class Vip : MonoBehaviour
 {
@@ -165,7 +166,7 @@ public class Vip : MonoBehaviour
 			DecodeJson _val1 = _list1.get<DecodeJson>(0);
 			m_isVip = _val1.get<string>("is_vip") == "Y";
 			int _templevel = int.Parse(_val1.get<string>("vip_level"));
-			m_money = float.Parse(_val1.get<string>("money_task"));
+			m_money = float.Parse(_val1.get<string>("money_task"), CultureInfo.InvariantCulture);
 
 			DecodeJson _val2 = _list2.get<DecodeJson>(0);
 			DecodeJson _val3 = _list2.get<DecodeJson>(1);
@@ -173,7 +174,7 @@ public class Vip : MonoBehaviour
 
 			DecodeJson _taskList = DecodeJson.begin(__taskMaxList.get<string>("text"));
 			DecodeJson _val4 = __chongzhiList.get<DecodeJson>("list").get<DecodeJson>(0);
-			float _cost = float.Parse(_val4.get<string>("cost"));
+			float _cost = float.Parse(_val4.get<string>("cost"), CultureInfo.InvariantCulture);
 			m_submit.name.text = _cost + "个任务币开通城主";
 			m_submit.submit.onClick.AddListener(delegate ()
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -24,6 +25,7 @@ public sealed class App : IDisposable
     public readonly AppServer.Server Server = new AppServer.Server();
     private readonly bool m_android;
     private readonly string[] m_pictures = Directory.Exists(Camera) ? Directory.GetFiles(Camera) : new string[0];
+    private readonly CultureInfo m_culture = CultureInfo.CurrentCulture;
 
     public App(bool android = false, string savedGuid = null)
     {
@@ -51,6 +53,9 @@ public sealed class App : IDisposable
         }
         catch { Dispose(); throw; }
     }
+
+    /// <summary>From now until Dispose the device's culture is this one ("de-DE" writes a decimal comma).</summary>
+    public void Culture(string name) { CultureInfo.CurrentCulture = new CultureInfo(name); }
 
     /// <summary>Runs one console command (screen, tap NAME, scroll NAME, type NAME TEXT, back, wait S, pick, marker…).</summary>
     public string Do(string command) { return EngineConsole.Execute(command); }
@@ -98,6 +103,7 @@ public sealed class App : IDisposable
     public void Dispose()
     {
         Engine.Reset();
+        CultureInfo.CurrentCulture = m_culture;
         Server.Dispose();
         foreach (string v in new[] { "UNITY_PLATFORM", "UNITY_WEB_REDIRECT", "WECHAT_LOGIN" }) { Environment.SetEnvironmentVariable(v, null); }
         if (m_android) { RemoveSavedGuid(); }

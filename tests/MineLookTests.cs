@@ -73,6 +73,13 @@ public class MineLookTests
             Assert.True(Loaded(app));
             app.Do("tap Mine/m_items[1].submit");
             Assert.True(app.Shows("m_canvas/Vip/"));
+
+            // A device that writes a decimal comma reads the server's dot all the same, and every digit.
+            app.EditUser2("{\"money\":\"1234567.8912\",\"money_join\":\"0.35\"}");
+            app.Culture("de-DE");
+            app.Do("tap m_guideMenus[4].button");
+            Assert.True(app.Shows("金币<color=#FF0000FF>1.234.567,8912</color>"));
+            app.Has("邀请币<color=#FF0000FF>0,3500</color>");
         }
     }
 

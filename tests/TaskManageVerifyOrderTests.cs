@@ -93,6 +93,7 @@ public class TaskManageVerifyOrderTests
         using (App app = new App())
         {
             OpenManage(app);
+            app.Culture("de-DE"); // a device that writes a decimal comma: the cost still reads 0.40
             app.Do("tap " + Item + "m_buttons.verify");
             TaskVerify tv = app.Page<TaskVerify>();
             Assert.True(app.Shows("提交人:小明"));
@@ -100,10 +101,17 @@ public class TaskManageVerifyOrderTests
             // note 4_1 holds two pictures: two slots shown, each with its loaded picture
             Assert.True(Engine.RunUntil(() => tv.m_verify.pics.Take(2).All(p => p.m_pic2.texture.name != "blank")));
             Assert.Equal(new[] { true, true, false }, tv.m_verify.pics.Select(p => p.transform.gameObject.activeSelf));
+            app.Do("wait 0.5");
+            Texture first = tv.m_verify.pics[0].m_pic2.texture;
 
             app.Do("tap m_next");
             Assert.True(app.Shows("提交人:小红"));
             Assert.Equal(new[] { true, false, false }, tv.m_verify.pics.Select(p => p.transform.gameObject.activeSelf));
+            // back before 小红's pictures arrive: they don't take 小明's slot
+            app.Do("tap m_prev");
+            app.Do("wait 0.5");
+            Assert.Same(first, tv.m_verify.pics[0].m_pic2.texture);
+            app.Do("tap m_next");
             app.Do("tap m_next"); // past the last: nothing more awaits
             app.Do("wait 0.5");
             Assert.Contains("提交人:小红", app.Screen);
