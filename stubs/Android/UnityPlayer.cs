@@ -36,7 +36,7 @@ namespace Android
 
         public void runOnUiThread(AndroidJavaRunnable __runnable)
         {
-            Engine.RunOnMainThread(() => Engine.RunOffMainThread(() => __runnable()));
+            Engine.RunOffMainThread(() => __runnable());
         }
 
         public void SetBackgroundColor(int __r, int __g, int __b, int __a)

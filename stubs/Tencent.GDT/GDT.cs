@@ -12,11 +12,6 @@ namespace Tencent.GDT
         public static void Init(string appId)
         {
         }
-
-        internal static void Later(System.Action answer)
-        {
-            Engine.RunOnMainThread(() => Engine.RunOffMainThread(answer));
-        }
     }
 
     // An SDK error; this stand-in makes none.
@@ -63,18 +58,18 @@ namespace Tencent.GDT
         public void LoadAd()
         {
             ISplashAdListener l = m_listener;
-            GDTSDKManager.Later(() => l?.OnAdLoaded());
+            Engine.RunOffMainThread(() => l?.OnAdLoaded());
         }
 
         public void Show(AndroidJavaObject container)
         {
             ISplashAdListener l = m_listener;
             if (l == null) { return; }
-            GDTSDKManager.Later(() =>
+            Engine.RunOffMainThread(() =>
             {
                 l.OnAdShown();
                 l.OnAdExposured();
-                GDTSDKManager.Later(() => l.OnAdClosed());
+                Engine.RunOffMainThread(() => l.OnAdClosed());
             });
         }
     }
@@ -98,7 +93,7 @@ namespace Tencent.GDT
             {
                 l.OnAdShown();
                 l.OnAdExposured();
-                GDTSDKManager.Later(() => { l.OnVideoCompleted(); l.OnRewarded(); l.OnAdClosed(); });
+                Engine.RunOffMainThread(() => { l.OnVideoCompleted(); l.OnRewarded(); l.OnAdClosed(); });
             });
         }
 
@@ -106,7 +101,7 @@ namespace Tencent.GDT
         private void Answer(System.Action<IRewardVideoAdListener> answers)
         {
             IRewardVideoAdListener l = m_listener;
-            if (l != null) { GDTSDKManager.Later(() => answers(l)); }
+            if (l != null) { Engine.RunOffMainThread(() => answers(l)); }
         }
     }
 }

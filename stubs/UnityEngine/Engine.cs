@@ -55,12 +55,16 @@ namespace UnityEngine
 
         public static void RunOnMainThread(Action a) { s_actions.Enqueue(a); }
 
-        /// <summary>Runs a on a thread of its own and waits for it; what it throws is logged.</summary>
+        /// <summary>Runs a at the next frame on a thread of its own, which the frame waits for; what it
+        /// throws is logged.</summary>
         public static void RunOffMainThread(Action a)
         {
-            Thread t = new Thread(() => { t_offMain = true; Safe(a); });
-            t.Start();
-            t.Join();
+            RunOnMainThread(() =>
+            {
+                Thread t = new Thread(() => { t_offMain = true; Safe(a); });
+                t.Start();
+                t.Join();
+            });
         }
 
         internal static void MainThreadOnly(string api)
