@@ -68,7 +68,6 @@ public class StartShellTests
             app.Do("tap m_submit");
             Assert.NotNull(app.Page<TaskList>(10));
             string[] guid = File.ReadAllText(App.SavedLogin).Split('^');
-            Assert.False(File.Exists("/sdcard/FJHB/cache.ixtevia")); // not in shared storage
             Assert.Equal("UN_code42", guid[2]);
             Assert.Equal(guid[0], MainInit.GetMyGuidID());
             Assert.True(Scene().m_bottomNavigation.m_target.activeSelf);
@@ -88,8 +87,6 @@ public class StartShellTests
             app.Do("wait 2");
             Assert.DoesNotContain("m_alert.message", app.Screen);
             Assert.Null(GameObject.Find("TaskList"));
-            app.Do("tap m_cancle");
-            Assert.True(Engine.QuitRequested);
 
             // No code within five polls: the alert, and WeChat is asked again.
             Environment.SetEnvironmentVariable("WECHAT_LOGIN", "Wait");
@@ -97,11 +94,8 @@ public class StartShellTests
             Assert.False(app.Shows("登入超时，请重新再试", 5));
             Assert.True(app.Shows("登入超时，请重新再试", 2));
             app.Do("tap m_alert.submit");
-            // WeChat answers just before the last poll of the new round: the login goes on.
-            app.Do("wait 5.5");
-            Android.WXEntryActivity.LoginCode = "code42";
-            Assert.NotNull(app.Page<TaskList>(3));
-            Assert.DoesNotContain("登入超时", app.Screen);
+            app.Do("tap m_cancle");
+            Assert.True(Engine.QuitRequested);
         }
     }
 

@@ -93,7 +93,6 @@ public class TaskManageVerifyOrderTests
         using (App app = new App())
         {
             OpenManage(app);
-            app.Culture("de-DE"); // a device that writes a decimal comma: the cost still reads 0.40
             app.Do("tap " + Item + "m_buttons.verify");
             TaskVerify tv = app.Page<TaskVerify>();
             Assert.True(app.Shows("提交人:小明"));

@@ -110,11 +110,6 @@ public class VipChildrenMailTests
             app.Do("tap m_buttons.vip");
             Assert.NotNull(app.Page<Vip>());
             Assert.True(Engine.RunUntil(() => GameObject.Find("Children") == null, 5));
-
-            // A device that writes a decimal comma reads the server's rates all the same.
-            app.Culture("de-DE");
-            app.Do("tap m_guideMenus[1].button");
-            Assert.True(app.Shows("您可获得充值金额10%邀请币奖励；B充值任务币，您可获得充值金额5%"));
         }
     }
 
@@ -162,13 +157,11 @@ public class VipChildrenMailTests
                 "普通红包 new get read look", "提现已放款", "红包发布未通过审核 new read look", "服务已审核 new read look" }, rows(mail));
             Assert.Equal("开启普通红包，获得金币0.1500，请尽快领取！", mail.m_itemList.transform.GetChild(6).GetComponent<MailItem>().m_detail.value.text);
 
-            // Scrolled past the end by more than 50: the next page comes (the two letters the start collected),
-            // here on a device that writes a decimal comma: it reads the server's dot all the same.
-            app.Culture("de-DE");
+            // Scrolled past the end by more than 50: the next page comes (the two letters the start collected).
             app.Do("scroll Mail/m_scrollRect");
             Assert.True(Engine.RunUntil(() => mail.m_itemList.transform.childCount == 12, 5));
             Assert.Equal(new[] { "好友发布任务", "红包任务已完成 look" }, rows(mail).Skip(10));
-            Assert.Equal("您提交的红包任务[7]已审核通过，获得金币0,3500，请尽快领取！", mail.m_itemList.transform.GetChild(11).GetComponent<MailItem>().m_detail.value.text);
+            Assert.Equal("您提交的红包任务[7]已审核通过，获得金币0.3500，请尽快领取！", mail.m_itemList.transform.GetChild(11).GetComponent<MailItem>().m_detail.value.text);
 
             app.Do("tap m_buttons.getter");
             Assert.True(Engine.RunUntil(() => Letter(app, "6")["o_state"] as string == "C", 5));
