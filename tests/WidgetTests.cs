@@ -110,7 +110,7 @@ public class WidgetTests
         using (App app = new App())
         {
             MainInit main = Scene();
-            app.Page<TaskList>(5);
+            TaskListTestKit.OnMap(app); // the invite popup, which would share the pop bar, closed
             SenderBar bar = Make<SenderBar>(main.m_root);
             Engine.Step();
             app.Do("tap m_button");
