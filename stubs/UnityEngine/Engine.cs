@@ -1,7 +1,8 @@
 // Stands in for the Unity player loop: frames of 1/30 s game time running Start, Update,
 // coroutines, end-of-frame coroutines and deferred Destroy; actions posted from other threads;
 // work run on a thread of its own (the device's UI thread), where the engine's API refuses calls
-// as Unity's does off its main thread; Reset for tests. The Player paces frames to the wall clock; tests step them directly.
+// as Unity's does off its main thread; Reset for tests. The Player paces frames to the wall clock;
+// tests step them directly.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
